@@ -1,0 +1,13 @@
+namespace FenvoVex.Common.Constants
+{
+    /// <summary>
+    /// Mix of appliance kinds in a zone.
+    /// </summary>
+    public enum ZoneApplianceType
+    {
+        None,
+        QradOnly,
+        QuantumOnly,
+        Mixed
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace FenvoVex.Controls
+{
+    /// <summary>
+    /// Marker type with no behaviour of its own.
+    /// </summary>
+    public class BorderlessDatePicker : DatePicker
+    {
+        public BorderlessDatePicker()
+        {
+        }
+    }
+}

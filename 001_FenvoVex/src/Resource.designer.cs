@@ -1,0 +1,9 @@
+namespace FenvoVex
+{
+    using Android.Runtime;
+
+    
+    public class Resource : global::_Microsoft.Android.Resource.Designer.ResourceConstant
+    {
+    }
+}

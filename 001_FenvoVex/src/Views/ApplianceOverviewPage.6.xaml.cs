@@ -1,0 +1,33 @@
+using FenvoVex.ViewModels;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace FenvoVex.Views;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+public partial class ApplianceOverviewPage : BaseContentPage
+{
+    #region Protected Properties
+
+    protected override BaseViewModel BaseViewModel { get; }
+
+    #endregion
+
+    #region Constructors
+
+    public ApplianceOverviewPage(ApplianceOverviewPageViewModel pageViewModel)
+    {
+        // Assigned before InitializeComponent so the base page's view model is already set while
+        // the XAML loads.
+        BaseViewModel = pageViewModel;
+        InitializeComponent();
+
+        // An explicit source keeps this text tied to the view model even if BindingContext
+        // changes.
+        PrimaryButton.SetBinding(
+            Button.TextProperty,
+            new Binding(nameof(ApplianceOverviewPageViewModel.AdvanceButtonText), source: pageViewModel));
+    }
+
+    #endregion
+}

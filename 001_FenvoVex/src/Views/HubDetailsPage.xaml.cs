@@ -1,0 +1,11 @@
+using FenvoVex.ViewModels;
+
+namespace FenvoVex.Views;
+
+public partial class HubDetailsPage : BaseContentPage
+{
+    /// <summary>
+    /// Hard cast throws InvalidCastException unless BindingContext is a HubDetailsPageViewModel.
+    /// </summary>
+    private HubDetailsPageViewModel ViewModel => (HubDetailsPageViewModel)BindingContext;
+}

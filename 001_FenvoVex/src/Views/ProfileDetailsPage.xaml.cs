@@ -1,0 +1,10 @@
+using FenvoVex.ViewModels;
+
+namespace FenvoVex.Views;
+using Microsoft.Maui.Controls.Xaml;
+
+[XamlCompilation(XamlCompilationOptions.Compile)]
+
+public partial class ProfileDetailsPage : BaseContentPage
+{
+}

@@ -1,0 +1,18 @@
+using Microsoft.Maui.Controls.Xaml;
+
+namespace FenvoVex.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ScheduleDetailsPage : BaseContentPage
+    {
+        private sealed partial class CallbackState
+        {
+            /// <summary>
+            /// Parameterless and empty, so a new instance starts with no state set.
+            /// </summary>
+            public CallbackState()
+            {
+            }
+        }
+    }
+}
