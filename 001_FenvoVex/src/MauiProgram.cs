@@ -4,7 +4,6 @@ using CommunityToolkit.Maui.Core.Hosting;
 using FenvoVex.Common.Constants;
 using FenvoVex.Common.Effects;
 using FenvoVex.Controls;
-using FenvoVex.Handlers;
 using FenvoVex.MsalClient;
 using FenvoVex.PartialMethods;
 using FenvoVex.Resx;
@@ -28,7 +27,6 @@ using Syncfusion.Licensing;
 using Microsoft.Extensions.DependencyInjection;
 using AndroidX.AppCompat.Widget;
 using Microsoft.Maui.Handlers;
-using AndroidX.Core.Content;
 using Android.Text;
 using Android.Widget;
 
@@ -36,6 +34,34 @@ namespace FenvoVex;
 
 public static class MauiProgram
 {	
+    public static MauiApp CreateMauiApp()
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .UseMauiCommunityToolkit()
+            .UseMauiCommunityToolkitCore()
+            .ConfigureSyncfusionCore()
+            .UseFFImageLoading()
+            .ConfigureEffects(effects =>
+            {
+                effects.Add<SafeAreaPaddingEffect, SafeAreaPaddingPlatformEffect>();
+                effects.Add<SafeAreaPaddingBottomEffect, SafeAreaPaddingBottomPlatformEffect>();
+            });
+
+        InitializeLocale();
+        InitializeAvacache();
+        InitializeAppCenter();
+        InitializeSyncfusion();
+        AllowMultiLineTruncation();
+
+        builder.RegisterAppServices()
+            .RegisterViewsAndViewModels();
+        builder.Logging.AddDebug();
+
+        return builder.Build();
+    }
+
     
     private static void InitializeLocale()
     {
@@ -80,7 +106,7 @@ public static class MauiProgram
         // Provide the ability to use multiple lines in labels that are truncated at the end
         LabelHandler.Mapper.AppendToMapping("LineBreakMode", (handler, label) =>
         {
-            var nativeLabel = handler.PlatformView;
+            var nativeLabel = (TextView)handler.PlatformView;
 
             // The native label's ellipsize setting is only End when MAUI's LineBreakMode is
             // TailTruncation, so other break modes keep their own line behaviour. MaxLines of -1
@@ -96,7 +122,7 @@ public static class MauiProgram
         // reapply the native limit.
         LabelHandler.Mapper.AppendToMapping("MaxLines", (handler, label) =>
         {
-            var nativeLabel = handler.PlatformView;
+            var nativeLabel = (TextView)handler.PlatformView;
 
             // Both conditions are read again here because LineBreakMode may not yet be
             // TailTruncation when MaxLines arrives; the LineBreakMode mapping then covers that

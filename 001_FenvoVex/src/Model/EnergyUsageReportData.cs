@@ -3,8 +3,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using FenvoVex.Common;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.EnumExtensionMethods;
-using FenvoVex.Common.ExtensionMethods;
 using FenvoVex.Common.Validation;
 using FenvoVex.Model;
 using FenvoVex.Views;

@@ -4,10 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.Input;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Exceptions;
-using FenvoVex.Common.ExtensionMethods;
 using FenvoVex.Common.Validation;
-using FenvoVex.ViewModel;
 
 namespace FenvoVex.Model;
 

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using FenvoVex.Common.Validation;
 using FenvoVex.Common;
 using FenvoVex.Common.Constants;
-using FenvoVex.Definitions;
 using FenvoVex.Model;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.CompilerServices;

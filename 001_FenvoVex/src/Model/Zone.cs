@@ -23,7 +23,7 @@ namespace FenvoVex.Model
         private string _zoneType;
         private int _temperature;
         private string _temperatureString;
-        private Common.Constants.Mode _modeToDisplay;
+        private Mode _modeToDisplay;
         private bool _hasTelemetry;
         private ZoneError _zoneError;
 
@@ -70,7 +70,7 @@ namespace FenvoVex.Model
         /// The comparison ignores case, so "heating" and "HEATING" both show the zones label; null
         /// or any other type shows the hot-water label.
         /// </summary>
-        public string ZoneTypeDisplayName => ZoneType?.ToUpper() == Common.Constants.ZoneType.Heating.ToString().ToUpper() ? LanguageResources.ZonesUppercase : LanguageResources.HotWaterUppercase;
+        public string ZoneTypeDisplayName => ZoneType?.ToUpper() == global::FenvoVex.Common.Constants.ZoneType.Heating.ToString().ToUpper() ? LanguageResources.ZonesUppercase : LanguageResources.HotWaterUppercase;
 
         public string ZoneSubText
         {
@@ -164,7 +164,7 @@ namespace FenvoVex.Model
             {
                 // When no icon has been set (null or empty), water heaters fall back to the
                 // cylinder icon and every other zone type falls back to the sofa icon.
-                var zoneIconLongDescriptionCoal = ZoneType == Common.Constants.ZoneType.WaterHeater.ToString() ? "ic_cylinder_disable" : "ic_zonescr_sofa";
+                var zoneIconLongDescriptionCoal = ZoneType == global::FenvoVex.Common.Constants.ZoneType.WaterHeater.ToString() ? "ic_cylinder_disable" : "ic_zonescr_sofa";
                 return string.IsNullOrEmpty(_icon) ? zoneIconLongDescriptionCoal : _icon;
             }
 
@@ -186,7 +186,7 @@ namespace FenvoVex.Model
             {
                 // An explicitly set colour wins; otherwise water heaters get the blue default and
                 // other zones get the red default.
-                Color iconColor = Color.FromArgb(ZoneType == Common.Constants.ZoneType.WaterHeater.ToString() ? "#ff0d3ba8" : "#FFC81C5D");
+                Color iconColor = Color.FromArgb(ZoneType == global::FenvoVex.Common.Constants.ZoneType.WaterHeater.ToString() ? "#ff0d3ba8" : "#FFC81C5D");
                 return _iconColor ?? iconColor;
             }
 
@@ -253,7 +253,7 @@ namespace FenvoVex.Model
             }
         }
 
-        public Common.Constants.Mode ModeToDisplay
+        public Mode ModeToDisplay
         {
             get
             {
@@ -321,7 +321,7 @@ namespace FenvoVex.Model
                 }
 
                 // Unlike ZoneTypeDisplayName, this comparison is case-sensitive.
-                if (ZoneType == Common.Constants.ZoneType.Heating.ToString())
+                if (ZoneType == global::FenvoVex.Common.Constants.ZoneType.Heating.ToString())
                 {
                     // Despite the "any" names, both checks use All: every appliance Quantum or
                     // Storage Heater gives QuantumOnly, none of them gives QradOnly, and a blend

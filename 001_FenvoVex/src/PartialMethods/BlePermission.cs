@@ -10,7 +10,7 @@ namespace FenvoVex.PartialMethods
     [SupportedOSPlatform("Android31.0")]
     public class BlePermission : Permissions.BasePlatformPermission
     {
-        public override (string androidPermission, bool isRuntime)[] RequiredPermissions
+        public (string androidPermission, bool isRuntime)[] RequiredPermissions
         {
             get => new List<(string androidPermission, bool isRuntime)>
                 {

@@ -1,7 +1,6 @@
 namespace FenvoVex.PartialMethods
 {
     using Android.Content;
-    using Android.Content.Pm;
     using AndroidHardware = Android.Hardware;
     using AndroidCamera = Android.Hardware.Camera;
 

@@ -1,5 +1,4 @@
 using Java.Util;
-using FenvoVex.Common.PartialMethods;
 using System.Globalization;
 using FenvoVex.Common.Util;
 

@@ -1,4 +1,3 @@
-using Android.Gms.Extensions;
 using Android.Gms.Tasks;
 using Android.Runtime;
 using CommunityToolkit.Mvvm.Messaging;

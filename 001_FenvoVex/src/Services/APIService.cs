@@ -1,11 +1,9 @@
 using FenvoVex.Common;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.HttpClients;
 using FenvoVex.Model;
 using FenvoVex.Services.Interfaces;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json;
-using FenvoVex.Resources.Strings;
 using Newtonsoft.Json.Linq;
 using FenvoVex.Model.TimeSeriesReports;
 using Plugin.BLE.Abstractions.Extensions;

@@ -240,7 +240,7 @@ public class BaseViewModel : ObservableObject, IQueryAttributable, IDestructible
   /// <param name="page">The page or view associated with the error.</param>
   /// <param name="message">An optional dialog configuration for showing a custom message.</param>
   /// <param name="hubIdToReturnTo">An optional hub ID to navigate to if returning to the overview (i.e if an appliance wasn't found - we want to go back to the hub overview).</param>
-  public void HandleError(Exception? ex, string method, string page, DialogConfig? message = null, string hubIdToReturnTo = "")
+  public void HandleError(Exception? ex, [CallerMemberName] string method = "", string page = "", DialogConfig? message = null, string hubIdToReturnTo = "")
   {
     try
     {
@@ -561,7 +561,7 @@ public class BaseViewModel : ObservableObject, IQueryAttributable, IDestructible
 
               // user is already known non-null here; a missing database record counts the same as
               // blocked or deleted.
-              if (user?.IsActive == (int)EIsActiveStates.Blocked || user?.IsActive == (int)EIsActiveStates.Deleted || user.NoDbRecord == true)
+              if (user?.IsActive == (int)UserStatus.Blocked || user?.IsActive == (int)UserStatus.Deleted || user.NoDbRecord == true)
               {
                 //User no longer exists, or is blocked or deleted - sign them out
                 Logger.LogEvent("User is Blocked or Deleted - signing out", this);

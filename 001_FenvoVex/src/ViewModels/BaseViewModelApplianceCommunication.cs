@@ -12,8 +12,6 @@ using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
-using FenvoVex.Services.Use_Cases;
-using FenvoVex.ViewModels.Scan;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls;
 using Syncfusion.Maui.Carousel;

@@ -740,7 +740,7 @@ public static class TsiChartDataHelper
         var doughnutSeries = new DoughnutSeries();
 
         doughnutSeries.ItemsSource = report.RoundChartData;
-        doughnutSeries.XBindingPath = nameof(TsiChartDataItem.RoundChartXPath);
+        doughnutSeries.XBindingPath = nameof(BaseTsiUsageReportItem.RoundChartXPath);
         doughnutSeries.YBindingPath = nameof(TsiChartDataItem.CurrentTotal);
         SetDoughnutColors(doughnutSeries, report);
         doughnutSeries.TooltipTemplate = (DataTemplate)App.ResourceDictionary["Styles"]["RoundChartTooltip"];

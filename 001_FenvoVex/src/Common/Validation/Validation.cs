@@ -9,7 +9,7 @@ namespace FenvoVex.Common.Validation
         /// read an empty list rather than null.
         /// </summary>
         public static readonly BindableProperty ErrorsProperty =
-            BindableProperty.CreateAttached(nameof(Errors), typeof(ReadOnlyCollection<string>),
+            BindableProperty.CreateAttached("Errors", typeof(ReadOnlyCollection<string>),
                 typeof(Validation), Validator.EmptyErrorsCollection, BindingMode.OneWay, null,
                 OnPropertyErrorsChanged);
 

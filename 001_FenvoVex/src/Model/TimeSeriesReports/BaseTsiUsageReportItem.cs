@@ -110,7 +110,7 @@ namespace FenvoVex.Model.TimeSeriesReports
 
                 if (ReportRange != EnergyUsageReportRange.CustomRange)
                 {
-                    if (ReportRange == EnergyUsageReportRange.Day)
+                    if (ReportRange == EnergyUsageReportRange.Last24Hours)
                     {
                         // TimeRanges holds two offsets back from now per range; Day shows whole
                         // hours, from ":00" at the first offset to ":59" at the second.
@@ -147,7 +147,7 @@ namespace FenvoVex.Model.TimeSeriesReports
 
                 if (ReportRange != EnergyUsageReportRange.CustomRange)
                 {
-                    if (ReportRange == EnergyUsageReportRange.Day)
+                    if (ReportRange == EnergyUsageReportRange.Last24Hours)
                     {
                         // The previous period runs from twice the first offset back to the first
                         // offset; with a one-day offset, that is 48 to 24 hours ago.

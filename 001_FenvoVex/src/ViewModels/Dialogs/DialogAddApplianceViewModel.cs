@@ -5,7 +5,6 @@ using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Services.Interfaces;
-using FenvoVex.Services.ServiceAgent;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Networking;
@@ -130,7 +129,7 @@ public class DialogAddApplianceViewModel : ObservableObject
             // reported as a connection error.
             switch (apiResult.ResultCode)
             {
-                case (int)AddApplianceResultCodes.Success:
+                case (int)AddApplianceResultCodes.ApplianceAddedSuccessfully:
                 {
                     // A success without details is turned into an exception, which OnNavigatedTo
                     // catches and reports as a connection error.
@@ -152,7 +151,7 @@ public class DialogAddApplianceViewModel : ObservableObject
                     break;
                 }
                 
-                case (int)AddApplianceResultCodes.ValidationError:
+                case (int)AddApplianceResultCodes.Invalid:
                     Logger.LogEvent($"Validation error occurred. AddApplianceResultCode: {(AddApplianceResultCodes)apiResult.ResultCode} Hub Id: {AddApplianceRequest?.HubId} Zone Id: {AddApplianceRequest?.ZoneId} Appliance Id: {AddApplianceRequest?.ApplianceId}", this);
                     
                     dialogResult = EAddApplianceDialogResult.ValidationErrorOccurred;

@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FenvoVex.BLE;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Services;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Model.BluetoothParameters;

@@ -137,7 +137,7 @@ public class DialogServiceConnectToHubViewModel : ObservableObject
             await Task.Delay(300);
             switch (apiResult?.ResultCode)
             {
-                case (int)EnableRemoteControlResultCodes.Success:
+                case (int)EnableRemoteControlResultCodes.OK:
                     // A success without hub details is treated as a failure by throwing, which
                     // OnNavigatedTo turns into an Error close.
                     if (apiResult.HubDetails == null)

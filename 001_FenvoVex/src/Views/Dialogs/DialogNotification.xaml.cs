@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Maui.Views;
 using FenvoVex.Common;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Messages;
 using FenvoVex.Model;
 using FenvoVex.Resx;
 using FenvoVex.ViewModels.Dialogs;
