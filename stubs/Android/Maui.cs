@@ -46,6 +46,28 @@ namespace Microsoft.Maui
             var context = new MauiContext(MauiApplication.Current.Services);
             IWindow window = application.CreateWindow(new ActivationState(context));
             window.Handler = new PlatformElementHandler<IWindow>(context, this);
+            window.Created();
+            window.Activated();
+            if (window is Microsoft.Maui.Controls.Window controlsWindow)
+            {
+                ShowShellContent(controlsWindow.Page as Microsoft.Maui.Controls.Shell);
+                controlsWindow.PropertyChanged += (_, e) =>
+                {
+                    if (e.PropertyName == nameof(Microsoft.Maui.Controls.Window.Page))
+                        ShowShellContent(controlsWindow.Page as Microsoft.Maui.Controls.Shell);
+                };
+            }
+        }
+
+        /// <summary>As Android's shell renderer does, creates the page of the shell's current content, now and after
+        /// each navigation, so that Shell.CurrentPage is there.</summary>
+        private static void ShowShellContent(Microsoft.Maui.Controls.Shell shell)
+        {
+            if (shell == null)
+                return;
+            void Show() => (shell.CurrentItem?.CurrentItem?.CurrentItem as Microsoft.Maui.Controls.IShellContentController)?.GetOrCreateContent();
+            shell.Navigated += (_, _) => Show();
+            Show();
         }
     }
 

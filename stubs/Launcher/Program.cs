@@ -413,11 +413,9 @@ internal static class Program
             shell.Navigated += (_, _) =>
             {
                 navigating = false;
-                (shell.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
                 Poke.Release();
             };
         }
-        (shell?.CurrentItem?.CurrentItem?.CurrentItem as IShellContentController)?.GetOrCreateContent();
     }
 
     /// <summary>One line per public property the app declares: simple values, collections, the app's own objects, commands.</summary>
