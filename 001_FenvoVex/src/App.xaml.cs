@@ -35,6 +35,8 @@ namespace FenvoVex
 
             InitializeComponent();
 
+            ResourceDictionary["Styles"] = Resources.MergedDictionaries.Last();
+
             Connectivity.ConnectivityChanged += ConnectivityChanged;
         }
 
