@@ -3,16 +3,12 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Akavache;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Enums;
 using FenvoVex.Common.Util;
-using FenvoVex.Common.Util.Voice;
 using FenvoVex.Model;
 using FenvoVex.PartialMethods;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
-using FenvoVex.Single;
 using FenvoVex.Views;
-using FenvoVex.Views.Controls;
 using FenvoVex.Views.Dialogs;
 
 

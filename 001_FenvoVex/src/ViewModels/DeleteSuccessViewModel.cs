@@ -106,7 +106,7 @@ public class DeleteSuccessViewModel : BaseViewModel
                 // The close button returns to the root, not to the previous page, because the
                 // deleted item's page no longer applies. The root is told to select the My
                 // Appliances tab.
-                await NavigationService.GoBackToRootAsync(new Dictionary<string, object>() { { "selectedTab" , ECommonTabType.MyAppliances} });
+                await NavigationService.GoBackToRootAsync(new Dictionary<string, object>() { { "selectedTab" , (int)HubTabs.MyHubs} });
             }
             catch (Exception ex)
             {

@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Reactive.Linq;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using FenvoVex.Common.Constants.MessengerTypes;
+using static FenvoVex.Common.Constants.MessengerTypes;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Resx;

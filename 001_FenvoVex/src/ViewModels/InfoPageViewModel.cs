@@ -1,8 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using FenvoVex.BLE.Constants;
-using FenvoVex.Common.Constants.MessengerTypes;
+using static FenvoVex.Common.Constants.MessengerTypes;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.MsalClient;

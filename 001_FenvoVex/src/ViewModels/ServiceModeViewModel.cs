@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using Akavache;
-using FenvoVex.Common.Interfaces;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Resx;

@@ -496,7 +496,7 @@ public class TransferOwnershipPageViewModel : BaseViewModel
         
             switch (transferOwnershipResult)
             {
-                case (int)TransferOwnershipResultCodes.Ok:
+                case (int)TransferOwnershipResultCodes.Successful:
                     Logger.LogEvent($"Transfer ownership OK. New Primary User Id: {SelectedUser?.UserId}. Hub Id: {SelectedUser?.HubId}",this);
                     // Update local storage.
                     var hubs = await BlobCache.LocalMachine.GetObject<List<Hub>>("Hubs")
@@ -540,12 +540,12 @@ public class TransferOwnershipPageViewModel : BaseViewModel
                     // The "../" route moves up one level and then opens the success page.
                     await NavigationService.NavigateAsync("../TransferOwnershipSuccess",navigationParameter);
                     break;
-                case (int)TransferOwnershipResultCodes.Forbidden:
+                case (int)TransferOwnershipResultCodes.NotPrimaryUser:
                     Logger.LogEvent($"Transfer ownership failed - current user is not primary user. Hub Id: {SelectedUser?.HubId}",this);
                     // A Forbidden result and the other non-Ok codes are thrown so that the catch
                     // below sends them all through HandleError with the transfer error message.
                     throw new Exception($"User requesting transfer ownership is not primary user. Hub Id: {SelectedUser?.HubId}");
-                case (int)TransferOwnershipResultCodes.ToUserNotFound:
+                case (int)TransferOwnershipResultCodes.ToUserDoesNotExist:
                     Logger.LogEvent($"To user does not exist. User Id: {SelectedUser?.UserId} Hub Id: {SelectedUser?.HubId}",this);
                     throw new Exception($"User does not exist. User Id: {SelectedUser?.UserId} Hub Id: {SelectedUser?.HubId}");
                 default:
