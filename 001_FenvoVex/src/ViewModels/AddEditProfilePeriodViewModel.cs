@@ -352,7 +352,7 @@ namespace FenvoVex.ViewModels
 
                     if (temperature > MaxValue)
                     {
-                        temperature = MaxValue;
+                        temperature = (short)MaxValue;
                     }
 
                     SelectedTemperature = temperature;

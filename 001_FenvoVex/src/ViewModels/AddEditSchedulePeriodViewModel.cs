@@ -2,7 +2,6 @@ using System.Windows.Input;
 using Microsoft.Maui.ApplicationModel;
 using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
-using FenvoVex.Common.Util.Exceptions;
 using FenvoVex.Model;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
@@ -229,7 +228,7 @@ namespace FenvoVex.ViewModels
                     }
                     if (temperature > MaxValue)
                     {
-                        temperature = MaxValue;
+                        temperature = (byte)MaxValue;
                     }
 
                     SelectedTemperature = temperature;

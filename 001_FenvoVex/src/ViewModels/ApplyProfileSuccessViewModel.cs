@@ -1,5 +1,4 @@
 using FenvoVex.Common.Util;
-using FenvoVex.ViewModels.Base;
 using FenvoVex.Services.Interfaces;
 using System;
 using System.Collections.Generic;

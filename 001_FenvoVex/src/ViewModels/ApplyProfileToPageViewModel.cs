@@ -413,7 +413,7 @@ namespace FenvoVex.ViewModels
 
                     var result = await _apiService.ApplyProfileToTimer(request);
 
-                    if (result == ApplyProfileToTimerResult.Ok)
+                    if (result == ApplyProfileToTimerResult.Successful)
                     {
                         Logger.LogEvent(
                             $"Profile applied to schedule - updating cache. Profile Id: {SelectedProfile.Id} Hub Id: {_hubId} Zone Id: {SelectedZone?.ZoneId} Appliance Ids: {string.Join(", ", listOfApplianceIds)}",
@@ -495,7 +495,7 @@ namespace FenvoVex.ViewModels
                                 queryParameters, true);
                         }
                     }
-                    else if (result is ApplyProfileToTimerResult.NotAuthorisedOrikInvalid
+                    else if (result is ApplyProfileToTimerResult.ProfileDoesNotExist
                              or ApplyProfileToTimerResult.Error)
                     {
                         // Only these two results are treated as failures. Any other non-Ok result

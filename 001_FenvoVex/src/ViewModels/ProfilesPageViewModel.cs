@@ -5,7 +5,6 @@ using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;
-using FenvoVex.Model.Serializable;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
 using FenvoVex.Views.Dialogs;
@@ -488,14 +487,9 @@ public class ProfilesPageViewModel : BaseViewModel
                 {
                     var entryText = string.Empty;
 
-                    var param = new DialogConfig(LanguageResources.SaveProfile, LanguageResources.ProfileName,LanguageResources.Cancel, LanguageResources.SaveProfile, LanguageResources.ProfileName, false)
-                    {
-                        MaxInputLength = 100
-                    };
-
                     // A null or empty result, such as when the popup is cancelled, leaves the name
                     // unchanged.
-                    entryText = (string)await _popupService.ShowPopupAsync(new EntryDialog(param));
+                    entryText = (string)await _popupService.ShowPopupAsync(new EntryDialog(LanguageResources.SaveProfile, LanguageResources.ProfileName, LanguageResources.Cancel, LanguageResources.SaveProfile, LanguageResources.ProfileName, false, true, false, 100));
 
                     if (!string.IsNullOrEmpty(entryText))
                     {

@@ -6,7 +6,6 @@ using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Services.Interfaces;
-using FenvoVex.ViewModels.Interfaces;
 
 namespace FenvoVex.ViewModels;
 

@@ -1,4 +1,5 @@
 using FenvoVex.Model;
+using FenvoVex.ViewModels;
 using Microsoft.Maui.Controls;
 
 namespace FenvoVex.Views;
@@ -39,6 +40,11 @@ public partial class ProfileDetailsPage : BaseContentPage
             var temperatureLabel = new Label();
             temperatureLabel.SetBinding(Label.TextProperty, nameof(UserHeatingProfilePeriod.FormattedTemperatureString));
             grid.Add(temperatureLabel, 2);
+
+            var tap = new TapGestureRecognizer();
+            tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(ProfileDetailsPageViewModel.ChangeTimeCommand), source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ProfileDetailsPageViewModel))));
+            grid.GestureRecognizers.Add(tap);
 
             return grid;
         });

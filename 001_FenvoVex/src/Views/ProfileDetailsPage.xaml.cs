@@ -7,4 +7,10 @@ using Microsoft.Maui.Controls.Xaml;
 
 public partial class ProfileDetailsPage : BaseContentPage
 {
+    public ProfileDetailsPage(ProfileDetailsPageViewModel vm)
+    {
+        InitializeComponent();
+        periodsList.ItemTemplate = CreateHeatingProfilePeriodTemplate();
+        BindingContext = vm;
+    }
 }

@@ -1,9 +1,8 @@
 using FenvoVex.Model;
+using FenvoVex.ViewModels;
 using Syncfusion.Maui.Core;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using FenvoVex.ViewModel;
-using FenvoVex.Utils;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Controls;
 
@@ -32,6 +31,7 @@ public partial class ScheduleDetailsPage
         // "." binds the whole Period as the parameter, so the tap passes on the period itself
         // rather than one of its fields.
         tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+        tap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(ScheduleDetailsPageViewModel.ChangeTimeCommand), source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ScheduleDetailsPageViewModel))));
 
         var row = new Grid
         {

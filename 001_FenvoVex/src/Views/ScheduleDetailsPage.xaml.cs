@@ -5,6 +5,13 @@ namespace FenvoVex.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ScheduleDetailsPage : BaseContentPage
     {
+        public ScheduleDetailsPage(FenvoVex.ViewModels.ScheduleDetailsPageViewModel vm)
+        {
+            InitializeComponent();
+            periodsList.ItemTemplate = CreatePeriodTemplate();
+            BindingContext = vm;
+        }
+
         private sealed partial class CallbackState
         {
             /// <summary>

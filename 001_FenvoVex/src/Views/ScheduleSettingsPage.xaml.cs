@@ -1,13 +1,10 @@
 using CommunityToolkit.Maui.Views;
 using FenvoVex.ViewModels;
-using DotNet.Job;
 using FFImageLoading.Helpers;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
-using ServiceLayer.Brisaro.HomeManager;
-using ServiceLayer.Brisaro.UserManager;
 using Syncfusion.Maui.TabView;
 
 namespace FenvoVex.Views;
@@ -19,5 +16,6 @@ public partial class ScheduleSettingsPage : BaseContentPage
         // Builds the controls declared in this page's XAML; named elements stay null until this
         // call has run.
         InitializeComponent();
+        BindingContext = viewModel;
     }
 }
