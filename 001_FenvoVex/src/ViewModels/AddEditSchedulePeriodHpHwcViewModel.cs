@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using CommunityToolkit.Maui.Extensions;
 using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;

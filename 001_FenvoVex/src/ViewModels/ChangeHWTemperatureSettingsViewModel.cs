@@ -323,8 +323,8 @@ namespace FenvoVex.ViewModels
                             {
                                 ApplianceModes = EApplianceModes.Boost,
                                 Status = _applianceOverview.ApplianceModes.HasFlag(EApplianceModes.Boost)
-                                    ? ApplianceModeStatus.On
-                                    : ApplianceModeStatus.Off,
+                                    ? ApplianceModeStatus.Active
+                                    : ApplianceModeStatus.Inactive,
                                 Temperature = (short)Value
                             };
                             await _apiService.SetHWBoostTemperature(new SetApplianceModeRequest
@@ -349,8 +349,8 @@ namespace FenvoVex.ViewModels
                             {
                                 ApplianceModes = EApplianceModes.Normal,
                                 Status = _applianceOverview.ApplianceModes.HasFlag(EApplianceModes.Normal)
-                                    ? ApplianceModeStatus.On
-                                    : ApplianceModeStatus.Off,
+                                    ? ApplianceModeStatus.Active
+                                    : ApplianceModeStatus.Inactive,
                                 Temperature = (short)Value
                             };
                             await _apiService.SetHWNormalTemperature(new SetApplianceModeRequest

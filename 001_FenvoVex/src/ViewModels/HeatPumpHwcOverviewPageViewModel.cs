@@ -10,7 +10,6 @@ using System.Windows.Input;
 using Akavache;
 using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
-using FenvoVex.Extensions;
 using FenvoVex.Model;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
@@ -890,7 +889,7 @@ public class HeatPumpHwcOverviewPageViewModel : BaseViewModelApplianceCommunicat
                     { "cardsList", InfoCardLists.HelpCylinderStats }
                 };
                 Logger.LogEvent(
-                    $"Navigating to {nameof(InfoCardPageViewModel)} Info card type: {nameof(InfoCardLists.HelpCylinderStats)}. Hub Id: {SelectedZone?.HubId} Zone Id: {SelectedZone?.ZoneId} Appliance Id: {SelectedAppliance?.ApplianceId}");
+                    $"Navigating to InfoCardPageViewModel Info card type: {nameof(InfoCardLists.HelpCylinderStats)}. Hub Id: {SelectedZone?.HubId} Zone Id: {SelectedZone?.ZoneId} Appliance Id: {SelectedAppliance?.ApplianceId}");
                 await NavigationService.NavigateAsync("InfoCardPage", param);
             }
             catch (Exception ex)

@@ -1,6 +1,5 @@
 using Akavache;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.StaticResources;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Akavache;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Constants.MessengerTypes;
+using static FenvoVex.Common.Constants.MessengerTypes;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Resx;
@@ -679,19 +679,19 @@ public class HotWaterOverviewPageViewModel : BaseViewModelApplianceCommunication
                         }
                 }
 
-                numberOfBaths = applianceOverview?.NumberOfBaths ?? 0;
-                // True only when UseMixergyMode is explicitly false. A null overview or a null
-                // flag both give false.
-                showPercent = applianceOverview?.UseMixergyMode == false;
+                numberOfBaths = (applianceOverview?.AvailableHotWater ?? 0) / 55;
+                // Baths (55 l) and showers (25 l) are counted from the litres available; the
+                // percentage is shown only when the cylinder reports its capacity.
+                showPercent = applianceOverview?.Capacity > 0;
                 // Singular label only for exactly one. For example, 0 and 2 both use the plural.
                 numberOfBathsLabel = numberOfBaths == 1 ? LanguageResources.Bath : LanguageResources.Baths;
-                numberOfShowers = applianceOverview?.NumberOfShowers ?? 0;
+                numberOfShowers = (applianceOverview?.AvailableHotWater ?? 0) / 25;
                 numberOfShowersLabel = numberOfShowers == 1 ? LanguageResources.Shower : LanguageResources.Showers;
-                // For example, an AvailableHeatPercentage of 62 gives "62%", and a null overview
+                // For example, 124 litres of a 200 litre cylinder gives "62%", and a null overview
                 // gives "0%".
-                percentFull = $"{applianceOverview?.AvailableHeatPercentage ?? 0}%";
+                percentFull = $"{(applianceOverview?.Capacity > 0 ? Math.Min(100, applianceOverview.AvailableHotWater.GetValueOrDefault() * 100 / applianceOverview.Capacity.Value) : 0)}%";
                 applianceHeatingUp = applianceOverview?.HeatingUp ?? false;
-                maxCapacityString = $"{LanguageResources.MaxCapacityUppercase} {applianceOverview?.MaxCapacityString}";
+                maxCapacityString = $"{LanguageResources.MaxCapacityUppercase} {applianceOverview?.Capacity}";
                 availableHotWater = applianceOverview?.AvailableHotWater ?? 0;
 
                 //Edge cases for modes
@@ -699,24 +699,24 @@ public class HotWaterOverviewPageViewModel : BaseViewModelApplianceCommunication
                 applianceInHolidayMode = applianceOverview?.ApplianceModes == EApplianceModes.Holiday;
                 applianceInShutdownMode = applianceOverview?.ApplianceModes == EApplianceModes.Shutdown;
                 // External standalone and eco both count as standalone for display.
-                applianceInStandaloneMode = applianceOverview?.ApplianceModes == EApplianceModes.ExternalStandalone || applianceOverview?.ApplianceModes == EApplianceModes.Eco;
+                applianceInStandaloneMode = applianceOverview?.ApplianceModes == EApplianceModes.Standalone || applianceOverview?.ApplianceModes == EApplianceModes.Eco;
                 applianceInHygieneMode = applianceOverview?.ApplianceModes == EApplianceModes.Hygiene;
 
                 //Temperatures are always transmitted in Celcius
-                temperatureToDisplay = $"{applianceOverview?.CurrentTemperature ?? 45}";
+                temperatureToDisplay = $"{applianceOverview?.ActiveSetPointTemperature ?? 45}";
 
                 // Default label when no holiday days are set. It is replaced below when days
                 // exist.
                 holidayDaysLabel = "0 " + LanguageResources.DaysSwitchOffUppercase;
-                // A null overview or null NumberOfDays compares as false, so this block is
+                // A null overview or null HolidayNumOfDays compares as false, so this block is
                 // skipped.
-                if (applianceOverview?.NumberOfDays > 0)
+                if (applianceOverview?.HolidayNumOfDays > 0)
                 {
                     //If the display is "in boost" mode when a holiday is scheduled then need to show "mode off" on the display
                     applianceInBoostMode = false;
                     applianceInHolidayMode = true;
 
-                    holidayDaysLabel = applianceOverview?.HolidayDaysLabel;
+                    holidayDaysLabel = $"{applianceOverview.HolidayNumOfDays} {LanguageResources.DaysSwitchOffUppercase}";
                 }
             }
             catch (Exception ex)
@@ -842,7 +842,7 @@ public class HotWaterOverviewPageViewModel : BaseViewModelApplianceCommunication
             {
                 { "cardsList", InfoCardLists.HelpCylinderStats },
             };
-            Logger.LogEvent($"Navigating to {nameof(InfoCardPageViewModel)} Info card type: {nameof(InfoCardLists.HelpCylinderStats)}. Hub Id: {SelectedZone?.HubId} Zone Id: {SelectedZone?.ZoneId} Appliance Id: {SelectedAppliance?.ApplianceId}");
+            Logger.LogEvent($"Navigating to InfoCardPageViewModel Info card type: {nameof(InfoCardLists.HelpCylinderStats)}. Hub Id: {SelectedZone?.HubId} Zone Id: {SelectedZone?.ZoneId} Appliance Id: {SelectedAppliance?.ApplianceId}");
             await NavigationService.NavigateAsync("InfoCardPage", param);
         }
         catch (Exception ex)

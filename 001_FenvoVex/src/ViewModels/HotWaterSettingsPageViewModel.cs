@@ -852,7 +852,7 @@ namespace FenvoVex.ViewModels
 
                         Logger.LogEvent($"Appliance removed from cloud - updating cache. Hub Id: {_hubId} Zone Id: {SelectedAppliance?.ZoneId} Appliance Id: {SelectedAppliance?.ApplianceId}");
                         // update cache
-                        string zonesKey = $"{CacheKeys.Zones}{_hubId}";
+                        string zonesKey = string.Format(CacheKeys.ZonesInHub, _hubId);
                         // A missing or unreadable entry becomes an empty list, and the write below
                         // then stores an empty list under this key.
                         List<Zone> cachedZones = await BlobCache.LocalMachine.GetObject<List<Zone>>(zonesKey).Catch(Observable.Return(new List<Zone>()));
@@ -866,7 +866,7 @@ namespace FenvoVex.ViewModels
 
                         // Telemetry overviews are also cached per hub and filtered by appliance id
                         // rather than zone id.
-                        string applianceTelemetryKey = $"{CacheKeys.ApplianceTelemetry}{_hubId}";
+                        string applianceTelemetryKey = string.Format(CacheKeys.ApplianceTelemetryInHub, _hubId);
                         List<ApplianceOverview> cachedTelemetry = await BlobCache.LocalMachine.GetObject<List<ApplianceOverview>>(applianceTelemetryKey).Catch(Observable.Return(new List<ApplianceOverview>()));
                         cachedTelemetry ??= new List<ApplianceOverview>();
                         cachedTelemetry = cachedTelemetry.Where(x => x.ApplianceId != SelectedAppliance.ApplianceId).ToList();

@@ -12,7 +12,6 @@ using FenvoVex.Resx;
 using FenvoVex.Services;
 using FenvoVex.Services.Interfaces;
 using FenvoVex.Views;
-using FenvoVex.Views.Controls.TimeSeriesReports;
 using FenvoVex.Views.Dialogs;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
@@ -708,7 +707,7 @@ public partial class TsiEnergyUsageReportPageViewModel : BaseViewModel
 		}
 		catch (Exception ex)
 		{
-			HandleError(ex, nameof(ApplyQueryAttributes), nameof(AddApplianceNameViewModel));
+			HandleError(ex, nameof(ApplyQueryAttributes), nameof(TsiEnergyUsageReportPageViewModel));
 		}
 		finally
 		{
@@ -762,8 +761,8 @@ public partial class TsiEnergyUsageReportPageViewModel : BaseViewModel
 			try
 			{
 				Dictionary<string, object> param = new Dictionary<string, object>() { { "cardsList", InfoCardLists.EnergyUsageReportCards} };
-				Logger.LogEvent($"Navigating to {nameof(InfoCardPageViewModel)} Info card type: EnergyUsageReportCards. Hub Id: {_hubId} Zone Id:  Range: {SelectedRange.ToString()} Hub Id: {_hubId} SelectedtItem: {SelectedReportItem?.Id} Selected Level: {SelectedReportItem?.GetType()}");
-				await NavigationService.NavigateAsync(nameof(InfoCardPage), param, true);
+				Logger.LogEvent($"Navigating to InfoCardPageViewModel Info card type: EnergyUsageReportCards. Hub Id: {_hubId} Zone Id:  Range: {SelectedRange.ToString()} Hub Id: {_hubId} SelectedtItem: {SelectedReportItem?.Id} Selected Level: {SelectedReportItem?.GetType()}");
+				await NavigationService.NavigateAsync("InfoCardPage", param, true);
 			}
 			catch (Exception ex)
 			{
@@ -1130,6 +1129,56 @@ public partial class TsiEnergyUsageReportPageViewModel : BaseViewModel
 		finally
 		{
 			FinishedLoading = true;
+			IsRefreshing = false;
+		}
+	}
+
+	/// <summary>
+	/// Downloads a fresh 28-day report for the hub into the cache. A refresh the user asked for
+	/// (showRefreshing) shows the spinner and loads the new data at once; a background refresh only
+	/// raises NewDataAvailable so the user can load it.
+	/// </summary>
+	async Task ExecuteRefreshCommand(bool showRefreshing)
+	{
+		try
+		{
+			IsRefreshing = showRefreshing;
+			if (showRefreshing && tsiEnergyUsageReport == null)
+			{
+				await ExecuteFirstLoad(string.Empty, string.Empty);
+				return;
+			}
+
+			var request = new TsiEnergyUsageReportRequestForHub
+			{
+				HubId = _hubId,
+				StartDate = (DateTime.Now - TimeSpan.FromDays(28)).Date,
+				EndDate = DateTime.Now,
+				TsiReportType = TsiReportType.Aggregated,
+				Interval = TimeSpan.FromMinutes(10),
+				IncludePreviousPeriod = true
+			};
+
+			if (!await BackgroundDownloadService.GetData<TsiEnergyUsageReport>(_apiService, request, nameof(_apiService.GetTsiEnergyUsageReport), StoreData()))
+			{
+				return;
+			}
+
+			if (showRefreshing)
+			{
+				DoLoadNewData();
+			}
+			else
+			{
+				NewDataAvailable = true;
+			}
+		}
+		catch (Exception ex)
+		{
+			Logger.LogException(ex);
+		}
+		finally
+		{
 			IsRefreshing = false;
 		}
 	}
