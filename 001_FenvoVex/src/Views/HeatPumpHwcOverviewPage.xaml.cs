@@ -1,9 +1,26 @@
+using FenvoVex.Resx;
 using FenvoVex.ViewModels;
 
 namespace FenvoVex.Views;
 
 public partial class HeatPumpHwcOverviewPage : BaseContentPage
 {
+    /// <summary>
+    /// The view model is injected and becomes the binding context of the code-built content.
+    /// </summary>
+    public HeatPumpHwcOverviewPage(HeatPumpHwcOverviewPageViewModel viewModel)
+    {
+        Content = CreateOverviewContent();
+        BindingContext = viewModel;
+    }
+
+    private static Button CreateModeButton(string text, string commandName)
+    {
+        var button = new Button { Text = text };
+        button.SetBinding(Button.CommandProperty, commandName);
+        return button;
+    }
+
     /// <summary>
     /// Every binding here resolves against the page's BindingContext, which has to be a
     /// HeatPumpHwcOverviewPageViewModel for these property names to match.
@@ -12,6 +29,24 @@ public partial class HeatPumpHwcOverviewPage : BaseContentPage
     {
         var numberOfBathsLabel = new Label();
         numberOfBathsLabel.SetBinding(Label.TextProperty, nameof(HeatPumpHwcOverviewPageViewModel.NumberOfBathsLabel));
+
+        var temperatureLabel = new Label();
+        temperatureLabel.SetBinding(Label.TextProperty, nameof(HeatPumpHwcOverviewPageViewModel.TemperatureToDisplay));
+        var litresLabel = new Label();
+        litresLabel.SetBinding(Label.TextProperty, nameof(HeatPumpHwcOverviewPageViewModel.LitresToDisplay));
+
+        // Standby, home (normal) and holiday are the segment choices; boost toggles on top of home.
+        var modeButtons = new HorizontalStackLayout
+        {
+            Children =
+            {
+                CreateModeButton(LanguageResources.StandbyUppercase, nameof(HeatPumpHwcOverviewPageViewModel.StandbySelectedCommand)),
+                CreateModeButton(LanguageResources.HomeUppercase, nameof(HeatPumpHwcOverviewPageViewModel.NormalSelectedCommand)),
+                CreateModeButton(LanguageResources.HolidayUppercase, nameof(HeatPumpHwcOverviewPageViewModel.HolidaySelectedCommand)),
+                CreateModeButton(LanguageResources.Boost, nameof(HeatPumpHwcOverviewPageViewModel.BoostSelectedCommand))
+            }
+        };
+        modeButtons.SetBinding(VisualElement.IsEnabledProperty, nameof(HeatPumpHwcOverviewPageViewModel.InModeThatCanControl));
 
         var infoButton = new ImageButton();
         infoButton.SetBinding(ImageButton.CommandProperty, nameof(HeatPumpHwcOverviewPageViewModel.InfoCommand));
@@ -22,7 +57,7 @@ public partial class HeatPumpHwcOverviewPage : BaseContentPage
         holidayModePanel.SetBinding(VisualElement.IsVisibleProperty, nameof(HeatPumpHwcOverviewPageViewModel.ApplianceInHolidayMode));
         var holidayDaysLabel = new Label();
         holidayDaysLabel.SetBinding(Label.TextProperty, nameof(HeatPumpHwcOverviewPageViewModel.HolidayDaysLabel));
-        var holidayNormalButton = new Button();
+        var holidayNormalButton = new Button { Text = LanguageResources.HomeUppercase };
         // The holiday and standby panels share NormalSelectedCommand, so changing how that command
         // behaves affects both return-to-normal buttons.
         holidayNormalButton.SetBinding(Button.CommandProperty, nameof(HeatPumpHwcOverviewPageViewModel.NormalSelectedCommand));
@@ -31,7 +66,7 @@ public partial class HeatPumpHwcOverviewPage : BaseContentPage
 
         var standbyModePanel = new VerticalStackLayout();
         standbyModePanel.SetBinding(VisualElement.IsVisibleProperty, nameof(HeatPumpHwcOverviewPageViewModel.ApplianceInStandbyMode));
-        var standbyNormalButton = new Button();
+        var standbyNormalButton = new Button { Text = LanguageResources.HomeUppercase };
         standbyNormalButton.SetBinding(Button.CommandProperty, nameof(HeatPumpHwcOverviewPageViewModel.NormalSelectedCommand));
         standbyModePanel.Children.Add(standbyNormalButton);
 
@@ -65,10 +100,10 @@ public partial class HeatPumpHwcOverviewPage : BaseContentPage
         refreshIndicator.SetBinding(ActivityIndicator.IsRunningProperty, nameof(HeatPumpHwcOverviewPageViewModel.IsRefreshing));
         refreshIndicator.SetBinding(VisualElement.IsVisibleProperty, nameof(HeatPumpHwcOverviewPageViewModel.IsRefreshing));
 
-        var settingsButton = new Button();
+        var settingsButton = new Button { Text = LanguageResources.Settings };
         settingsButton.SetBinding(Button.CommandProperty, nameof(HeatPumpHwcOverviewPageViewModel.OpenApplianceSettingsCommand));
 
-        var needHelpButton = new Button();
+        var needHelpButton = new Button { Text = LanguageResources.NeedHelp };
         needHelpButton.SetBinding(Button.CommandProperty, nameof(HeatPumpHwcOverviewPageViewModel.NeedHelpCommand));
 
         // Only the refresh indicator, settings and help buttons sit inside the RefreshView, so
@@ -83,7 +118,10 @@ public partial class HeatPumpHwcOverviewPage : BaseContentPage
         {
             Children =
             {
+                temperatureLabel,
+                litresLabel,
                 numberOfBathsLabel,
+                modeButtons,
                 infoButton,
                 holidayModePanel,
                 standbyModePanel,

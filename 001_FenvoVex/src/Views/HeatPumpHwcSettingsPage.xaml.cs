@@ -14,11 +14,12 @@ public partial class HeatPumpHwcSettingsPage : BaseContentPage
 {
 	/// <summary>
 	/// Builds the settings rows in code; each row's tap command binds by name to the page's binding
-	/// context.
+	/// context, the injected view model.
 	/// </summary>
-	public HeatPumpHwcSettingsPage()
+	public HeatPumpHwcSettingsPage(HeatPumpHwcSettingsPageViewModel viewModel)
 	{
 		InitializeComponent();
+		BindingContext = viewModel;
 	}
 
 	/// <summary>
@@ -417,7 +418,7 @@ public partial class HeatPumpHwcSettingsPage : BaseContentPage
 		deleteButton.SetBinding(SfButton.CommandProperty, "DeleteApplianceCommand");
 		SemanticProperties.SetDescription(deleteButton, LanguageResources.DeleteHotWaterAppliance);
 		SemanticProperties.SetHint(deleteButton, LanguageResources.ButtonDoubleTapToActivate);
-		deleteButton.Content = new DataTemplate(LoadDeleteButtonContent);
+		deleteButton.Content = CreateDeleteHotWaterApplianceTemplate();
 		deleteRow.Children.Add(deleteButton);
 		contentLayout.Children.Add(deleteRow);
 

@@ -1,25 +1,20 @@
 namespace FenvoVex.Views;
 
-using Microsoft.Maui.ApplicationModel;
+using FenvoVex.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using FenvoVex.Communication;
-using Syncfusion.Maui.Carousel;
-using FenvoVex.Resources.Localization;
-using Syncfusion.Maui.TabView;
-using System.Reactive.Linq;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class HotWaterOverviewPage : BaseContentPage
 {
     /// <summary>
-    /// Builds the page from its compiled XAML layout; named elements are only usable after this
-    /// call.
+    /// Builds the page from its compiled XAML layout and binds it to the injected view model.
     /// </summary>
-    public HotWaterOverviewPage()
+    public HotWaterOverviewPage(HotWaterOverviewPageViewModel viewModel)
     {
         // InitializeComponent is generated from the XAML and must run before any named element is
         // accessed.
         this.InitializeComponent();
+        BindingContext = viewModel;
     }
 }

@@ -565,12 +565,7 @@ namespace FenvoVex.Views
 			SemanticProperties.SetDescription(deleteButton, LanguageResources.DeleteHotWaterAppliance);
 			SemanticProperties.SetHint(deleteButton, LanguageResources.ButtonDoubleTapToActivate);
 
-			DataTemplate deleteButtonContent = new DataTemplate();
-			DeleteButtonContentTemplate deleteButtonTemplate = new DeleteButtonContentTemplate();
-			deleteButtonTemplate.parentValues = new object[] { deleteButtonContent, deleteButton, deleteGrid, contentLayout, scrollView, pageLayout, mainLayout, this };
-			deleteButtonTemplate.root = this;
-			deleteButtonContent.LoadTemplate = deleteButtonTemplate.LoadDataTemplate;
-			deleteButton.SetValue(SfButton.ContentProperty, deleteButtonContent);
+			deleteButton.SetValue(SfButton.ContentProperty, CreateDeleteHotWaterApplianceTemplate());
 			deleteGrid.Children.Add(deleteButton);
 			contentLayout.Children.Add(deleteGrid);
 
