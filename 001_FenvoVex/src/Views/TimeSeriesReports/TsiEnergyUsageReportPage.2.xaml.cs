@@ -1,0 +1,13 @@
+namespace FenvoVex.Views.TimeSeriesReports;
+
+/// <summary>
+/// One chart card of the energy report (layout in TsiEnergyUsageReportPage.2.xaml): the chart of
+/// a TsiChartConfig with the previous and current totals of the page's selected report item.
+/// </summary>
+public partial class TsiChartCard : ContentView
+{
+    public TsiChartCard()
+    {
+        InitializeComponent();
+    }
+}
