@@ -305,8 +305,8 @@ namespace FenvoVex.ViewModels
                         Logger.LogEvent($"User status: {UserStatus.Blocked}", this);
 
                         var contextDialogConfigBlocked = new DialogConfig();
-                        contextDialogConfigBlocked.BoldTitle = LanguageResources.AccountBlocked;
-                        contextDialogConfigBlocked.Description = LanguageResources.AccountBlockedDetail;
+                        contextDialogConfigBlocked.Title = LanguageResources.AccountBlocked;
+                        contextDialogConfigBlocked.Detail = LanguageResources.AccountBlockedDetail;
 
                         contextDialogConfigBlocked.Image = "gr_pop_error";
                         
@@ -659,7 +659,7 @@ namespace FenvoVex.ViewModels
 
                     // An active "HideEnvironmentOverlay" toggle hides the overlay; the message
                     // lets views that are already shown update without reading preferences again.
-                    if (status != EToggleStatus.NotFound)
+                    if (status != EToggleStatus.Unknown)
                     {
                         var hide = status == EToggleStatus.Active;
                         Preferences.Set("ShowEnvironmentOverlay", !hide);
@@ -669,7 +669,7 @@ namespace FenvoVex.ViewModels
 
                     status = await _featureTogglesService.GetStatusAsync("ConnectionStateByTelem");
 
-                    if (status != EToggleStatus.NotFound)
+                    if (status != EToggleStatus.Unknown)
                     {
                         Preferences.Set("ShowConnectionStateByTelem", status == EToggleStatus.Active);
                     }

@@ -2,6 +2,7 @@ using Akavache;
 using Acr.UserDialogs;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -11,15 +12,11 @@ using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Application = Microsoft.Maui.Controls.Application;
 using Newtonsoft.Json;
-using FenvoVex.View;
 using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
-using FenvoVex.Common.NetworkServices;
 using FenvoVex.Model;
 using FenvoVex.Services;
 using FenvoVex.Resx;
-using FenvoVex.Platforms;
-using FenvoVex.Options;
 using Microsoft.Maui.Devices;
 
 namespace FenvoVex.ViewModels
@@ -31,7 +28,7 @@ namespace FenvoVex.ViewModels
         /// main thread. A null list is reloaded from the cache for the selected hub. With
         /// firstTimeLoaded set, missing readings are never flagged as errors.
         /// </summary>
-        public async Task UpdateListItems(List<Zone> zonesAndAppliances, bool firstTimeLoaded)
+        public async Task UpdateListItems(List<Zone> zonesAndAppliances, bool firstTimeLoaded = false)
         {
             Logger.LogEvent($"Executing UpdateListItems. Hub Id: {SelectedHub?.HubId}", this);
             
@@ -68,14 +65,14 @@ namespace FenvoVex.ViewModels
 
                         // Readings are matched to a zone by zone name, so two zones with the same
                         // name would share readings.
-                        var applianceListForZone = applianceListTelemetry.Where(x => x.ZoneName == zone.ZoneName).ToList();
+                        var applianceListForZone = applianceListTelemetry.Where(x => x.ZoneId == zone.ZoneId).ToList();
                         zone.HasTelemetry = applianceListForZone.Count > 0;
                         // An error is raised only once past the first load. No readings gives All,
                         // and a partial count gives Some. More readings than appliances also
                         // counts as Some.
                         if (!firstTimeLoaded && applianceListForZone.Count != zone.Appliances.Count)
                         {
-                            zone.ZoneError = applianceListForZone.Count == 0 ? ZoneError.All : ZoneError.Some;
+                            zone.ZoneError = applianceListForZone.Count == 0 ? ZoneError.All : ZoneError.Partial;
                         }
                         else
                         {
@@ -119,7 +116,7 @@ namespace FenvoVex.ViewModels
                             foreach (var appliance in zone.Appliances)
                             {
                                 var applianceToCompare = applianceListForZone.FirstOrDefault(x =>
-                                    x.ApplianceSerial == appliance.ApplianceSerial);
+                                    x.ApplianceId == appliance.ApplianceId);
 
                                 if (applianceToCompare != null)
                                 {
@@ -158,7 +155,7 @@ namespace FenvoVex.ViewModels
                             zone.ZoneSubText = cylinderAppliance.ApplianceId;
 
                             var applianceToCompare = applianceListTelemetry.FirstOrDefault(x =>
-                                x.ApplianceSerial == cylinderAppliance.ApplianceSerial);
+                                x.ApplianceId == cylinderAppliance.ApplianceId);
 
                             zone.HasTelemetry = applianceToCompare != null;
                             // Unlike heating zones, a cylinder with no reading is shown as an
@@ -247,9 +244,9 @@ namespace FenvoVex.ViewModels
                 // enumerates them on the UI thread.
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    applianceManager.ZonesAndAppliances = zonesAndAppliances;
-                    zoneViewModel.Zones = zonesSorted;
-                    applianceViewModel.Appliances = appliancesSorted;
+                    Zones = new ObservableCollection<Zone>(zonesAndAppliances);
+                    ZonesGrouped = new ObservableCollection<Grouping<string, Zone>>(zonesSorted);
+                    AppliancesGrouped = new ObservableCollection<Grouping<string, Appliance>>(appliancesSorted);
                 });
 
             }

@@ -659,64 +659,6 @@ public partial class MainPageViewModel : BaseViewModel
 
     #region Private Methods
 
-    /// <summary>
-    /// The tab index picks what to load: 0 zones, 1 appliances, 2 energy usage, 3 notifications, 4
-    /// hub users. The method is async void, so any exception has to be caught here or it would
-    /// escape to the caller's synchronisation context; any other index does nothing.
-    /// </summary>
-    public async void SetupDisplay(int tab)
-    {
-        try
-        {
-            switch (tab)
-            {
-                case 0:
-                {
-                    // Tab 0 only reloads when there is at most one zone and no parent check is
-                    // running, so coming back to the tab keeps an already loaded list. SetZoneInfo
-                    // is awaited before GetZones so the zone fetch runs after that step has
-                    // finished.
-                    if (Zones is {Count: > 1} || CheckingParent) return;
-                    await CommonActions.SetZoneInfo();
-                    await GetZones();
-                    break;
-                }
-                case 1:
-                    GetAppliances();
-                    break;
-                case 2:
-                    LoadEnergyUsageData();
-                    break;
-                case 3:
-                {
-                    // Notifications are fetched only when the collection is null or empty; one or
-                    // more items already loaded skips the call.
-                    if (Notifications is {Count: >= 1}) break;
-                    // The refreshing flag is raised before the fetch starts so the pull-to-refresh
-                    // indicator is showing while the notifications load.
-                    IsNotificationsRefreshing = true;
-                    GetNotifications();
-                    break;
-                }
-                case 4:
-                {
-                    // HubUsers holds groups, not users, so this counts groups: with two or more
-                    // groups loaded the fetch is skipped, while a single group is fetched again.
-                    if (HubUsers is {Count: > 1}) break;
-                    // As with notifications, the indicator is switched on before the user fetch
-                    // begins.
-                    IsUsersRefreshing = true;
-                    GetUsers();
-                    break;
-                }
-            }
-        }
-        catch (Exception ex)
-        {
-            Logger.LogException(ex);
-        }
-    }
-        
     public override void Destroy()
     {
         try
@@ -913,26 +855,6 @@ public partial class MainPageViewModel : BaseViewModel
         try
         {
             await NavigationService.NavigateAsync("EditProfilePage", null, true);
-        }
-        catch (System.Exception ex)
-        {
-            Logger.LogException(ex);
-        }
-        finally
-        {
-            CanNavigate = true;
-        }
-    }
-
-    async void ExecuteChangePasswordCommand(object obj)
-    {
-        Logger.LogEvent("User has pressed the change password button");
-            
-        if (!CanNavigate) return;
-        CanNavigate = false;
-
-        try
-        {
         }
         catch (System.Exception ex)
         {

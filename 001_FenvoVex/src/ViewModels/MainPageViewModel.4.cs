@@ -2,9 +2,7 @@ using Acr.UserDialogs;
 using Akavache;
 using CommunityToolkit.Mvvm.Messaging;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Helpers;
 using FenvoVex.Common.Util;
-using FenvoVex.DataClasses;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;
 using FenvoVex.Model.TimeSeriesReports;
@@ -15,7 +13,6 @@ using FenvoVex.Views.Dialogs;
 using System.Collections.ObjectModel;
 using System.Threading;
 using static FenvoVex.Common.Constants.MessengerTypes;
-using static FenvoVex.Common.Util.BrisaroAPIConstants;
 
 namespace FenvoVex.ViewModels
 {
@@ -43,7 +40,7 @@ namespace FenvoVex.ViewModels
                         { "forceRefreshFromServer", true }
                     };
 
-                    await NavigationService.NavigateAsync(nameof(TsiEnergyUsageReportPage), reportParam);
+                    await NavigationService.NavigateAsync(RouteConstants.TsiEnergyUsageReportPage, reportParam);
                 } });
                 buttons.Add(new ButtonConfig() { Text = LanguageResources.ComeBackLater, ButtonAction = () => 
                 {
@@ -51,7 +48,7 @@ namespace FenvoVex.ViewModels
                     // aggregated at 10-minute intervals and including the previous period for
                     // comparison. The result is fetched in the background and handed to
                     // StoreDataAndNotify.
-                    var TsiEnergyUsageReportRequestForHub = new TsiEnergyUsageReportRequestForHub();
+                    var TsiEnergyUsageReportRequestForHub = new Model.TimeSeriesReports.TsiEnergyUsageReportRequestForHub();
                     TsiEnergyUsageReportRequestForHub.HubId = SelectedHub.HubId;
                     TsiEnergyUsageReportRequestForHub.StartDate = (DateTime.Now - TimeSpan.FromDays(28)).Date;
                     TsiEnergyUsageReportRequestForHub.EndDate = DateTime.Now;
@@ -122,123 +119,6 @@ namespace FenvoVex.ViewModels
                 CanNavigate = true;
             }
         }
-
-        private void GetZonesAndAppliances()
-        {
-            Logger.LogEvent($"Executing GetZonesAndAppliances. Hub Id: {SelectedHub?.HubId}");
-
-
-            // Cancels any earlier refresh so that its results are not written over the list for a
-            // hub the user has since switched away from. The new token is captured when the task
-            // starts below.
-            CancelRunningTaskAndCreateNewToken();
-
-            Task.Factory.StartNew(async () =>
-            {
-                await RefreshZonesFromServer(_token);
-            });
-        }
-
-        private async Task RefreshZonesFromServer(CancellationToken capturedToken, bool firstTimeLoaded = false)
-        {
-            // The token is checked both before and after the server call. A refresh cancelled
-            // while the request was in flight still completes the call, but its result is dropped
-            // before it reaches the display.
-            if (capturedToken.IsCancellationRequested)
-            {
-                Logger.LogEvent("Refresh from server was cancelled by token, exiting.");
-                return;
-            }
-
-            var zones = await _apiService.GetMultipleZonesAndAllAppliances(new GetMultiZonesRequest { HubId = SelectedHub.HubId, GetAppliancesAndSettings = true });
-
-            if (zones is { Count: > 0 })
-            {
-                zones.FixDataIfNeeded();
-            }
-
-            if (!capturedToken.IsCancellationRequested)
-            {
-                await UpdateListItems(SetupZonesDisplay(zones), firstTimeLoaded);
-            }
-        }
-
-        private async Task UpdateListItems(List<Zone> zonesAndAppliances, bool firstTimeLoaded = false)
-        {
-            try
-            {
-                Logger.LogEvent("Executing UpdateListItems");
-
-
-                if (zonesAndAppliances == null || zonesAndAppliances.Count == 0)
-                {
-                    return;
-                }
-
-                var myResult = ZoneDisplayBindings.CreateZonesAndAppliancesBindings(zonesAndAppliances);
-                if (myResult == null || myResult.Count < 1)
-                {
-                    return;
-                }
-
-                // Tries AddOrUpdateItems up to 3 times with growing delays of 350 ms and then 700
-                // ms. If all three attempts fail, the last exception is logged and the method
-                // carries on to sorting with whatever was applied.
-                int maxRetries = 3;
-                int retry = 0;
-                while (retry < maxRetries)
-                {
-                    try
-                    {
-                        await AddOrUpdateItems(myResult);
-                        break; // Exit loop if successful
-                    }
-                    catch (Exception ex)
-                    {
-                        retry++;
-                        if (retry >= maxRetries)
-                        {
-                            Logger.LogException(ex);
-                        }
-                        else
-                        {
-                            Logger.LogException(ex);
-                            await Task.Delay(retry * 350); // Wait before retrying
-                        }
-                    }
-                }
-
-                OrderUnsortableItems();
-                // Only on the first load, and only when no energy usage report is cached for the
-                // hub, is the user offered the large first download.
-                if (firstTimeLoaded)
-                {
-                    await SummaryReportsHelper.StoreIfNeeded(SelectedHub.HubId);
-                    
-                    TsiEnergyUsageReport energyUsageReport = await ReportService.LoadEnergyUsageReport(SelectedHub.HubId);
-                    if (energyUsageReport == null)
-                    {
-                        // This call is not awaited, so UpdateListItems finishes and the finally
-                        // block runs while the popup is still open.
-                        ShowFirstLoadPopup();
-                    }
-                }
-
-                Logger.LogEvent($"Finished UpdateListItems. Zones Display Count: {ZonesDisplay?.Count} Hub Friendly Name: {SelectedHub?.FriendlyName} Hub Id: {SelectedHub?.HubId}");
-                
-                }
-            catch (Exception ex)
-            {
-                HandleError(ex);
-            }
-            finally
-            {
-                // Runs even on an early return for an empty zone list or empty bindings, so the
-                // grid is rearranged and loading is marked complete in every case.
-                HubGridRearange();
-                _loadingComplete = true;
-            }
-        }   
 
         private void CancelRunningTaskAndCreateNewToken()
         {
@@ -336,44 +216,6 @@ namespace FenvoVex.ViewModels
 
             // Returns null when the API returns null. Callers treat null as an empty list.
             return notifications?.OrderByDescending(item => item.CreatedOn).ToList();
-        }
-
-        public async Task MarkNotificationRead()
-        {
-            Logger.LogEvent($"Marking notification as read. Notification Id: {SelectedNotification?.Id}");
-            try
-            {
-                if (SelectedNotification?.Id == null)
-                {
-                    return;
-                }
-
-                // Looks up the item in the displayed collection rather than using
-                // SelectedNotification directly, so the IsRead change shows on the bound item.
-                var notification = Notifications?.FirstOrDefault(item => item.Id == SelectedNotification.Id);
-                if (notification == null || notification.IsRead)
-                {
-                    // It may have already been read since we last got the list 
-                    return;
-                }
-
-                Logger.LogEvent($"Calling API to mark notification as read. Notification Id: {SelectedNotification?.Id}");
-                // The local item is marked read only when the server confirms. A false result
-                // leaves everything as it was, with no message shown.
-                if (await _apiService.MarkAsRead(SelectedNotification.Id.GetValueOrDefault()))
-                {
-                    Logger.LogEvent($"Marked as read. Notification Id: {SelectedNotification?.Id}");
-                    notification.IsRead = true;
-                    SelectedNotification = null;
-                    UpdateMessageCountOnBadge();
-                    await Task.CompletedTask;
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.LogException(ex);
-                await ShowSimpleDialogMessage(_dialogMessages.CouldNotMarkNotificationMessage);
-            }
         }
 
         public void ExecuteRefreshNotificationsCommand(object obj)

@@ -6,15 +6,10 @@ using Acr.UserDialogs;
 using Akavache;
 using CommunityToolkit.Maui.Views;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Messages;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
-using FenvoVex.Resources;
 using FenvoVex.Resx;
-using FenvoVex.Service;
-using FenvoVex.View;
 using Newtonsoft.Json;
-using FenvoVex.Common.Messages.Base;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Dispatching;
 
@@ -22,77 +17,6 @@ namespace FenvoVex.ViewModels;
 
 public partial class MainPageViewModel : BaseViewModel
 {
-    private Task DeleteUser(HubUser user)
-    {
-        try
-        {
-            SetRefreshing(true);
-            
-            var hub = Hubs.FirstOrDefault(x => x.HubId == user.HubId);
-            // A hub that is mid-update is left untouched, so its user list is not edited while
-            // that update runs.
-            if(hub is { IsUpdating: false })
-                hub.Users.Remove(user);
-
-
-            if (HubSettingsVisible == true)
-                CurrentHub.Users.Remove(user);
-
-            // Rebuilding the collection gives Hubs a new reference, so bindings to Hubs are
-            // notified after the in-place user removal above.
-            Hubs = new ObservableCollection<Hub>(Hubs);
-
-            OnPropertyChanged(nameof(HubSettingsVisible));
-
-            // Only the current user's own membership of the selected hub decides whether that hub
-            // is still reachable; removing anyone else keeps the selection.
-            if (user.Email == Settings.CurrentUser?.Email && user.HubId == SelectedHub.HubId)
-            {
-                // Falls back to the first other hub the current user still belongs to; with none
-                // left, the screen is reset and sent back to MainPage without a selected hub.
-                var hub1 = Hubs.FirstOrDefault(x => x.Users.Any(y => y.Email == Settings.CurrentUser?.Email));
-
-                if (hub1 != null)
-                {
-                    hub1.IsSelected = true;
-                    SelectedHub = hub1;
-                    Hubs.Remove(CurrentHub);
-                }
-                else
-                {
-                    Hubs.Remove(CurrentHub);
-                    CurrentHub = new Hub();
-                    CurrentHub.HubConfiguration = new HubConfiguration();
-                    DetachedHubSettings = false;
-                    SelectedHub = null;
-                    return NavigationService.NavigateAsync("MainPage");
-                }
-            }
-            else
-            {
-                // Removing and re-adding CurrentHub moves it to the end of Hubs, and the
-                // collection raises change events for it.
-                Hubs.Remove(CurrentHub);
-                Hubs.Add(CurrentHub);
-            }
-
-            // The navigation task is not awaited, so a failure inside it is not caught here and
-            // the finally block runs before it completes.
-            NavigationService.NavigateAsync("MainPage",
-                new Dictionary<string, object> { { "selectedHub", SelectedHub } });
-        }
-        catch (Exception ex)
-        {
-            Logger.LogException(ex);
-        }
-        finally
-        {
-            SetRefreshing(false);
-        }
-
-        return Task.CompletedTask;
-    }
-
     private async void LaunchAddUserToHubPage(object obj)
     {
         Logger.LogEvent("User has pressed the add user button.", this);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Reactive;
 using System.Reactive.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -15,20 +14,14 @@ using CommunityToolkit.Maui;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Maui.Core.Extensions;
 using FenvoVex.Common.Util;
-using FenvoVex.CustomControls;
-using FenvoVex.CustomControls.TabView;
-using FenvoVex.Extensions;
-using FenvoVex.Helpers;
 using FenvoVex.Model;
 using FenvoVex.MsalClient;
 using FenvoVex.Resx;
 using FenvoVex.Services;
-using FenvoVex.Services.API;
 using Acr.UserDialogs;
 using Newtonsoft.Json;
 using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions.Exceptions;
-using ToggleButton = FenvoVex.CustomControls.ToggleButton.ToggleButton;
 
 namespace FenvoVex.ViewModels;
 
@@ -201,7 +194,7 @@ public partial class MainPageViewModel : BaseViewModel
                     // applies to the whole cached list, across all hubs.
                     if (count <= 2)
                     {
-                        currentUsers = currentUsers.Where( i => user.UserType == UserType.Admin ? (i.UserType==UserType.Owner? true: i.UserType == UserType.HeatingEngineer) : (i.UserType != UserType.Owner && i.IsRemoved == false && i.IsPending == false) ).ToList();
+                        currentUsers = currentUsers.Where( i => user.RoleName == "Secondary" ? i.RoleName == "Primary" : (i.RoleName != "Primary" && !i.IsPendingInvitation) ).ToList();
                     }
                     else
                     {
@@ -212,7 +205,7 @@ public partial class MainPageViewModel : BaseViewModel
                         if (string.IsNullOrEmpty(user.UserId))
                         {
                             foundUser = currentUsers.FirstOrDefault(x => x.PhoneNumber == user.PhoneNumber && x.HubId == user.HubId);
-                            currentUsers = currentUsers.Where(i => i.IsRemoved == false && i.IsPending == false).ToList();
+                            currentUsers = currentUsers.Where(i => !i.IsPendingInvitation).ToList();
                         }
                         else
                         {

@@ -10,7 +10,6 @@ using Microsoft.Maui.Networking;
 using CommunityToolkit.Mvvm.Input;
 
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Logger;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Resx;

@@ -11,6 +11,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using FenvoVex.Common;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
+using Constants = FenvoVex.Common.Constants;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
@@ -141,7 +142,7 @@ namespace FenvoVex.ViewModels
                         .Catch(Observable.Return(0))
                         .Wait();
 
-                    if (temperatureUnitCode == (int)Constants.TemperatureUnits.Fahrenheit)
+                    if (temperatureUnitCode == (int)Constants.TemperatureUnitType.Fahrenheit)
                     {
                         TemperatureUnit = "Fahrenheit °F";
                     }

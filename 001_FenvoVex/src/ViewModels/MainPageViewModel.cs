@@ -4,30 +4,20 @@ using System.Reactive.Subjects;
 using System.Windows.Input;
 using CommunityToolkit.Maui.Core;
 using FenvoVex.Common.Util;
-using FenvoVex.Enums;
-using FenvoVex.Exceptions;
-using FenvoVex.Messages;
 using FenvoVex.Model;
-using FenvoVex.Queries;
-using FenvoVex.Request;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
 using FenvoVex.Views;
 using FenvoVex.Common.Constants;
 using static FenvoVex.Common.Constants.Constants;
-using static FenvoVex.Common.Constants.ApplicationNavigationKeys;
 using FenvoVex.MsalClient;
 using Microsoft.Maui.Devices;
 using CommunityToolkit.Maui.Views;
 using Syncfusion.Maui.Carousel;
 using Microsoft.Maui.Controls.PlatformConfiguration;
-using FenvoVex.Infraestructure.Interfaces;
 using static Android.Icu.Text.CaseMap;
-using FenvoVex.Model.States;
-using FenvoVex.Model.Response;
 using FFImageLoading.Maui;
 using Microsoft.Maui.Networking;
-using FenvoVex.Features.Notifications;
 
 namespace FenvoVex.ViewModels
 {
