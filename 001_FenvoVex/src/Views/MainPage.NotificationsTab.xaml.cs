@@ -3,7 +3,6 @@ namespace FenvoVex.Views;
 using FenvoVex.Controls;
 using FenvoVex.Model;
 using FenvoVex.Resx;
-using FenvoVex.ViewModel;
 using Microsoft.Maui.Controls.Shapes;
 using Syncfusion.Maui.Buttons;
 
@@ -247,11 +246,10 @@ public partial class MainPage_NotificationsTab : StackLayout
         private object FindResource(string key)
         {
             // Walks from the owning tab up through its parents, so the nearest dictionary defining
-            // the key wins over one further up. Providers whose resources were never created are
-            // skipped, so a lookup never forces an empty dictionary into being on an ancestor.
+            // the key wins over one further up.
             for (Element element = this.owner; element != null; element = element.Parent)
             {
-                if (element is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out object value))
+                if (element is VisualElement visual && visual.Resources.TryGetValue(key, out object value))
                 {
                     return value;
                 }

@@ -3,14 +3,7 @@ using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Converters;
 using FenvoVex.Controls;
 using FenvoVex.Converters;
-using FenvoVex.Modals;
-using FenvoVex.Models;
-using FenvoVex.Notifications;
-using FenvoVex.PerCommunications;
-using FenvoVex.Presenters;
 using FenvoVex.Resx;
-using FenvoVex.Services.DataService;
-using FenvoVex.Services.DataService.ZonesHotfix;
 using Nager.Country;
 using Nager.Country.Translation;
 using Newtonsoft.Json;
@@ -22,6 +15,11 @@ namespace FenvoVex.Views;
 
 public partial class MainPage_NotificationsTab : StackLayout
 {
+    // The named elements that InitializeComponent creates (there is no XAML to declare them).
+    MainPage_NotificationsTab notificationsTab;
+    SfPullToRefresh pullToRefresh;
+    ContentView vwNoNotifications;
+
     private static void EmailClicked() => Launcher.OpenAsync(LanguageResources.Experimental_Contact_Email);
 
     private void InitializeComponent()
@@ -279,6 +277,8 @@ public partial class MainPage_NotificationsTab : StackLayout
             ProgressThickness = 3,
             IsRefreshing = false
         };
+        pullToRefresh.SetBinding(SfPullToRefresh.IsRefreshingProperty, "IsNotificationsRefreshing");
+        pullToRefresh.SetBinding(SfPullToRefresh.RefreshCommandProperty, "RefreshNotificationsCommand");
 
         var pullableGrid = new Grid
         {
@@ -315,7 +315,7 @@ public partial class MainPage_NotificationsTab : StackLayout
         itemTappedBehavior.SetBinding(EventToCommandBehavior.CommandProperty, "NotificationSelectedCommand");
         notificationsList.Behaviors.Add(itemTappedBehavior);
         notificationsList.Footer = new Label();
-        notificationsList.ItemTemplate = new DataTemplate(LoadDataTemplate);
+        notificationsList.ItemTemplate = new DataTemplate(new NotificationItemTemplate(this).LoadDataTemplate);
         listGrid.Children.Add(notificationsList);
         pullableGrid.Children.Add(listGrid);
 

@@ -292,7 +292,7 @@ public partial class MainPage_SettingsTab : StackLayout
 		deleteAccountButton.SetBinding(SfButton.CommandProperty, "DeleteAccountCommand");
 		SemanticProperties.SetDescription(deleteAccountButton, LanguageResources.DeleteAccountUppercase);
 		SemanticProperties.SetHint(deleteAccountButton, LanguageResources.DoubleTapToActivate);
-		deleteAccountButton.Content = new DataTemplate(LoadDataTemplate);
+		deleteAccountButton.Text = LanguageResources.DeleteAccountUppercase;
 		deleteAccountGrid.Children.Add(deleteAccountButton);
 		menuStack.Children.Add(deleteAccountGrid);
 
