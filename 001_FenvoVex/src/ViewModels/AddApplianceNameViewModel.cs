@@ -325,7 +325,7 @@ public class AddApplianceNameViewModel : BaseViewModel
             
             // Validation errors stored with the cached request are cleared so the restored form
             // does not show stale errors.
-            cachedAddApplianceRequest.Errors?.Errors?.Clear();
+            cachedAddApplianceRequest.SetAllErrors(new Dictionary<string, System.Collections.ObjectModel.ReadOnlyCollection<string>>());
 
             AddApplianceRequest = cachedAddApplianceRequest;
             HubId = cachedAddApplianceRequest.HubId;
@@ -599,7 +599,7 @@ public class AddApplianceNameViewModel : BaseViewModel
                 {
                     { "cardsList", InfoCardLists.AddZoneInfoCards }
                 };
-                Logger.LogEvent($"Navigating to {nameof(InfoCardPageViewModel)} Info card type: {nameof(InfoCardLists.AddZoneInfoCards)}. Hub Id: {AddApplianceRequest?.HubId} Appliance Id: {AddApplianceRequest?.ApplianceId}");
+                Logger.LogEvent($"Navigating to InfoCardPageViewModel Info card type: {nameof(InfoCardLists.AddZoneInfoCards)}. Hub Id: {AddApplianceRequest?.HubId} Appliance Id: {AddApplianceRequest?.ApplianceId}");
                 await NavigationService.NavigateAsync("InfoCardPage", param, true);
             }
             catch (Exception ex)

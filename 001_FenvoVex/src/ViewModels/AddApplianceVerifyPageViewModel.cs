@@ -1,3 +1,16 @@
+using System.Text.RegularExpressions;
+using System.Windows.Input;
+using Acr.UserDialogs;
+using FenvoVex.Common.Constants;
+using FenvoVex.Common.Util;
+using FenvoVex.Model.Common;
+using FenvoVex.Model;
+using FenvoVex.PartialMethods;
+using FenvoVex.Resx;
+using FenvoVex.Services.Interfaces;
+using FenvoVex.Views.Dialogs;
+using IPopupService = FenvoVex.Services.Interfaces.IPopupService;
+
 namespace FenvoVex.ViewModels;
 
 public class AddApplianceVerifyPageViewModel : BaseViewModel
@@ -240,7 +253,7 @@ public class AddApplianceVerifyPageViewModel : BaseViewModel
                 };
 
                 Logger.LogEvent("First time user has added appliance - showing Add Appliance info cards");
-                await NavigationService.NavigateAsync(nameof(InfoCardPage), param);
+                await NavigationService.NavigateAsync("InfoCardPage", param);
                 // The preference is written only after navigation completes; if NavigateAsync
                 // throws, the cards are shown again on the next visit.
                 Preferences.Set($"ShowApplianceInfoCards{((App.Current) as App).CurrentUserId}", false);
@@ -428,7 +441,7 @@ public class AddApplianceVerifyPageViewModel : BaseViewModel
                                     // details are present, because the dialog text and the store
                                     // links both dereference them. Without those details the
                                     // generic invalid dialog is shown instead.
-                                    if (apiResult.ExtraVerificationInfo.InfoType == EExtraVerificationInfoType.DeviceIsNotCompatibleButAvailableForOtherApp &&
+                                    if (apiResult.ExtraVerificationInfo.InfoType == EExtraVerificationInfoType.WongApp &&
                                         apiResult.ExtraVerificationInfo.AlternativeMobileApp is not null)
                                     {
                                         Logger.LogEvent($"Appliance Id and pin are invalid. ID entered is valid for {apiResult.ExtraVerificationInfo.AlternativeMobileApp.DisplayName}. Id: {ApplianceId.Trim()}");
@@ -608,7 +621,7 @@ public class AddApplianceVerifyPageViewModel : BaseViewModel
                 };
 
                 Logger.LogEvent("Navigating to InfoCardPageViewModel Info card type: AddZoneApplianceInfoCards.");
-                await NavigationService.NavigateAsync(nameof(InfoCardPage), param);
+                await NavigationService.NavigateAsync("InfoCardPage", param);
             }
             catch (Exception ex)
             {
@@ -682,7 +695,7 @@ public class AddApplianceVerifyPageViewModel : BaseViewModel
                 else
                 {
                     Logger.LogEvent("App has permission for Camera granted, navigating to ScanQrCodePageViewModel.");
-                    await NavigationService.NavigateAsync(nameof(ScanQRCodePage));
+                    await NavigationService.NavigateAsync("ScanQRCodePage");
                 }
             }
             catch (Exception ex)

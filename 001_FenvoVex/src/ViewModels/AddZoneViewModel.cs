@@ -7,7 +7,6 @@ using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System.ComponentModel.DataAnnotations;
-using FenvoVex.Model.ExceptionHandling;
 using Microsoft.Maui.Controls.Shapes;
 using Color = Microsoft.Maui.Graphics.Color;
 using Newtonsoft.Json;

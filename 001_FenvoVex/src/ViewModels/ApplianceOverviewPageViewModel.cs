@@ -21,7 +21,6 @@ using System.Reactive.Linq;
 using System.Net;
 using System.Reactive.Subjects;
 using System.Windows.Input;
-using FenvoVex.Messaging;
 using FenvoVex.Services;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;

@@ -261,7 +261,7 @@ public class ChangeSetbackTemperatureViewModel : BaseViewModel
                 await _apiService.ApiSetSetbackTemperature(new SetApplianceSetbackTemperatureRequest()
                 {
                     HubId = _hubId,
-                    ApplianceIds = new (){_applianceOverview?.ApplianceId},
+                    ApplianceIds = new List<string> {_applianceOverview?.ApplianceId},
                     Status = _applianceOverview?.SetbackEnabled?? false ? StatusDisplay.Active : StatusDisplay.Inactive,
                     Temperature = Value<8? (byte)8: (byte)Value,       
                 });

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using Microsoft.Maui.Controls;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.NetworkServices;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Services.Interfaces;

@@ -298,7 +298,7 @@ public class SelectApplianceViewModel : BaseViewModel
                 {
                     // Only CopySchedule sets the title, subtitle and preselected ids. Any other
                     // mode leaves them as they were.
-                    case SelectApplianceMode.CopySchedule:
+                    case SelectApplianceMode.CopyScheduleTo:
                         Title = LanguageResources.CopyScheduleTo;
                         Subtitle = LanguageResources.SelectTheAppliancesYouWantToApplyTheScheduleTo;
                         _SelectedAppliances = parameters.GetValue<List<string>>("selectedAppliances");
@@ -448,7 +448,7 @@ public class SelectApplianceViewModel : BaseViewModel
 
                 switch (_selectApplianceMode)
                 {
-                    case SelectApplianceMode.CopySchedule:
+                    case SelectApplianceMode.CopyScheduleTo:
                         // Tapping an appliance a second time unselects it.
                         if (!SelectedAppliance!.IsSelected)
                             SelectedAppliance.IsSelected = true;
@@ -517,7 +517,7 @@ public class SelectApplianceViewModel : BaseViewModel
             {
                 switch (_selectApplianceMode)
                 {
-                    case SelectApplianceMode.CopySchedule:
+                    case SelectApplianceMode.CopyScheduleTo:
                         //handle the copying of the schedule to a collection of multiple appliances.
                         var ids = Appliances.Where(x => x.IsSelected).Select(x => x.ApplianceId).ToList();
                         // With nothing selected, Save does nothing: there is no API call, no
@@ -543,7 +543,7 @@ public class SelectApplianceViewModel : BaseViewModel
 
                                 // A result other than Ok is turned into an exception so it reaches
                                 // the shared error handling below and the cache is not touched.
-                                if (response.ResultCode != EResultCode.Ok)
+                                if (response.ResultCode != ECopyScheduleResultCode.Successful)
                                 {
                                     throw new Exception(
                                         $"Couldn't copy schedule to Appliances. TimerMode:{_ScheduleType} from appliance {_CurrentApplianceId}. Result: {response?.ResultCode} Hub Id: {_HubId}. Timer Mode: {response.ApplianceTimerModeDetails?.TimerMode}");

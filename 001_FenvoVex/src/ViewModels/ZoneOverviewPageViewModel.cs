@@ -13,7 +13,6 @@ using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;
-using FenvoVex.Model.Request;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
 using FenvoVex.Views;
@@ -24,7 +23,6 @@ using Command = Microsoft.Maui.Controls.Command;
 using static Microsoft.Maui.ApplicationModel.MainThread;
 using System.Windows;
 using static FenvoVex.Common.Constants.MessengerTypes;
-using FenvoVex.Services.Http.Extensions;
 
 namespace FenvoVex.ViewModels
 {
@@ -996,8 +994,8 @@ namespace FenvoVex.ViewModels
 
                 if (_atLeast1ApplianceLocked)
                 {
-                    message += Environment.NewLine;
-                    message += Environment.NewLine;
+                    message += System.Environment.NewLine;
+                    message += System.Environment.NewLine;
                     message += LanguageResources.OneOrMoreAppliancesAreLockedNote;
                 }
 

@@ -1,3 +1,17 @@
+using System.Windows.Input;
+using Acr.UserDialogs;
+using CommunityToolkit.Mvvm.Messaging;
+using FenvoVex.Common.Constants;
+using FenvoVex.Common.Util;
+using FenvoVex.Model.Common;
+using FenvoVex.Model.TimeSeriesReports;
+using FenvoVex.Model;
+using FenvoVex.Resx;
+using FenvoVex.Services.Interfaces;
+using FenvoVex.Views.Dialogs;
+using static FenvoVex.Common.Constants.MessengerTypes;
+using IPopupService = FenvoVex.Services.Interfaces.IPopupService;
+
 namespace FenvoVex.ViewModels;
 
 /// <summary>
@@ -809,7 +823,7 @@ public class ZoneSettingsPageViewModel : BaseViewModel
         {
             // Any failure, whether in the API call or in a later cache step, reaches the user
             // through the shared error handler with the delete-zone error message.
-            HandleError(ex, nameof(FenvoVex.ViewModels.ZoneSettingsPageViewModel.RemoveZone), nameof(FenvoVex.Views.DevicePanel.ZoneSettingsPage), 
+            HandleError(ex, nameof(FenvoVex.ViewModels.ZoneSettingsPageViewModel.RemoveZone), nameof(FenvoVex.Views.ZoneSettingsPage), 
                 _dialogMessages.DeleteZone_Error, "");
         }
     }

@@ -1,30 +1,13 @@
-using System.Timers;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
-using Plugin.BLE.Abstractions.Contracts;
-using Plugin.BLE.Abstractions.EventArgs;
-using FenvoVex.Helpers;
-using FenvoVex.Services.BLE;
-using FenvoVex.Common.Effects;
 using FenvoVex.Converters;
 using FenvoVex.Controls;
-using System.Net.Http;
 using FenvoVex.Model;
-using FenvoVex.Services;
-using FenvoVex.Util;
-using System.Reactive.Concurrency;
-using System.Reactive.Linq;
-using Microsoft.AppCenter.Crashes;
 using FenvoVex.Resx;
 using CommunityToolkit.Maui.Behaviors;
-using CommunityToolkit.Maui.Views;
-using FenvoVex.Helpers.RequestProvider;
-using FenvoVex.Helpers.Settings;
 using FenvoVex.ViewModels;
-using FenvoVex.ViewModels.Interface;
-using DCIDescriptors = FenvoVex.Model.DCIDescriptors;
 
 namespace FenvoVex.Views
 {

@@ -324,7 +324,7 @@ public partial class AddApplianceName : BaseContentPage
             BackgroundColor = Color.FromArgb("#F2F2F6"),
             RowHeight = 68,
             Footer = new Label(),
-            ItemTemplate = new DataTemplate(LoadZoneItemTemplate)
+            ItemTemplate = CreateZoneItemTemplate()
         };
         lstHeatingZones.SetBinding(ListView.SelectedItemProperty, new Binding("SelectedZone", BindingMode.TwoWay));
         lstHeatingZones.SetBinding(ListView.ItemsSourceProperty, "AvailableZones");
@@ -404,6 +404,21 @@ public partial class AddApplianceName : BaseContentPage
 
         mainLayout.Children.Add(pageLayout);
         Content = mainLayout;
+    }
+
+    /// <summary>
+    /// Content of the add-zone button: its text in the solid-button label style.
+    /// </summary>
+    private object LoadAddZoneButtonContent()
+    {
+        var label = new StaticLabel
+        {
+            FontAutoScalingEnabled = false,
+            Text = LanguageResources.AddANewZoneUppercase,
+            Style = GetStaticStyle("roundedSolidButtonLabel")
+        };
+        AutomationProperties.SetExcludedWithChildren(label, true);
+        return label;
     }
 
     /// <summary>

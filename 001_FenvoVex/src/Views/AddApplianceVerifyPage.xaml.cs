@@ -1,12 +1,13 @@
-using FenvoVex.Models;
-using FenvoVex.Resources.Localization;
-
-using FenvoVex.Helpers;
-
 namespace FenvoVex.Views;
 
 public partial class AddApplianceVerifyPage : BaseContentPage
 {
+    public AddApplianceVerifyPage(ViewModels.AddApplianceVerifyPageViewModel vm)
+    {
+        InitializeComponent();
+        base.BindingContext = vm;
+    }
+
     /// <summary>
     /// Hides the inherited property; yields null when the context is another type.
     /// </summary>

@@ -1,10 +1,3 @@
-using FenvoVex.Behaviors;
-using FenvoVex.Interfaces;
-using FenvoVex.IoTHubService;
-using FenvoVex.Models;
-using FenvoVex.Resources;
-using FenvoVex.Services;
-using FenvoVex.Services.Authentication;
 using FenvoVex.ViewModels;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
@@ -20,4 +13,10 @@ namespace FenvoVex.Views;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ApplianceDetailsPage : BaseContentPage
 {
+    public ApplianceDetailsPage(ApplianceDetailsPageViewModel vm)
+    {
+        InitializeComponent();
+        TestSummaryList.ItemTemplate = CreateServiceTestSummaryTemplate();
+        BindingContext = vm;
+    }
 }

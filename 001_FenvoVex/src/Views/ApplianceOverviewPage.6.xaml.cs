@@ -4,12 +4,11 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace FenvoVex.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ApplianceOverviewPage : BaseContentPage
 {
     #region Protected Properties
 
-    protected override BaseViewModel BaseViewModel { get; }
+    protected BaseViewModel BaseViewModel { get; }
 
     #endregion
 
@@ -21,6 +20,9 @@ public partial class ApplianceOverviewPage : BaseContentPage
         // the XAML loads.
         BaseViewModel = pageViewModel;
         InitializeComponent();
+        BindingContext = pageViewModel;
+        PeriodsToday.ItemTemplate = CreatePeriodTemplate();
+        PeriodsTomorrow.ItemTemplate = CreatePeriodTemplate();
 
         // An explicit source keeps this text tied to the view model even if BindingContext
         // changes.
@@ -30,4 +32,9 @@ public partial class ApplianceOverviewPage : BaseContentPage
     }
 
     #endregion
+
+    private void carousel_SelectionChanged(object sender, Syncfusion.Maui.Core.Carousel.SelectionChangedEventArgs e)
+    {
+        (BindingContext as ApplianceOverviewPageViewModel)?.TemperatureChangedCommand?.Execute(e.CurrentIndex.ToString());
+    }
 }

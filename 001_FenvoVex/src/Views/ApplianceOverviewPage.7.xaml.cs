@@ -1,9 +1,5 @@
 using CommunityToolkit.Maui.Markup;
-using FenvoVex.Lang;
-using FenvoVex.Logging;
 using FenvoVex.Model;
-using FenvoVex.ViewModel;
-using FenvoVex.Views.Controls;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
 using Syncfusion.Maui.TabView;
@@ -11,7 +7,6 @@ using static CommunityToolkit.Maui.Markup.GridRowsColumns;
 
 namespace FenvoVex.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class ApplianceOverviewPage : BaseContentPage
 	{
 		/// <summary>

@@ -2,8 +2,6 @@ using FenvoVex.ViewModels;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Xaml;
-using FenvoVex.Common.Components.Common;
-using FenvoVex.Constants;
 using Syncfusion.Maui.Carousel;
 using Syncfusion.Maui.Core.Carousel;
 
@@ -19,7 +17,7 @@ public partial class SelectAwayModeSettings : BaseContentPage
 		BindingContext = vm;
 	}
 
-    private void carousel_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    private void carousel_SelectionChanged(object sender, Syncfusion.Maui.Core.Carousel.SelectionChangedEventArgs e)
     {
         // The carousel's index, not its item, is sent to the view model as a string; the same
         // index is also bound two-way to SelectedTemperatureIndex.

@@ -2,7 +2,6 @@ using CommunityToolkit.Maui.Behaviors;
 using CommunityToolkit.Maui.Converters;
 using FenvoVex.Converters;
 using FenvoVex.Resx;
-using FenvoVex.Services;
 using FenvoVex.ViewModels;
 using Microsoft.Maui.Controls.Shapes;
 using Syncfusion.Maui.Carousel;
@@ -11,6 +10,8 @@ namespace FenvoVex.Views;
 
 public partial class SelectBoostModeSettings : BaseContentPage
 {
+    private SfCarousel carousel;
+
     public SelectBoostModeSettings(SelectBoostModeSettingsViewModel vm) : base(vm)
     {
         InitializeComponent();
@@ -399,47 +400,13 @@ public partial class SelectBoostModeSettings : BaseContentPage
     }
     
     /// <summary>
-    /// Runs on every carousel selection change, including ones pushed from SelectedTemperatureIndex
-    /// through the two-way binding; the StateChanged check is the only filter.
+    /// Sends the carousel's new index to the view model, which reads it as the temperature position.
     /// </summary>
     private void carousel_SelectionChanged(object? sender, Syncfusion.Maui.Core.Carousel.SelectionChangedEventArgs e)
     {
-        if(ViewModel is SelectBoostModeSettingsViewModel vm)
+        if (BindingContext is SelectBoostModeSettingsViewModel vm)
         {
-            if (!vm.StateChanged)
-            {
-                return;
-            }
-            
-            // Delay and notification run on a pool thread, so the handler returns without waiting
-            // and a later selection can start a second send before the first finishes.
-            Task.Run(async() =>
-            {
-                switch (e.CurrentIndex)
-                {
-                    // Index 0 sends ThirtyNumber; every other index, including ones beyond 4,
-                    // sends SixtyNumber.
-                    case 0:
-                    {
-                        await Task.Delay((int) MajorValueConstants.ThousandMs);
-                        await _notificationService.SendIntentChangedNotificationToBle(
-                            [MinorValueConstants.ThirtyNumber]);
-                        break;
-                    }
-                    case 1:
-                    case 2:
-                    case 3:
-                    case 4:
-                    default:
-                    {
-                        await Task.Delay((int) MajorValueConstants.ThousandMs);
-                        await _notificationService.SendIntentChangedNotificationToBle(
-                            [MinorValueConstants.SixtyNumber]);
-                        break;
-                    }
-                }
-            });
+            vm.TemperatureChangedCommand?.Execute(e.CurrentIndex.ToString());
         }
-        
     }
 }

@@ -11,11 +11,11 @@ using Syncfusion.Maui.Buttons;
 
 namespace FenvoVex.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class ZoneSettingsPage : BaseContentPage
 {
     private static readonly Color SeparatorColor = Color.FromArgb("#ECECEC");
     private static readonly Color PageBackgroundColor = Color.FromArgb("#F2F2F6");
+    private StackLayout mainLayout;
 
     /// <summary>
     /// Builds the page in code instead of XAML; the opacity converter is kept in a local so the
@@ -248,6 +248,21 @@ public partial class ZoneSettingsPage : BaseContentPage
         mainLayout.Children.Add(pageLayout);
 
         Content = mainLayout;
+    }
+
+    /// <summary>
+    /// Content of the delete button: the "delete zone" text in the outline-button label style.
+    /// </summary>
+    private object CreateDeleteButtonContent()
+    {
+        var label = new StaticLabel
+        {
+            FontAutoScalingEnabled = false,
+            Text = LanguageResources.DeleteZoneUppercase,
+            Style = GetStyle("roundedSolidOutlineButtonLabel")
+        };
+        AutomationProperties.SetExcludedWithChildren(label, true);
+        return label;
     }
 
     /// <summary>
