@@ -28,6 +28,16 @@ namespace CommunityToolkit.Maui
             return services;
         }
 
+        /// <summary>Registers the page and its view model as transient services (no Shell route).</summary>
+        public static IServiceCollection AddTransient<TView, TViewModel>(this IServiceCollection services)
+            where TView : BindableObject
+            where TViewModel : class
+        {
+            services.AddTransient<TViewModel>();
+            services.AddTransient<TView>();
+            return services;
+        }
+
         private sealed class ServiceRouteFactory : RouteFactory
         {
             private readonly Type pageType;
