@@ -6,7 +6,6 @@ using FenvoVex.Model.Common;
 using FenvoVex.PartialMethods;
 using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
-using FenvoVex.ViewModels.Base;
 using FenvoVex.Views.Dialogs;
 using System.Windows.Input;
 using Akavache;
@@ -446,7 +445,7 @@ namespace FenvoVex.ViewModels
 
                                         var param = new Dictionary<string, object>
                                         {
-                                            { "pageType", AddHubRequest.ConnectionType  == ConnectionType.Wifi ? AddEditHubBLEPageType.AddWifiHub : AddEditHubBLEPageType.AddLanHub }
+                                            { "pageType", AddHubRequest.ConnectionType  == ConnectionType.Wifi ? AddEditHubBLEPageType.AddHubWifi : AddEditHubBLEPageType.AddHubLan }
                                         };
 
                                         switch (AddHubRequest.ConnectionType)

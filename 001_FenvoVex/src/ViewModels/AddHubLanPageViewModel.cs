@@ -2,7 +2,6 @@ using System.Reactive.Linq;
 using System.Windows.Input;
 using Akavache;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Interfaces;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;
@@ -255,7 +254,7 @@ namespace FenvoVex.ViewModels
 
                                 // Returns to the root page with the ManageHubs tab selected, not
                                 // to the previous page.
-                                await NavigationService.GoBackToRootAsync(new Dictionary<string, object?> { { "selectedTab", EBrisaroTab.ManageHubs } });
+                                await NavigationService.GoBackToRootAsync(new Dictionary<string, object?> { { "selectedTab", (int)HubTabs.Hubs } });
                             }
                         }
                     };

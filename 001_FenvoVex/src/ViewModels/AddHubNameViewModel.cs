@@ -414,7 +414,7 @@ public class AddHubNameViewModel : BaseViewModel
             var addHubRequest = await BlobCache.InMemory.GetObject<AddHubRequest>("AddHubRequest");
             // Validation errors held over from the cached request are cleared so the restored form
             // does not show stale messages.
-            addHubRequest.Errors?.Errors?.Clear();
+            addHubRequest.SetAllErrors(new Dictionary<string, System.Collections.ObjectModel.ReadOnlyCollection<string>>());
             AddHubRequest = addHubRequest;
             // A missing TimeZoneId becomes 0, which makes GetTimezones try the phone's timezone.
             await GetTimezones(AddHubRequest.HubDetails.TimeZoneId.GetValueOrDefault());
@@ -564,7 +564,7 @@ public class AddHubNameViewModel : BaseViewModel
                         Logger.LogEvent("Navigating to DialogCountryPicker. Hub Id: " + AddHubRequest?.HubDetails?.HubId);
                         // The current country is passed in by name so the picker can show it as
                         // preselected.
-                        var countryListItem = await _popupService.ShowPopupAsync(new DialogCountryPicker(eSelectCountryMode.DisplaySearchAll, null,
+                        var countryListItem = await _popupService.ShowPopupAsync(new DialogCountryPicker(eSelectCountryMode.ManualPopup, null,
                             AddHubRequest?.HubDetails?.Country != null ? new CountryListItem { Name = AddHubRequest.HubDetails.Country } : null));
 
                         var currentCountry = (CountryListItem)countryListItem;

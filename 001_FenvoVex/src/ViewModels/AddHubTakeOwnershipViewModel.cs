@@ -1,7 +1,6 @@
 using Akavache;
 using FenvoVex.Common.Constants;
 using FenvoVex.Common.Util;
-using FenvoVex.Enums;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;
 using FenvoVex.Resx;

@@ -188,7 +188,7 @@ public class ReplaceHubSuccessViewModel : BaseViewModel
             CanNavigate = false;
             try
             {
-                if (result.Result == EnableRemoteControlDialogResultCodes.Success)
+                if (result.Result == EnableRemoteControlDialogResultCodes.OK)
                 {
                     try
                     {

@@ -153,7 +153,7 @@ public class ServiceControlHubVerifyPageViewModel : BaseViewModel
                     {
                         switch (result.Result)
                         {
-                            case EnableRemoteControlDialogResultCodes.Success:
+                            case EnableRemoteControlDialogResultCodes.OK:
                                 {
                                     CanNavigate = false;
 
@@ -205,7 +205,7 @@ public class ServiceControlHubVerifyPageViewModel : BaseViewModel
                                         // with a dialog. The outer catch only logs.
                                         HandleError(ex,
                                             nameof(ExecuteNextCommand),
-                                            nameof(AddApplianceVerifyPageViewModel),
+                                            "AddApplianceVerifyPageViewModel",
                                             _dialogMessages.AddHub_ErrorOccurredTryingToControlHub);
                                     }
                                     finally
@@ -253,7 +253,7 @@ public class ServiceControlHubVerifyPageViewModel : BaseViewModel
                 };
 
                 Logger.LogEvent(
-                    $"Navigating to {nameof(InfoCardPageViewModel)} Info card type: {nameof(InfoCardLists.HelpServiceModeInfoCards)}.");
+                    $"Navigating to {"InfoCardPageViewModel"} Info card type: {nameof(InfoCardLists.HelpServiceModeInfoCards)}.");
                 await NavigationService.NavigateAsync("InfoCardPage", param, true);
             }
             catch (Exception ex)

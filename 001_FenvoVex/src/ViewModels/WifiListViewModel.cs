@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using FenvoVex.Common.Constants;
-using FenvoVex.Common.Constants.MessengerTypes;
+using static FenvoVex.Common.Constants.MessengerTypes;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;
@@ -696,7 +696,7 @@ public class WifiListViewModel : BaseViewModel
                 // The close task is started but not awaited, so navigation to "AddHubName" runs
                 // alongside the connection teardown. Awaiting it here would hold navigation until
                 // every connection is closed.
-                var closeTask = CloseActiveBleConnectionsIfAny(closeCompleteHubViewModelIfAlive: true);
+                var closeTask = CloseActiveBleConnectionsIfAny();
                 await NavigationService.NavigateAsync("AddHubName", param, true);
             }
             else
@@ -720,7 +720,7 @@ public class WifiListViewModel : BaseViewModel
                         Logger.LogEvent("Navigating back from WifiListViewModel");
                         // The close task is started without awaiting it, so going back does not
                         // wait for the Bluetooth teardown to finish.
-                        var closeTask = CloseActiveBleConnectionsIfAny(closeCompleteHubViewModelIfAlive: true);
+                        var closeTask = CloseActiveBleConnectionsIfAny();
                         // Retrying goes back without parameters, so the previous page gets no SSID
                         // and no closeBLEConnection flag.
                         await NavigationService.GoBackAsync(null);

@@ -21,16 +21,12 @@ namespace FenvoVex.Views
         private Entry countyEntry;
         private Entry timezoneEntry;
 
-        public AddHubName()
+        public AddHubName(AddHubNameViewModel vm)
         {
-            // This must run before the view model is wired up, because it creates stkMoreFields;
-            // handing the stack over earlier would pass null.
+            // This must run before the view model is wired up, because it creates stkMoreFields.
             InitializeComponent();
-            BindingContext = DI.Resolve<AddHubNameViewModel>();
-            (BindingContext as AddHubNameViewModel).ToggledEvent = Toggled;
-            (BindingContext as AddHubNameViewModel).TapGestureModalContent = modalContentTapGesture;
-            (BindingContext as AddHubNameViewModel).StackModalContent = stkMoreFields;
-            (BindingContext as AddHubNameViewModel).OnValidationFailed += AddHubName_OnValidationFailed;
+            BindingContext = vm;
+            vm.MoreFieldsAction = () => Toggled(true);
         }
 
         private void InitializeComponent()
@@ -150,7 +146,6 @@ namespace FenvoVex.Views
 
             countryEntry = CreateEntry("AddHubRequest.HubDetails.Country", LanguageResources.Country, "AddHubRequest.HubDetails.Errors[Country]", firstErrorToPlaceholderColorConverter);
             AutomationProperties.SetExcludedWithChildren(countryEntry, true);
-            countryEntry.TextChanged += Entry_TextChanged;
             var countryLayout = CreateInputLayout(LanguageResources.CountryHint, "AddHubRequest.HubDetails.Errors[Country]", countryEntry);
             AutomationProperties.SetExcludedWithChildren(countryLayout, true);
             countryLayout.InputTransparent = true;
@@ -191,7 +186,6 @@ namespace FenvoVex.Views
 
             timezoneEntry = CreateEntry("AddHubRequest.HubDetails.Timezone", LanguageResources.Timezone, null, null);
             AutomationProperties.SetExcludedWithChildren(timezoneEntry, true);
-            timezoneEntry.TextChanged += Entry_TextChanged;
             var timezoneLayout = CreateInputLayout(LanguageResources.TimezoneHint, null, timezoneEntry);
             timezoneLayout.InputTransparent = true;
 
@@ -378,55 +372,13 @@ namespace FenvoVex.Views
         }
 
         /// <summary>
-        /// The view model reports the failing field as the sender. Any other sender, or a field not
-        /// listed here, is ignored and nothing gets focus.
+        /// Shows or hides the optional address fields and the link that opens them.
         /// </summary>
-        private void AddHubName_OnValidationFailed(object sender, EventArgs e)
+        private void Toggled(bool isToggled)
         {
-            if(sender is AddHubFields field)
-            {
-                switch (field)
-                {
-                    case AddHubFields.FriendlyName:
-                        friendlyNameEntry.Focus();
-                        break;
-                    case AddHubFields.Postcode:
-                        postcodeEntry.Focus();
-                        break;
-                    case AddHubFields.Country:
-                        countryEntry.Focus();
-                        break;
-                    case AddHubFields.AddressLine1:
-                        addressLine1Entry.Focus();
-                        break;
-                    case AddHubFields.AddressLine2:
-                        addressLine2Entry.Focus();
-                        break;
-                    case AddHubFields.County:
-                        countyEntry.Focus();
-                        break;
-                    case AddHubFields.Timezone:
-                        timezoneEntry.Focus();
-                        break;
-                }
-            }
-        }
-
-        /// <summary>
-        /// This animates the optional address fields in or out over 350 ms. Afterwards it sets a
-        /// final offset of one stack height: positive when toggled on, negative when toggled off.
-        /// </summary>
-        private async void Toggled(bool isToggled)
-        {
-            await stkMoreFields.TranslateTo(0,isToggled ? grdHeader.Height - 1 : modalContentTapGesture.Height - stkMoreFields.Height, 350);
-            // This overwrites whatever offset the animation ended at, so the resting position
-            // depends only on the stack's measured height.
-            stkMoreFields.TranslationY = isToggled ? stkMoreFields.Height : stkMoreFields.Height * -1;
-        }
-
-        private void Entry_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            (BindingContext as AddHubNameViewModel).ComfirmButtonEnabled = !string.IsNullOrEmpty(countryEntry.Text) && !string.IsNullOrEmpty(postcodeEntry.Text);
+            ((AddHubNameViewModel)BindingContext).MoreFieldsVisible = isToggled;
+            stkMoreFields.Opacity = isToggled ? 1 : 0;
+            stkMoreFields.HeightRequest = isToggled ? -1 : 0;
         }
     }
 }

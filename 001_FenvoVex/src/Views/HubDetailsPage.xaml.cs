@@ -8,4 +8,10 @@ public partial class HubDetailsPage : BaseContentPage
     /// Hard cast throws InvalidCastException unless BindingContext is a HubDetailsPageViewModel.
     /// </summary>
     private HubDetailsPageViewModel ViewModel => (HubDetailsPageViewModel)BindingContext;
+
+    public HubDetailsPage(HubDetailsPageViewModel vm)
+    {
+        InitializeComponent();
+        BindingContext = vm;
+    }
 }

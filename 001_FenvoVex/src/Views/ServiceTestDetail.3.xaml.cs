@@ -56,7 +56,7 @@ public partial class ServiceTestDetail : BaseContentPage
             // Title label
             Label name = new Label
             {
-                Style = (Style)Resources["darkColorLabel"],
+                Style = GetStyle("darkColorLabel"),
             };
             // Bind title and subtitle data to display data
             name.SetBinding(Label.TextProperty, "Title");
@@ -67,7 +67,7 @@ public partial class ServiceTestDetail : BaseContentPage
             // Sub-Title label
             Label subTitle = new Label
             {
-                Style = (Style)Resources["lightColorLabel"],
+                Style = GetStyle("lightColorLabel"),
             };
             subTitle.SetBinding(Label.TextProperty, "Subtitle");
             Grid.SetColumn(subTitle, 1);
@@ -90,7 +90,7 @@ public partial class ServiceTestDetail : BaseContentPage
             // Value label
             Label value = new Label
             {
-                Style = (Style)Resources["lightColorLabel"],
+                Style = GetStyle("lightColorLabel"),
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 HorizontalTextAlignment = TextAlignment.End,
             };

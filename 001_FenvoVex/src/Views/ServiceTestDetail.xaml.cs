@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Maui.Core;
-using FenvoVex.Common.Colors;
 using FenvoVex.Common.Util;
 using FenvoVex.Controls;
 using FenvoVex.Converters;
@@ -57,7 +56,7 @@ public partial class ServiceTestDetail : BaseContentPage
             IsGroupingEnabled = true,
             Footer = new Label(),
             GroupHeaderTemplate = new DataTemplate(LoadGroupHeaderTemplate),
-            ItemTemplate = new DataTemplate(LoadResultItemTemplate)
+            ItemTemplate = LoadDataTemplate()
         };
         lstResults.SetBinding(ListView.ItemsSourceProperty, nameof(ServiceTestDetailViewModel.TestSummary));
         lstResults.SetValue(iOSListView.GroupHeaderStyleProperty, iOSGroupHeaderStyle.Grouped);
@@ -286,6 +285,16 @@ public partial class ServiceTestDetail : BaseContentPage
             HorizontalTextAlignment = TextAlignment.Start,
             Style = GetStyle("lightColorLabel")
         }, 1, row);
+    }
+
+    /// <summary>
+    /// Group header row: the group's key.
+    /// </summary>
+    private static object LoadGroupHeaderTemplate()
+    {
+        var header = new Label { Style = GetStyle("boldLightColorLabel"), Padding = new Thickness(16, 20, 16, 6) };
+        header.SetBinding(Label.TextProperty, "Key");
+        return new ViewCell { View = header };
     }
 
     /// <summary>
