@@ -619,7 +619,7 @@ namespace FenvoVex.ViewModels
         {
             try
             {
-                var connectionType = _pageType == AddEditHubBLEPageType.EditHub ? EConnectToHubDialogType.ReadParams : EConnectToHubDialogType.StartScan;
+                var connectionType = _pageType == AddEditHubBLEPageType.EditHub ? EConnectToHubDialogType.BLEBondAndRead : EConnectToHubDialogType.BLEBonding;
                 // param is built but never passed on. The connection type reaches the popup only
                 // through the DialogConnectingToHub constructor.
                 var param = new Dictionary<string, object> { { "connectToHubDialogType", connectionType } };

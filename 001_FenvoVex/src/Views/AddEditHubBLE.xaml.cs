@@ -11,6 +11,15 @@ namespace FenvoVex.Views;
 /// </summary>
 public partial class AddEditHubBLE : BaseContentPage
 {
+    private StackLayout mainLayout;
+    private Grid grdHeader;
+
+    public AddEditHubBLE(AddEditHubBLEViewModel vm)
+    {
+        InitializeComponent();
+        BindingContext = vm;
+    }
+
     /// <summary>
     /// Builds the three step views together; bindings on IsStep0/1/2Visible decide which one shows.
     /// </summary>
@@ -160,7 +169,7 @@ public partial class AddEditHubBLE : BaseContentPage
         step0Button.WidthRequest = 200;
         SemanticProperties.SetDescription(step0Button, LanguageResources.NextButton);
         SemanticProperties.SetHint(step0Button, LanguageResources.DoubleTapToActivate);
-        step0Button.Content = new DataTemplate(new Step0ButtonTemplate { root = this }.LoadDataTemplate);
+        step0Button.Content = new DataTemplate(() => new StaticLabel { Text = LanguageResources.NextUppercase, Style = GetStyle("roundedSolidButtonLabel") });
         step0ButtonLayout.Children.Add(step0Button);
         step0Body.Children.Add(step0ButtonLayout);
         step0Grid.Children.Add(step0Body);
@@ -234,7 +243,7 @@ public partial class AddEditHubBLE : BaseContentPage
         step1Button.SetBinding(SfButton.CommandProperty, nameof(AddEditHubBLEViewModel.NextCommand));
         SemanticProperties.SetDescription(step1Button, LanguageResources.IPressedTheBluetoohButtonUppercase);
         SemanticProperties.SetHint(step1Button, LanguageResources.DoubleTapToActivate);
-        step1Button.Content = new DataTemplate(new Step1ButtonTemplate { root = this }.LoadDataTemplate);
+        step1Button.Content = new DataTemplate(() => new StaticLabel { Text = LanguageResources.NextUppercase, Style = GetStyle("roundedSolidButtonLabel") });
         step1ButtonLayout.Children.Add(step1Button);
         step1Body.Children.Add(step1ButtonLayout);
         step1Grid.Children.Add(step1Body);
@@ -334,7 +343,7 @@ public partial class AddEditHubBLE : BaseContentPage
         step2Button.CommandParameter = "Step2";
         SemanticProperties.SetDescription(step2Button, LanguageResources.YesTheLightIsSolidBlueUppercase);
         SemanticProperties.SetHint(step2Button, LanguageResources.ButtonDoubleTapToActivate);
-        step2Button.Content = new DataTemplate(new Step2ButtonTemplate { root = this }.LoadDataTemplate);
+        step2Button.Content = new DataTemplate(() => new StaticLabel { Text = LanguageResources.NextUppercase, Style = GetStyle("roundedSolidButtonLabel") });
         step2ButtonLayout.Children.Add(step2Button);
         step2Body.Children.Add(step2ButtonLayout);
         step2Grid.Children.Add(step2Body);
