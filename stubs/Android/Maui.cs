@@ -59,14 +59,19 @@ namespace Microsoft.Maui
             }
         }
 
-        /// <summary>As Android's shell renderer does, creates the page of the shell's current content, now and after
-        /// each navigation, so that Shell.CurrentPage is there.</summary>
+        /// <summary>As Android's shell renderer does, creates the page of the shell's current content, now and whenever
+        /// its navigation state changes, so that Shell.CurrentPage is there.</summary>
         private static void ShowShellContent(Microsoft.Maui.Controls.Shell shell)
         {
             if (shell == null)
                 return;
             void Show() => (shell.CurrentItem?.CurrentItem?.CurrentItem as Microsoft.Maui.Controls.IShellContentController)?.GetOrCreateContent();
             shell.Navigated += (_, _) => Show();
+            shell.PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(Microsoft.Maui.Controls.Shell.CurrentState))
+                    Show();
+            };
             Show();
         }
     }
