@@ -1,0 +1,114 @@
+using System.Diagnostics;
+using System.Net.Http;
+using System.Windows.Input;
+using CommunityToolkit.Maui.Views;
+using Microsoft.Identity.Client;
+using Xunit;
+
+namespace FenvoVex.Tests;
+
+/// <summary>
+/// The replacement server and the app on its phone, started as the launcher starts them: the
+/// server from its seed alone, the app through MainApplication and MainActivity, with the phone's
+/// data in a folder of its own. The sign-in page answers with <see cref="NextSignIn"/>.
+/// </summary>
+public sealed class Phone : IDisposable
+{
+    private readonly Process _server;
+
+    public Phone()
+    {
+        string root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "FenvoVex.slnx")))
+            root = Path.GetDirectoryName(root);
+        string work = Directory.CreateTempSubdirectory("fenvovex-tests-").FullName;
+        Environment.SetEnvironmentVariable("FENVOVEX_DEVICE_DIR", Path.Combine(work, "device"));
+
+        string configuration = Path.GetFileName(Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(AppContext.BaseDirectory)));
+        string server = Path.Combine(root, "stubs", "Server", "bin", configuration, "net10.0", "FenvoVex.Server.dll");
+        using (var probe = new System.Net.Sockets.TcpClient())
+        {
+            try
+            {
+                probe.Connect("127.0.0.1", 5080);
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+            }
+            if (probe.Connected)
+                throw new InvalidOperationException("Something already listens on 127.0.0.1:5080; stop the replacement server before the tests.");
+        }
+        _server = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { server, "--reset", $"--Server:StateFile={Path.Combine(work, "state.json")}" }, RedirectStandardOutput = true, RedirectStandardError = true });
+        _server.BeginOutputReadLine();
+        _server.BeginErrorReadLine();
+        using (var http = new HttpClient())
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    http.GetAsync("http://127.0.0.1:5080/api/Identity/GetMinimumAppVersionByMobileAppName").Result.EnsureSuccessStatusCode();
+                    break;
+                }
+                catch when (i < 100)
+                {
+                    Thread.Sleep(200);
+                }
+            }
+        }
+
+        SignInPage.Handler = request => Task.FromResult(NextSignIn);
+        var app = Android.App.Instrumentation.NewApplication(typeof(MainApplication));
+        Android.App.Instrumentation.CallApplicationOnCreate(app);
+        Android.App.Instrumentation.StartActivitySync(new Android.Content.Intent(app, typeof(MainActivity)));
+    }
+
+    /// <summary>What the sign-in page answers next.</summary>
+    public SignInAnswer NextSignIn { get; set; }
+
+    public T Get<T>() => (T)App.ServiceProvider.GetService(typeof(T));
+
+    /// <summary>
+    /// What is on top of the screen: the topmost popup, else the shell's current page.
+    /// </summary>
+    public Element Top => Popup.OpenPopups.Count > 0 ? Popup.OpenPopups[^1] : Shell.Current?.CurrentPage;
+
+    /// <summary>
+    /// Waits until the screen shows a <typeparamref name="T"/> and returns it.
+    /// </summary>
+    public async Task<T> WaitFor<T>(int timeoutMs = 10000) where T : Element
+    {
+        var watch = Stopwatch.StartNew();
+        while (true)
+        {
+            if (await MainThread.InvokeOnMainThreadAsync(() => Top) is T top)
+                return top;
+            if (watch.ElapsedMilliseconds > timeoutMs)
+                throw new TimeoutException($"{typeof(T).Name} did not open; on screen: {await MainThread.InvokeOnMainThreadAsync(() => Top)}");
+            await Task.Delay(50);
+        }
+    }
+
+    /// <summary>
+    /// Taps a command of what is on screen, as the user would.
+    /// </summary>
+    public Task Tap(Element on, string command, object parameter = null) => MainThread.InvokeOnMainThreadAsync(() =>
+        ((ICommand)on.BindingContext.GetType().GetProperty(command).GetValue(on.BindingContext)).Execute(parameter));
+
+    /// <summary>
+    /// Types into a bound property.
+    /// </summary>
+    public Task Set(Element on, string property, object value) => MainThread.InvokeOnMainThreadAsync(() =>
+        on.BindingContext.GetType().GetProperty(property).SetValue(on.BindingContext, value));
+
+    public void Dispose()
+    {
+        _server.Kill();
+        _server.WaitForExit();
+    }
+}
+
+[CollectionDefinition("phone")]
+public class PhoneCollection : ICollectionFixture<Phone>
+{
+}
