@@ -2,6 +2,11 @@ using System.Diagnostics;
 using System.Net.Http;
 using System.Windows.Input;
 using CommunityToolkit.Maui.Views;
+using FenvoVex.Resx;
+using FenvoVex.ViewModels;
+using FenvoVex.ViewModels.Dialogs;
+using FenvoVex.Views;
+using FenvoVex.Views.Dialogs;
 using Microsoft.Identity.Client;
 using Xunit;
 
@@ -61,7 +66,13 @@ public sealed class Phone : IDisposable
         var app = Android.App.Instrumentation.NewApplication(typeof(MainApplication));
         Android.App.Instrumentation.CallApplicationOnCreate(app);
         Android.App.Instrumentation.StartActivitySync(new Android.Content.Intent(app, typeof(MainActivity)));
+        StartPage = WaitFor<ContentPage>(page => page is not LoadingPage).Result;
     }
+
+    /// <summary>
+    /// The page the start went on to from the loading page.
+    /// </summary>
+    public ContentPage StartPage { get; }
 
     /// <summary>What the sign-in page answers next.</summary>
     public SignInAnswer NextSignIn { get; set; }
@@ -76,12 +87,12 @@ public sealed class Phone : IDisposable
     /// <summary>
     /// Waits until the screen shows a <typeparamref name="T"/> and returns it.
     /// </summary>
-    public async Task<T> WaitFor<T>(int timeoutMs = 10000) where T : Element
+    public async Task<T> WaitFor<T>(Func<T, bool> condition = null, int timeoutMs = 10000) where T : Element
     {
         var watch = Stopwatch.StartNew();
         while (true)
         {
-            if (await MainThread.InvokeOnMainThreadAsync(() => Top) is T top)
+            if (await MainThread.InvokeOnMainThreadAsync(() => Top) is T top && (condition == null || condition(top)))
                 return top;
             if (watch.ElapsedMilliseconds > timeoutMs)
                 throw new TimeoutException($"{typeof(T).Name} did not open; on screen: {await MainThread.InvokeOnMainThreadAsync(() => Top)}");
@@ -94,6 +105,54 @@ public sealed class Phone : IDisposable
     /// </summary>
     public Task Tap(Element on, string command, object parameter = null) => MainThread.InvokeOnMainThreadAsync(() =>
         ((ICommand)on.BindingContext.GetType().GetProperty(command).GetValue(on.BindingContext)).Execute(parameter));
+
+    /// <summary>
+    /// The email of the user signed in through <see cref="SignIn"/>, or null.
+    /// </summary>
+    public string SignedIn { get; private set; }
+
+    /// <summary>
+    /// Signs the user in as a user would (after signing the last one out): country, sign-in page,
+    /// terms for a new user; ends on the main page.
+    /// </summary>
+    public async Task<MainPage> SignIn(string email, string name)
+    {
+        if (SignedIn == email)
+            return await WaitFor<MainPage>();
+        if (SignedIn != null)
+            await SignOut();
+
+        NextSignIn = new SignInAnswer { Email = email, Name = name };
+        await Tap(await WaitFor<LoginSignup>(), nameof(LoginSignupViewModel.UserSignInSignUpCommand));
+        for (var watch = Stopwatch.StartNew(); ; await Task.Delay(50))
+        {
+            var top = await MainThread.InvokeOnMainThreadAsync(() => Top);
+            if (top is DialogCountryPicker)
+                await Tap(top, nameof(DialogCountryPickerViewModel.OKCommand));
+            else if (top is DialogMessageTerms)
+                await Tap(top, nameof(DialogMessageTermsViewModel.AcceptButtonCommand));
+            else if (top is MainPage page)
+            {
+                SignedIn = email;
+                return page;
+            }
+            else if (watch.ElapsedMilliseconds > 15000)
+                throw new TimeoutException($"sign-in stopped on {top}");
+        }
+    }
+
+    /// <summary>
+    /// Signs out from the settings tab and confirms; ends on the sign-in page.
+    /// </summary>
+    public async Task SignOut()
+    {
+        await Tap(await WaitFor<MainPage>(), nameof(MainPageViewModel.SignOutCommand));
+        var dialog = await WaitFor<MessageDialog>();
+        var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
+        await Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.SignOut));
+        await WaitFor<LoginSignup>();
+        SignedIn = null;
+    }
 
     /// <summary>
     /// Types into a bound property.

@@ -1,3 +1,4 @@
+using FenvoVex.Services.Interfaces;
 using FenvoVex.ViewModels;
 using FenvoVex.Views;
 using Xunit;
@@ -15,10 +16,19 @@ public class StartTests
     }
 
     [Fact]
-    public async Task NewUserStartsOnLoginSignup()
+    public void NewUserStartsOnLoginSignup()
     {
-        var page = await _phone.WaitFor<LoginSignup>();
+        Assert.IsType<LoginSignup>(_phone.StartPage);
+        Assert.IsType<LoginSignupViewModel>(_phone.StartPage.BindingContext);
+    }
 
-        Assert.IsType<LoginSignupViewModel>(page.BindingContext);
+    [Fact]
+    public async Task SignUpCreatesTheUserOnTheServer()
+    {
+        await _phone.SignIn("signup@example.com", "Sign Up");
+
+        var user = await _phone.Get<IAPIService>().GetUserDetails();
+        Assert.Equal("signup@example.com", user.EmailAddress);
+        Assert.Equal("Sign", user.FirstName);
     }
 }
