@@ -176,7 +176,7 @@ namespace FenvoVex.ViewModels
                 try
                 {
                     Logger.LogEvent("Navigating back from TempUnitSelectionPageViewModel", this);
-                    await NavigationService.GoBackAsync();
+                    await NavigationService.GoBackAsync(new Dictionary<string, object> { { "refreshSettings", true } });
                 }
                 catch (Exception ex)
                 {
