@@ -165,6 +165,26 @@ public sealed class Phone : IDisposable
         _server.Kill();
         _server.WaitForExit();
     }
+
+    /// <summary>
+    /// The addresses the phone opens (browser, store) while <paramref name="action"/> runs.
+    /// </summary>
+    public async Task<List<string>> Opened(Func<Task> action)
+    {
+        var screen = Console.Out;
+        var seen = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(seen));
+        try
+        {
+            await action();
+            await Task.Delay(200);
+        }
+        finally
+        {
+            Console.SetOut(screen);
+        }
+        return seen.ToString().Split('\n').Where(l => l.StartsWith("[android] open ")).Select(l => l.Substring(15).Trim()).ToList();
+    }
 }
 
 [CollectionDefinition("phone")]
