@@ -160,6 +160,15 @@ public sealed class Phone : IDisposable
     public Task Set(Element on, string property, object value) => MainThread.InvokeOnMainThreadAsync(() =>
         on.BindingContext.GetType().GetProperty(property).SetValue(on.BindingContext, value));
 
+    /// <summary>
+    /// What a hub does once it has its network: tells the server it is online.
+    /// </summary>
+    public async Task HubOnline(string hubId)
+    {
+        using var http = new HttpClient();
+        (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{hubId}/online", null)).EnsureSuccessStatusCode();
+    }
+
     public void Dispose()
     {
         _server.Kill();
@@ -185,6 +194,22 @@ public sealed class Phone : IDisposable
         }
         return seen.ToString().Split('\n').Where(l => l.StartsWith("[android] open ")).Select(l => l.Substring(15).Trim()).ToList();
     }
+}
+
+/// <summary>
+/// The codes printed on the hubs and appliances of the server's seed file.
+/// </summary>
+public static class Seed
+{
+    private static readonly System.Text.Json.JsonElement Root = System.Text.Json.JsonDocument.Parse(File.ReadAllText(
+        Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "Server", "seed.json"))).RootElement;
+
+    public static string HubCode(string hubId) => Code("hubs", "hubId", hubId);
+
+    public static string ApplianceCode(string applianceId) => Code("appliances", "applianceId", applianceId);
+
+    private static string Code(string list, string key, string id) =>
+        Root.GetProperty(list).EnumerateArray().Single(e => e.GetProperty(key).GetString() == id).GetProperty("securityCode").GetString();
 }
 
 [CollectionDefinition("phone")]
