@@ -48,7 +48,7 @@ namespace FenvoVex.ViewModels
         }
 
         public Period SelectedSchedulePeriod { get; set; }
-        public ObservableCollection<Period> Periods { get; set; }
+        public ObservableCollection<Period> Periods { get => field; set => SetProperty(ref field, value); }
 
         public short SelectedDay
         {
@@ -60,10 +60,10 @@ namespace FenvoVex.ViewModels
             }
         }
 
-        public bool AllowAddPeriod { get; set; }
+        public bool AllowAddPeriod { get => field; set => SetProperty(ref field, value); }
 
-        public string Title { get; set; }
-        public string PeriodCountText { get; set; }
+        public string Title { get => field; set => SetProperty(ref field, value); }
+        public string PeriodCountText { get => field; set => SetProperty(ref field, value); }
 
         private EStatusTwo _selectedScheduleType;
         private bool _hasUnsavedChanges = false;

@@ -94,13 +94,13 @@ namespace FenvoVex.ViewModels
             }
         }
 
-        public string Title { get; set; }
+        public string Title { get => field; set => SetProperty(ref field, value); }
 
-        public bool UserTimerActive { get; set; }
+        public bool UserTimerActive { get => field; set => SetProperty(ref field, value); }
 
-        public bool HomeAllDayActive { get; set; }
+        public bool HomeAllDayActive { get => field; set => SetProperty(ref field, value); }
 
-        public bool OutAllDayActive { get; set; }
+        public bool OutAllDayActive { get => field; set => SetProperty(ref field, value); }
 
         public Zone SelectedZone { get; set; }
 
@@ -120,7 +120,7 @@ namespace FenvoVex.ViewModels
             }
         }
 
-        public string ScheduleSettingsPageDetail { get; set; }
+        public string ScheduleSettingsPageDetail { get => field; set => SetProperty(ref field, value); }
 
         #endregion
 
