@@ -1063,6 +1063,21 @@ app.MapPost("/sim/hubs/{hubId}/online", async (string hubId, HttpRequest req) =>
     return Results.Ok();
 });
 
+// A simulated hub that loses its connection.
+app.MapPost("/sim/hubs/{hubId}/offline", (string hubId) =>
+{
+    var hub = store.FindHub(hubId) ?? throw new ApiError(404, "Hub not found");
+    (hub.Connected, hub.LastOnline) = (false, DateTime.UtcNow);
+    return Results.Ok();
+});
+
+// Someone locks (or, with ?locked=false, unlocks) an appliance's keypad; its telemetry reports LockStatus 2.
+app.MapPost("/sim/appliances/{applianceId}/lock", (string applianceId, bool? locked) =>
+{
+    (S.Appliances.GetValueOrDefault(applianceId) ?? throw new ApiError(404, "Appliance not found")).Locked = locked ?? true;
+    return Results.Ok();
+});
+
 #endregion
 
 app.Run();

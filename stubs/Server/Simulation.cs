@@ -361,7 +361,7 @@ public static class Sim
                 Capacity = capacity,
                 AvailableHotWater = (int)Math.Round(capacity * Math.Clamp((sp - 10) / 55.0, 0, 1)),
                 HeatingUp = Has(a.Modes, Boost),
-                LockStatus = 0, ErrorCode = 0, WarningCode = 0, IsGreenEnergyActive = false,
+                LockStatus = a.Locked ? 2 : 0, ErrorCode = 0, WarningCode = 0, IsGreenEnergyActive = false,
             };
         }
         return new
@@ -375,7 +375,7 @@ public static class Sim
             OpenWindowEnabled = a.OpenWindow, EcoStartEnabled = a.EcoStart,
             SetbackEnabled = a.SetbackEnabled, SetbackEnabledInStatusFrame = a.SetbackEnabled, SetbackTemperature = a.SetbackTemp,
             ComfortStatus = Has(a.Modes, Timer) && PeriodAt(a, Local(hub, now)) != null,
-            LockStatus = 0, ErrorCode = 0, WarningCode = 0, IsGreenEnergyActive = false,
+            LockStatus = a.Locked ? 2 : 0, ErrorCode = 0, WarningCode = 0, IsGreenEnergyActive = false,
         };
     }
 

@@ -160,6 +160,7 @@ public class ApplianceRec
     public int SetbackTemp { get; set; }
     public bool EcoStart { get; set; }
     public bool OpenWindow { get; set; }
+    public bool Locked { get; set; }
     public int NormalTemp { get; set; }
     public int HygieneTemp { get; set; }
     public int HygieneFrequency { get; set; }

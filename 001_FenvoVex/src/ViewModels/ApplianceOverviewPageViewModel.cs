@@ -1026,8 +1026,8 @@ namespace FenvoVex.ViewModels
                             modeIconToDisplay = "ic_control_hub";
                             modeNameToDisplay = LanguageResources.SwitchModeLowercase;
                             applianceInBoostMode = true;
-                            // ModeExtraInfo fills the second placeholder, which the resource text
-                            // presents as the minutes remaining.
+                            // ModeExtraInfo fills the second placeholder with the time remaining,
+                            // already in hours and minutes (" 1h 30m").
                             modeSummaryText = string.Format(
                                 LanguageResources.BoostingToXForYMinutes,
                                 applianceOverview.ActiveSetPointTemperature,

@@ -746,6 +746,9 @@ namespace FenvoVex.ViewModels
                 if (_applianceOverview != null)
                 {
                     SetbackTemp = _applianceOverview.SetbackTemperatureString;
+                    SetbackToggleValue = _applianceOverview.SetbackEnabled == true;
+                    EcoStartToggleValue = _applianceOverview.EcoStartEnabled == true;
+                    OpenWindowToggleValue = _applianceOverview.OpenWindowEnabled == true;
                     ApplianceHasTelemetry = true;
                 }
                 else
