@@ -97,7 +97,7 @@ public static class Sim
                 (a.Modes, a.NormalTemp, a.BoostTemp, a.HygieneTemp, a.HygieneFrequency) = (Normal, 55, 60, 60, 7);
                 for (var d = 0; d < 7; d++)
                 {
-                    a.HpSchedule.AddRange(new[] { (360, 2), (540, 1), (1020, 2), (1320, 1) }
+                    a.HpSchedule.AddRange(new[] { (0, 1), (360, 2), (540, 1), (1020, 2), (1320, 1) }
                         .Select(p => new HpPeriod { DayOfWeek = d, StartTime = p.Item1, Mode = p.Item2 }));
                 }
                 break;

@@ -615,7 +615,7 @@ public class HotWaterOverviewPageViewModel : BaseViewModelApplianceCommunication
     }
 
     /// <summary>
-    /// Builds every displayed value on a worker thread from ApplianceOverview, then assigns them
+    /// Builds every displayed value on a worker thread from the appliance's cached telemetry, then assigns them
     /// together on the main thread. If building throws, the defaults below are still pushed. A null
     /// overview shows 0 baths, 0 showers, "0%", 0 litres and a temperature of 45.
     /// </summary>
@@ -634,9 +634,9 @@ public class HotWaterOverviewPageViewModel : BaseViewModelApplianceCommunication
             var applianceHeatingUp = false;
             var maxCapacityString = "";
             var availableHotWater = 0;
-            // Taken once so every value below comes from the same overview, even if the property
-            // is replaced meanwhile.
-            var applianceOverview = ApplianceOverview;
+            // This appliance's entry in the telemetry cache (null when there is none).
+            var applianceOverview = BlobCache.LocalMachine.GetObject<List<ApplianceOverview>>($"ApplianceTelemetry{SelectedZone?.HubId}")
+                .Catch(Observable.Return(new List<ApplianceOverview>())).Wait()?.FirstOrDefault(x => x.ApplianceId == SelectedAppliance?.ApplianceId);
             var applianceHasNoTelmetry = false;
 
             var applianceInBoostMode = false;
@@ -724,6 +724,9 @@ public class HotWaterOverviewPageViewModel : BaseViewModelApplianceCommunication
                 HandleError(ex, nameof(UpdateDisplay), nameof(HotWaterOverviewPageViewModel));
             }
 
+            // Read by the holiday command: it opens the holiday settings only while not in holiday.
+            _showHolidaySettings = !applianceInHolidayMode;
+
             // Bound properties must change on the UI thread. This is queued, so the returned task
             // can finish before these assignments run.
             MainThread.BeginInvokeOnMainThread(() =>
@@ -746,8 +749,6 @@ public class HotWaterOverviewPageViewModel : BaseViewModelApplianceCommunication
                     MaxCapacity = maxCapacityString;
                     LitresToDisplay = availableHotWater.ToString();
 
-                    // Assigned back even though it is unchanged, so the log line below reads the
-                    // same overview used for the values.
                     ApplianceOverview = applianceOverview;
                     ApplianceHasNoTelemetry = applianceHasNoTelmetry;
                     ApplianceInBoostMode = applianceInBoostMode;
