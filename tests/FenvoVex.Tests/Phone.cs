@@ -160,6 +160,15 @@ public sealed class Phone : IDisposable
     public Task Set(Element on, string property, object value) => MainThread.InvokeOnMainThreadAsync(() =>
         on.BindingContext.GetType().GetProperty(property).SetValue(on.BindingContext, value));
 
+    /// <summary>
+    /// Back to the main page through the app's own navigation, from whatever page an earlier test left open.
+    /// </summary>
+    public async Task Home()
+    {
+        if (SignedIn != null && await MainThread.InvokeOnMainThreadAsync(() => Top) is not MainPage)
+            await MainThread.InvokeOnMainThreadAsync(() => Get<FenvoVex.Services.Interfaces.INavigationService>().GoBackToRootAsync());
+    }
+
     public void Dispose()
     {
         _server.Kill();
