@@ -344,7 +344,7 @@ hubs.MapPost("/DCNewHubRegistration", (HttpContext c, AddHubRequest r) =>
     (hub.Country, hub.County, hub.Latitude, hub.Longitude) = (d.Country ?? hub.Country, d.County ?? hub.County, d.Latitude ?? hub.Latitude, d.Longitude ?? hub.Longitude);
     hub.TimeZoneName = Sim.Zones.Any(z => z.WindowsId == d.TimeZoneName) ? d.TimeZoneName
         : Sim.Zones.FirstOrDefault(z => z.Id == d.TimeZoneId).WindowsId ?? hub.TimeZoneName ?? "GMT Standard Time";
-    hub.InstallationDate ??= DateTime.UtcNow;
+    hub.InstallationDate ??= Sim.InstalledSince(DateTime.UtcNow);
     hub.Configured = true;
     hub.Released = false;
     if (u.IsService)

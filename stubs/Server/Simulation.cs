@@ -20,6 +20,9 @@ public static class Sim
 
     public static DateTime HourFloor(DateTime utc) => new(utc.Ticks - utc.Ticks % TimeSpan.TicksPerHour, DateTimeKind.Utc);
 
+    /// <summary>A seed device has logged readings since 60 days before it is paired: its installation as the app sees it (the app drops readings older than an installation).</summary>
+    public static DateTime InstalledSince(DateTime utc) => HourFloor(utc).AddDays(-60);
+
     #region Time zones
 
     static readonly Lazy<List<(int Id, string WindowsId, string DisplayName)>> _zones = new(() =>
@@ -85,8 +88,8 @@ public static class Sim
             FriendlyName = name,
             ApplianceType = seed.ApplianceType,
             ApplianceModel = seed.ApplianceModel,
-            InstallationDate = now,
-            ReadingsStart = HourFloor(now).AddDays(-60),
+            InstallationDate = InstalledSince(now),
+            ReadingsStart = InstalledSince(now),
         };
         switch (seed.ApplianceType)
         {

@@ -94,10 +94,10 @@ internal static class Cylinders
         return await phone.WaitFor<T>(page => !(bool)page.BindingContext.GetType().GetProperty("IsRefreshing").GetValue(page.BindingContext) && condition(page));
     }
 
-    /// <summary>Answers the open message dialog with the button of that text.</summary>
+    /// <summary>Answers the open message dialog (or context menu) with the button of that text.</summary>
     public static async Task Answer(Phone phone, string button)
     {
-        var dialog = await phone.WaitFor<MessageDialog>();
+        var dialog = await phone.WaitFor<CommunityToolkit.Maui.Views.Popup>(p => p.BindingContext is MessageDialogViewModel);
         var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
         await phone.Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == button));
     }

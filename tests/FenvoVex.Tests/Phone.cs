@@ -161,13 +161,15 @@ public sealed class Phone : IDisposable
         on.BindingContext.GetType().GetProperty(property).SetValue(on.BindingContext, value));
 
     /// <summary>
-    /// Back to the main page through the app's own navigation, from whatever page an earlier test left open.
+    /// Back to the main page through the app's own navigation (popups closed), from whatever an earlier test left open.
     /// </summary>
-    public async Task Home()
+    public Task Home() => MainThread.InvokeOnMainThreadAsync(async () =>
     {
-        if (SignedIn != null && await MainThread.InvokeOnMainThreadAsync(() => Top) is not MainPage)
-            await MainThread.InvokeOnMainThreadAsync(() => Get<FenvoVex.Services.Interfaces.INavigationService>().GoBackToRootAsync());
-    }
+        while (Popup.OpenPopups.Count > 0)
+            await Popup.OpenPopups[^1].CloseAsync();
+        if (SignedIn != null && Shell.Current?.CurrentPage is not MainPage)
+            await Get<FenvoVex.Services.Interfaces.INavigationService>().GoBackToRootAsync();
+    });
 
     public void Dispose()
     {

@@ -441,15 +441,16 @@ namespace FenvoVex.ViewModels
                         bool hasReport = await TsiCacheHelper.HasEnergyReport(_hubId);
                         if (hasReport)
                         {
-                            // The report loaded here is not passed on. The report page receives
-                            // only ids and the title.
+                            // The cached report goes to the report page, which shows it at once.
                             TsiEnergyUsageReport existingReport = await TsiCacheHelper.GetTsiUsageReport(_hubId);
                             var param = new Dictionary<string, object>
                             {
                                 { EntryParameters.Title.ToString(), SelectedAppliance?.FriendlyName },
                                 { EntryParameters.HubId.ToString(), _hubId },
                                 { EntryParameters.ZoneId.ToString(), SelectedAppliance?.ZoneId },
-                                { EntryParameters.ApplianceId.ToString(), SelectedAppliance?.ApplianceId }
+                                { EntryParameters.ApplianceId.ToString(), SelectedAppliance?.ApplianceId },
+                                { EntryParameters.LoadData.ToString(), true },
+                                { "existingReport", existingReport }
                             };
                             await NavigationService.NavigateAsync(RouteConstants.TsiEnergyUsageReportPage, param, true);
                         }

@@ -212,18 +212,20 @@ namespace FenvoVex.Common.Util
                                     var cacheTempUsageReportLastPoint = usageReportCache.ApplianceTelemetryData[x.Key].Last();
                                     // If the incoming first point is at or before the cached last
                                     // point, the batch goes to the end via AddRange. A point with
-                                    // a matching TS overwrites the cached last point's values and
-                                    // is removed, so no TS appears twice at the join.
+                                    // a matching TS overwrites the cached last point's values, and
+                                    // the points the cache already holds are removed, so no TS
+                                    // appears twice.
                                     if (usageReportCacheEntryLastPoint.TimeStampInUTCZone <= cacheTempUsageReportLastPoint.TimeStampInUTCZone)
                                     {
                                         insertAtBeginning = true;
-                                        if (usageReportCacheEntryLastPoint.TS == cacheTempUsageReportLastPoint.TS)
+                                        var matchingPoint = x.Value.FirstOrDefault(p => p.TS == cacheTempUsageReportLastPoint.TS);
+                                        if (matchingPoint != null)
                                         {
-                                            cacheTempUsageReportLastPoint.ST = usageReportCacheEntryLastPoint.ST;
-                                            cacheTempUsageReportLastPoint.T1 = usageReportCacheEntryLastPoint.T1;
-                                            cacheTempUsageReportLastPoint.T2 = usageReportCacheEntryLastPoint.T2;
-                                            x.Value.Remove(usageReportCacheEntryLastPoint);
+                                            cacheTempUsageReportLastPoint.ST = matchingPoint.ST;
+                                            cacheTempUsageReportLastPoint.T1 = matchingPoint.T1;
+                                            cacheTempUsageReportLastPoint.T2 = matchingPoint.T2;
                                         }
+                                        x.Value.RemoveAll(p => p.TimeStampInUTCZone <= cacheTempUsageReportLastPoint.TimeStampInUTCZone);
                                     }
                                 }
                             }
