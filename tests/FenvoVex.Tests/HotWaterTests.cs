@@ -106,9 +106,11 @@ internal static class Cylinders
 [Collection("phone")]
 public class HotWaterTests
 {
-    private const string Email = "hotwater@example.com";
-    private const string HubId = "0A1B2C3D4E04";
-    private const string Cylinder = "1F2E3D4C5B09";
+    /// <summary>The hot-water and report tests share this user and its hub (seed hub 4E16).</summary>
+    internal const string Email = "hotwater@example.com";
+    internal const string HubId = "0A1B2C3D4E16";
+    internal const string HubCode = "506576";
+    internal const string Cylinder = "1F2E3D4C5B09";
     private const string HeatPump = "1F2E3D4C5B07";
     private readonly Phone _phone;
 
@@ -121,7 +123,7 @@ public class HotWaterTests
     {
         await _phone.Home();
         await _phone.SignIn(Email, "Wanda Water");
-        await Cylinders.Hub(_phone, HubId, "456789");
+        await Cylinders.Hub(_phone, HubId, HubCode);
         await Cylinders.Appliance(_phone, HubId, applianceId, code);
         return await Cylinders.OpenZone<T>(_phone, Email, HubId, applianceId);
     }

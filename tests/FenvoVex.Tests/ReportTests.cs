@@ -17,10 +17,10 @@ namespace FenvoVex.Tests;
 [Collection("phone")]
 public class ReportTests
 {
-    private const string Email = "reports@example.com";
-    private const string HubId = "0A1B2C3D4E03";
-    private const string Cylinder = "1F2E3D4C5B06";
-    private const string Radiator = "1F2E3D4C5B08";
+    private const string Email = HotWaterTests.Email;
+    private const string HubId = HotWaterTests.HubId;
+    private const string Cylinder = HotWaterTests.Cylinder;
+    private const string Radiator = "1F2E3D4C5B46";
     private readonly Phone _phone;
 
     public ReportTests(Phone phone)
@@ -32,14 +32,14 @@ public class ReportTests
     private async Task<MainPage> Hub()
     {
         await _phone.Home();
-        await _phone.SignIn(Email, "Rita Reports");
-        await Cylinders.Hub(_phone, HubId, "345678");
-        await Cylinders.Appliance(_phone, HubId, Cylinder, "666666");
+        await _phone.SignIn(Email, "Wanda Water");
+        await Cylinders.Hub(_phone, HubId, HotWaterTests.HubCode);
+        await Cylinders.Appliance(_phone, HubId, Cylinder, "999999");
         var api = _phone.Get<IAPIService>();
         if ((await api.GetZonesForHub(HubId)).All(z => z.ZoneName != "Living room"))
         {
             var zone = await api.CreateZone(new AddZoneRequest { ZoneDetails = new AddUpdateZoneRequest { HubId = HubId, ZoneName = "Living room", ZoneType = "Heating", Icon = "ic_sofa", IconColor = "#B62A54" } });
-            await Cylinders.Appliance(_phone, HubId, Radiator, "888888", zone.ZoneId);
+            await Cylinders.Appliance(_phone, HubId, Radiator, "866138", zone.ZoneId);
         }
         return await Cylinders.OpenHub(_phone, Email, HubId, Radiator);
     }
