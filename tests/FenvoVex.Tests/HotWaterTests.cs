@@ -104,7 +104,7 @@ internal static class Cylinders
 }
 
 [Collection("phone")]
-public class HotWaterTests
+public class HotWaterTests : IAsyncLifetime
 {
     /// <summary>The hot-water and report tests share this user and its hub (seed hub 4E16).</summary>
     internal const string Email = "hotwater@example.com";
@@ -118,6 +118,11 @@ public class HotWaterTests
     {
         _phone = phone;
     }
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>Each test leaves the app on the main page.</summary>
+    public Task DisposeAsync() => _phone.Home();
 
     private async Task<T> Open<T>(string applianceId, string code) where T : Page
     {

@@ -15,7 +15,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 [Collection("phone")]
-public class ReportTests
+public class ReportTests : IAsyncLifetime
 {
     private const string Email = HotWaterTests.Email;
     private const string HubId = HotWaterTests.HubId;
@@ -27,6 +27,11 @@ public class ReportTests
     {
         _phone = phone;
     }
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    /// <summary>Each test leaves the app on the main page.</summary>
+    public Task DisposeAsync() => _phone.Home();
 
     /// <summary>The hub with a hot-water cylinder and a radiator in a heating zone; MainPage with the hub selected.</summary>
     private async Task<MainPage> Hub()
