@@ -169,6 +169,17 @@ public sealed class Phone : IDisposable
         (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{hubId}/online", null)).EnsureSuccessStatusCode();
     }
 
+    /// <summary>
+    /// Back to the main page through the app's own navigation (popups closed), from whatever an earlier test left open.
+    /// </summary>
+    public Task Home() => MainThread.InvokeOnMainThreadAsync(async () =>
+    {
+        while (Popup.OpenPopups.Count > 0)
+            await Popup.OpenPopups[^1].CloseAsync();
+        if (SignedIn != null && Shell.Current?.CurrentPage is not MainPage)
+            await Get<FenvoVex.Services.Interfaces.INavigationService>().GoBackToRootAsync();
+    });
+
     public void Dispose()
     {
         _server.Kill();
