@@ -78,8 +78,22 @@ namespace FenvoVex
 
         protected override void OnStart()
         {
-            // The loading page waits for this message before it decides where the start goes.
-            Dispatcher.Dispatch(() => WeakReferenceMessenger.Default.Send(new MessengerTypes.NavigateToMessage(IsLoggedIn)));
+            // The loading page waits for this message before it decides where the start goes; the kept
+            // country first picks the sign-in policy whose account the start signs in with.
+            Dispatcher.Dispatch(async () =>
+            {
+                SocialLoginOnly = await Authentication.IsUserCountrySocialOnlyLogin();
+                WeakReferenceMessenger.Default.Send(new MessengerTypes.NavigateToMessage(IsLoggedIn));
+            });
+        }
+
+        protected override void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        {
+            base.OnPropertyChanged(propertyName);
+
+            // A new shell (after sign-out) opens on a new loading page, which waits for the message too.
+            if (propertyName == nameof(MainPage))
+                Dispatcher.Dispatch(() => WeakReferenceMessenger.Default.Send(new MessengerTypes.NavigateToMessage(IsLoggedIn)));
         }
 
         protected override void OnSleep()

@@ -53,8 +53,9 @@ namespace Microsoft.Maui
                 ShowShellContent(controlsWindow.Page as Microsoft.Maui.Controls.Shell);
                 controlsWindow.PropertyChanged += (_, e) =>
                 {
+                    // After the window has taken the new page in (it does so after this event), as the platform would.
                     if (e.PropertyName == nameof(Microsoft.Maui.Controls.Window.Page))
-                        ShowShellContent(controlsWindow.Page as Microsoft.Maui.Controls.Shell);
+                        controlsWindow.Dispatcher.Dispatch(() => ShowShellContent(controlsWindow.Page as Microsoft.Maui.Controls.Shell));
                 };
             }
         }

@@ -160,11 +160,67 @@ public sealed class Phone : IDisposable
     public Task Set(Element on, string property, object value) => MainThread.InvokeOnMainThreadAsync(() =>
         on.BindingContext.GetType().GetProperty(property).SetValue(on.BindingContext, value));
 
+    /// <summary>
+    /// What a hub does once it has its network: tells the server it is online.
+    /// </summary>
+    public async Task HubOnline(string hubId)
+    {
+        using var http = new HttpClient();
+        (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{hubId}/online", null)).EnsureSuccessStatusCode();
+    }
+
+    /// <summary>
+    /// Back to the main page through the app's own navigation (popups closed), from whatever an earlier test left open.
+    /// </summary>
+    public Task Home() => MainThread.InvokeOnMainThreadAsync(async () =>
+    {
+        while (Popup.OpenPopups.Count > 0)
+            await Popup.OpenPopups[^1].CloseAsync();
+        if (SignedIn != null && Shell.Current?.CurrentPage is not MainPage)
+            await Get<FenvoVex.Services.Interfaces.INavigationService>().GoBackToRootAsync();
+    });
+
     public void Dispose()
     {
         _server.Kill();
         _server.WaitForExit();
     }
+
+    /// <summary>
+    /// The addresses the phone opens (browser, store) while <paramref name="action"/> runs.
+    /// </summary>
+    public async Task<List<string>> Opened(Func<Task> action)
+    {
+        var screen = Console.Out;
+        var seen = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(seen));
+        try
+        {
+            await action();
+            await Task.Delay(200);
+        }
+        finally
+        {
+            Console.SetOut(screen);
+        }
+        return seen.ToString().Split('\n').Where(l => l.StartsWith("[android] open ")).Select(l => l.Substring(15).Trim()).ToList();
+    }
+}
+
+/// <summary>
+/// The codes printed on the hubs and appliances of the server's seed file.
+/// </summary>
+public static class Seed
+{
+    private static readonly System.Text.Json.JsonElement Root = System.Text.Json.JsonDocument.Parse(File.ReadAllText(
+        Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "Server", "seed.json"))).RootElement;
+
+    public static string HubCode(string hubId) => Code("hubs", "hubId", hubId);
+
+    public static string ApplianceCode(string applianceId) => Code("appliances", "applianceId", applianceId);
+
+    private static string Code(string list, string key, string id) =>
+        Root.GetProperty(list).EnumerateArray().Single(e => e.GetProperty(key).GetString() == id).GetProperty("securityCode").GetString();
 }
 
 [CollectionDefinition("phone")]
