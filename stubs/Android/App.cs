@@ -58,9 +58,6 @@ namespace Android.App
         {
         }
 
-        /// <summary>Every permission is granted on this phone.</summary>
-        public Permission CheckSelfPermission(string permission) => Permission.Granted;
-
         /// <summary>The user allows every request; the answer comes back on the main thread, as from the system dialog.</summary>
         public void RequestPermissions(string[] permissions, int requestCode)
         {

@@ -16,6 +16,9 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string WifiService = "wifi";
 
+        /// <summary>Every permission is granted on this phone.</summary>
+        public Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
+
         private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> s_receivers = new();
         private static readonly Dictionary<string, Java.Lang.Object> s_services = new();
 

@@ -30,7 +30,9 @@ namespace FenvoVex.Common.Util
         private static async Task<PermissionStatus> CheckAndRequest<TPermission>(bool request)
             where TPermission : Permissions.BasePermission, new()
         {
-            PermissionStatus status = await Permissions.CheckStatusAsync<TPermission>();
+            // Essentials' status check has no implementation off a MAUI platform build; Android answers it (Context.checkSelfPermission).
+            PermissionStatus status = Android.App.Application.Context.CheckSelfPermission(typeof(TPermission) == typeof(Permissions.Camera) ? Android.Manifest.Permission.Camera : Android.Manifest.Permission.AccessFineLocation)
+                == Android.Content.PM.Permission.Granted ? PermissionStatus.Granted : PermissionStatus.Denied;
             if (status == PermissionStatus.Granted || !request)
             {
                 return status;

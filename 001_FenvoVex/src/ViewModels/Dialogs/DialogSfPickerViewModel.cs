@@ -245,13 +245,12 @@ public class DialogSfPickerViewModel : ObservableObject
     /// Throws NoInternetException when offline, which reaches the error handler of the cache
     /// subscription.
     /// </summary>
-    public async Task<List<ListItem>> GetTimezonesFromServer()
+    public async Task<List<HubTimezone>> GetTimezonesFromServer()
     {
         Logger.LogEvent($"Calling API to get timezones from server");
         if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             throw new NoInternetException("No internet");
-        var timeZones = await _apiService.GetTimezones();
-        return timeZones.Select(item => new ListItem() { Id = item.Id, DisplayName = item.DisplayName, ExtraInfo = item.TimeZone }).ToList();
+        return await _apiService.GetTimezones();
     }
 
     private void GetTimezones(string selectedTimeZone = "", bool force = false)
@@ -275,7 +274,8 @@ public class DialogSfPickerViewModel : ObservableObject
                 .Subscribe(
                     timezones =>
                     {
-                        ListItems = timezones != null ? new ObservableCollection<ListItem>(timezones) : new ObservableCollection<ListItem>();
+                        // "Timezones" holds the server's list as the add-hub and rename pages keep it.
+                        ListItems = timezones != null ? new ObservableCollection<ListItem>(timezones.Select(item => new ListItem() { Id = item.Id, DisplayName = item.DisplayName, ExtraInfo = item.TimeZone })) : new ObservableCollection<ListItem>();
                         try
                         {
                             // The timezone is matched by display name, not Id; a null value gets
