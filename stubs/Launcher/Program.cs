@@ -321,7 +321,7 @@ internal static class Program
     }
 
     /// <summary>
-    /// A typed argument: "#N Path" is item N of the collection at Path (a property path of the view model; without
+    /// A typed argument: "#N Path" is item N of the collection at Path (a property path of the view model, a number picks an item: Groups.0; without
     /// Path, its first collection whose items fit the type), "@Path" the value at Path, "null" null, any other text is
     /// converted to the type (string, number, bool, enum name, date, time span, Guid).
     /// </summary>
@@ -357,6 +357,11 @@ internal static class Program
     {
         foreach (string name in path.Split('.'))
         {
+            if (int.TryParse(name, out int index) && root is IEnumerable list)
+            {
+                root = list.Cast<object>().ElementAtOrDefault(index);
+                continue;
+            }
             PropertyInfo property = root == null ? null : Property(root, name);
             root = property == null ? throw new ArgumentException($"{TypeName(root)} has no property {name}") : property.GetValue(root);
         }

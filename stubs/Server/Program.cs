@@ -321,10 +321,11 @@ hubs.MapPost("/DCNewHubRegistration", (HttpContext c, AddHubRequest r) =>
     var replaceFailed = false;
     var since = DateTime.UtcNow;
     var old = d.HubId != r.HubToReplace?.HubId ? store.FindHub(r.HubToReplace?.HubId) : null;
-    if (old != null && store.Role(old, u) is "Primary" or "Holder")
+    if (old != null && store.Role(old, u) is "Primary" or "Holder" or "Service")
     {
         since = old.Members.FirstOrDefault(m => m.UserId == u.Id)?.Since ?? since;
-        // Replacing a hub: its zones, appliances, users and invitations move to the new hub; the old one is reset.
+        // Replacing a hub: its zones, appliances, users, invitations and service mode move to the new hub; the old one is reset.
+        (hub.ServiceModeEnabled, hub.ServiceModePin, hub.ServiceModeCreatedOn, hub.ServiceModeUserIds) = (old.ServiceModeEnabled, old.ServiceModePin, old.ServiceModeCreatedOn, old.ServiceModeUserIds);
         hub.Zones.AddRange(old.Zones);
         foreach (var a in store.AppliancesOf(old).ToList())
         {
@@ -349,7 +350,8 @@ hubs.MapPost("/DCNewHubRegistration", (HttpContext c, AddHubRequest r) =>
     hub.Released = false;
     if (u.IsService)
     {
-        hub.ServiceHolderId = u.Id;
+        // An engineer who replaces an owner's hub in service mode keeps service access to it; the owner stays its owner.
+        hub.ServiceHolderId = hub.PrimaryId == null ? u.Id : null;
     }
     else
     {

@@ -72,16 +72,16 @@ public class AddHubTests
     {
         await _phone.SignIn("addhub-owner@example.com", "Olive Owner");
         var api = _phone.Get<IAPIService>();
-        await api.RegisterNewHub(new AddHubRequest { HubDetails = (await api.VerifyHubIdAndCode("0A1B2C3D4E05", "789555")).HubDetails });
+        await api.RegisterNewHub(new AddHubRequest { HubDetails = (await api.VerifyHubIdAndCode("0A1B2C3D4E04", "456789")).HubDetails });
         await _phone.SignIn("addhub-taker@example.com", "Theo Taker");
 
-        var verify = await Enter("0A1B2C3D4E05", "000000");
+        var verify = await Enter("0A1B2C3D4E04", "000000");
         var error = await _phone.WaitFor<MessageDialogVerticalButtons>();
         var config = ((MessageDialogViewModel)error.BindingContext).DialogConfig;
         Assert.Equal(LanguageResources.InvalidID, config.Title);
         await _phone.Tap(error, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.TryAgain));
         await Ready<AddHubVerifyPage>();
-        await _phone.Set(verify, nameof(AddHubVerifyPageViewModel.Pin), "789555");
+        await _phone.Set(verify, nameof(AddHubVerifyPageViewModel.Pin), "456789");
         await _phone.Tap(verify, nameof(AddHubVerifyPageViewModel.NextCommand));
         await _phone.Tap(await _phone.WaitFor<AddHubTakeOwnership>(), nameof(AddHubTakeOwnershipViewModel.TakeOwnershipCommand));
         await _phone.WaitFor<AddHubSelectConnection>();
@@ -94,8 +94,8 @@ public class AddHubTests
     {
         await _phone.SignIn("addhub-lan@example.com", "Lars Lan");
         // The hub's cable is in: it is online.
-        await _phone.HubOnline("0A1B2C3D4E07");
-        await Identify("0A1B2C3D4E07", "165377");
+        await _phone.HubOnline("0A1B2C3D4E10");
+        await Identify("0A1B2C3D4E10", "579110");
 
         await CheckLan();
         await NamePage();
@@ -107,7 +107,7 @@ public class AddHubTests
     public async Task LanHubThatStaysOfflineFallsBackToBluetooth()
     {
         await _phone.SignIn("addhub-offline@example.com", "Olga Offline");
-        await Identify("0A1B2C3D4E06", "927466");
+        await Identify("0A1B2C3D4E09", "441199");
 
         await CheckLan();
         var error = await _phone.WaitFor<MessageDialogVerticalButtons>(timeoutMs: 20000);

@@ -113,12 +113,12 @@ public sealed class Phone : IDisposable
 
     /// <summary>
     /// Signs the user in as a user would (after signing the last one out): country, sign-in page,
-    /// terms for a new user; ends on the main page.
+    /// terms for a new user; ends on the main page (null for a service engineer, who ends on MainPageService).
     /// </summary>
     public async Task<MainPage> SignIn(string email, string name)
     {
         if (SignedIn == email)
-            return await WaitFor<MainPage>();
+            return await WaitFor<ContentPage>(p => p is MainPage or MainPageService) as MainPage;
         if (SignedIn != null)
             await SignOut();
 
@@ -131,10 +131,10 @@ public sealed class Phone : IDisposable
                 await Tap(top, nameof(DialogCountryPickerViewModel.OKCommand));
             else if (top is DialogMessageTerms)
                 await Tap(top, nameof(DialogMessageTermsViewModel.AcceptButtonCommand));
-            else if (top is MainPage page)
+            else if (top is MainPage or MainPageService)
             {
                 SignedIn = email;
-                return page;
+                return top as MainPage;
             }
             else if (watch.ElapsedMilliseconds > 15000)
                 throw new TimeoutException($"sign-in stopped on {top}");
@@ -146,7 +146,8 @@ public sealed class Phone : IDisposable
     /// </summary>
     public async Task SignOut()
     {
-        await Tap(await WaitFor<MainPage>(), nameof(MainPageViewModel.SignOutCommand));
+        await Home();
+        await Tap(await WaitFor<ContentPage>(p => p is MainPage or MainPageService), nameof(MainPageViewModel.SignOutCommand));
         var dialog = await WaitFor<MessageDialog>();
         var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
         await Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.SignOut));
@@ -176,7 +177,7 @@ public sealed class Phone : IDisposable
     {
         while (Popup.OpenPopups.Count > 0)
             await Popup.OpenPopups[^1].CloseAsync();
-        if (SignedIn != null && Shell.Current?.CurrentPage is not MainPage)
+        if (SignedIn != null && Shell.Current?.CurrentPage is not (MainPage or MainPageService))
             await Get<FenvoVex.Services.Interfaces.INavigationService>().GoBackToRootAsync();
     });
 

@@ -51,7 +51,7 @@ public class StartTests
         var api = _phone.Get<IAPIService>();
         // Setup: a seed hub nobody holds, registered as the add-hub pages register it; removed at the end.
         VerifyOrAddHubResult free = null;
-        foreach (var (id, code) in new[] { ("0A1B2C3D4E01", "123456"), ("0A1B2C3D4E02", "234567"), ("0A1B2C3D4E03", "345678"), ("0A1B2C3D4E04", "456789") })
+        foreach (var (id, code) in new[] { ("0A1B2C3D4E05", "789555") })
         {
             free = await api.VerifyHubIdAndCode(id, code);
             if (free.ResultCode == (int)HubValidationResultCodes.Valid)

@@ -498,6 +498,7 @@ public class BaseViewModel : ObservableObject, IQueryAttributable, IDestructible
           catch { }
 
           ((App)Application.Current).UserIsService = false;
+          ((App)Application.Current).CurrentHubInServiceMode = false;
 
           // Local data is wiped before navigation in the finally block, so the next page cannot
           // read cached hubs or the previous user's data.

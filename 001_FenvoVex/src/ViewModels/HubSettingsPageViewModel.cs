@@ -720,13 +720,14 @@ namespace FenvoVex.ViewModels
                                 .Catch(Observable.Return(new List<HubServiceMode>()));
 
                                 // When service mode is off, this hub is removed from the cached
-                                // list and the list is saved. The page then gets a null
-                                // HubServiceMode parameter.
+                                // list and the list is saved. The page then gets a status that
+                                // only carries the HubId, which it needs to switch service mode on.
                                 var updateCache = currentHubsInServiceMode
                                     .Where(x => x.HubId != SelectedHub.HubId)
                                     .ToList();
 
                                 await BlobCache.LocalMachine.InsertObject("HubsInServiceMode", updateCache);
+                                currentHubModeStatus = new HubServiceMode() { HubId = SelectedHub.HubId };
                             }
                         }
                         else
