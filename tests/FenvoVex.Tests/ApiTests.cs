@@ -1,4 +1,5 @@
 using FenvoVex.Common.Constants;
+using FenvoVex.Common.Util;
 using FenvoVex.Model;
 using FenvoVex.Services.Interfaces;
 using Xunit;
@@ -40,6 +41,19 @@ public class ApiTests
 
         await AddHub("0A1B2C3D4E17", Seed.HubCode("0A1B2C3D4E17"));
         Assert.Contains(await Api.GetHubs(), h => h.HubId == "0A1B2C3D4E17");
+    }
+
+    [Fact]
+    public async Task AFailedCallEndsInTheExceptionItsStatusMeans()
+    {
+        await _phone.SignIn("api.errors@example.com", "Api Errors");
+        var hub = await AddHub("0A1B2C3D4E14", Seed.HubCode("0A1B2C3D4E14"));
+
+        await Assert.ThrowsAsync<NoAccessException>(() => Api.GetZonesForHub("0A1B2C3D4E19"));
+        await Assert.ThrowsAsync<ItemNoLongerExistsException>(() => Api.GetZonesForHub("0A1B2C3D4E99"));
+        await Assert.ThrowsAsync<DeviceDidNotReplyException>(() => Api.ApiSetEcoStart(new SetApplianceRequest { HubId = hub.HubId, ApplianceIds = [], Enable = true }));
+        var refused = await Assert.ThrowsAsync<HttpRequestException>(() => Api.CreateZone(new AddZoneRequest()));
+        Assert.Equal(System.Net.HttpStatusCode.BadRequest, refused.StatusCode);
     }
 
     [Fact]

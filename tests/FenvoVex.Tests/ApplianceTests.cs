@@ -204,6 +204,39 @@ public class ApplianceTests
     }
 
     [Fact]
+    public async Task SettingsShowAHubThatDidNotReplyAndLeaveAnApplianceDeletedElsewhere()
+    {
+        var (overview, _) = await OpenAppliance("Bedroom", "1F2E3D4C5B08", "888888");
+        await _phone.Tap(overview, nameof(ApplianceOverviewPageViewModel.OpenApplianceSettingsCommand));
+        var settings = await _phone.WaitFor<ApplianceSettingsPage>();
+        var vm = (ApplianceSettingsPageViewModel)settings.BindingContext;
+        var shown = new List<string>();
+        EventHandler<CommunityToolkit.Maui.Alerts.Snackbar> seen = (_, snackbar) => shown.Add(snackbar.Text);
+        CommunityToolkit.Maui.Alerts.Snackbar.Shown += seen;
+        try
+        {
+            // The hub does not pass the change on: a note, the page stays and the switch goes back.
+            await Sim($"hubs/{HubId}/offline");
+            var before = vm.OpenWindowToggleValue;
+            await _phone.Set(settings, nameof(ApplianceSettingsPageViewModel.OpenWindowToggleValue), !before);
+            await _phone.WaitFor<ApplianceSettingsPage>(_ => shown.Contains(LanguageResources.HubDidNotRespond) && vm.OpenWindowToggleValue == before);
+        }
+        finally
+        {
+            CommunityToolkit.Maui.Alerts.Snackbar.Shown -= seen;
+            await Sim($"hubs/{HubId}/online");
+        }
+
+        // Deleted from another phone: deleting it here goes back to the hubs, with no error shown.
+        await Api.DeleteAppliance(new ApplianceParameter { HubId = HubId, ApplianceId = "1F2E3D4C5B08" });
+        await _phone.Tap(settings, nameof(ApplianceSettingsPageViewModel.DeleteApplianceCommand));
+        await Answer(await _phone.WaitFor<MessageDialog>(), LanguageResources.YesDelete);
+        await _phone.WaitFor<MainPage>();
+        await Task.Delay(500);
+        Assert.IsType<MainPage>(await MainThread.InvokeOnMainThreadAsync(() => _phone.Top));
+    }
+
+    [Fact]
     public async Task BoostAwayAndManualPagesReturnTheirChoiceToTheCaller()
     {
         var (page, vm) = await OpenAppliance("Living", "1F2E3D4C5B03", "333333");
