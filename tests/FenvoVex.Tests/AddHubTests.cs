@@ -68,6 +68,25 @@ public class AddHubTests
     }
 
     [Fact]
+    public async Task AWrongWifiPasswordEndsInCantConnect()
+    {
+        await _phone.SignIn("addhub-password@example.com", "Pat Password");
+        await Identify(BleHub, BleHubCode);
+        var wifiList = await BondForWifi();
+
+        var home = ((WifiListViewModel)wifiList.BindingContext).WiFiNetworks.Single(n => n.WifiSsid == "HomeNet" && n.IsFrequencySupported);
+        await _phone.Tap(wifiList, nameof(WifiListViewModel.NetworkSelectedCommand), home);
+        await Answer(await _phone.WaitFor<EntryDialog>(), "not-the-password");
+        // The dialog reads no failure from the hub's status; it gives up when its 120 s timer runs out.
+        var failed = await _phone.WaitFor<CommunityToolkit.Maui.Views.Popup>(p => p.BindingContext is MessageDialogViewModel m && m.DialogConfig.Title == LanguageResources.CantConnectToHubBLETitle, 135000);
+        var config = ((MessageDialogViewModel)failed.BindingContext).DialogConfig;
+        await _phone.Tap(failed, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.TryAgainUppercase));
+        await _phone.WaitFor<AddEditHubBLE>();
+        await _phone.Home();
+        await _phone.WaitFor<MainPage>();
+    }
+
+    [Fact]
     public async Task ManualEntryRefusesAWrongCodeAndOffersToTakeOverAnOwnedHub()
     {
         await _phone.SignIn("addhub-owner@example.com", "Olive Owner");
