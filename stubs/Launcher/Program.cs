@@ -276,7 +276,7 @@ internal static class Program
         {
             throw new ArgumentException($"{TypeName(viewModel)} has no command {name}");
         }
-        Type type = ParameterType(command) ?? typeof(string);
+        Type type = ParameterType(command) ?? typeof(object);
         if (argument == null && type.IsValueType && Nullable.GetUnderlyingType(type) == null)
         {
             throw new ArgumentException($"{property.Name} needs an argument ({type.Name})");
@@ -322,8 +322,8 @@ internal static class Program
 
     /// <summary>
     /// A typed argument: "#N Path" is item N of the collection at Path (a property path of the view model, a number picks an item: Groups.0; without
-    /// Path, its first collection whose items fit the type), "@Path" the value at Path, "null" null, any other text is
-    /// converted to the type (string, number, bool, enum name, date, time span, Guid).
+    /// Path, its first collection whose items fit the type), "@Path" the value at Path, "null" null, "true"/"false" a bool,
+    /// any other text is converted to the type (string, number, bool, enum name, date, time span, Guid).
     /// </summary>
     private static object Argument(object viewModel, string text, Type type)
     {
@@ -343,7 +343,8 @@ internal static class Program
             return text == "null" ? null : GetPath(viewModel, text.Substring(1));
         }
         Type plain = Nullable.GetUnderlyingType(type) ?? type;
-        return plain == typeof(string) || plain == typeof(object) ? text
+        return plain == typeof(object) && text is "true" or "false" ? bool.Parse(text)
+            : plain == typeof(string) || plain == typeof(object) ? text
             : plain.IsEnum ? Enum.Parse(plain, text, true)
             : plain == typeof(DateTime) ? DateTime.Parse(text, CultureInfo.InvariantCulture)
             : plain == typeof(DateTimeOffset) ? DateTimeOffset.Parse(text, CultureInfo.InvariantCulture)
