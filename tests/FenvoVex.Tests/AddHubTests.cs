@@ -79,8 +79,7 @@ public class AddHubTests
         await Answer(await _phone.WaitFor<EntryDialog>(), "not-the-password");
         // The dialog reads no failure from the hub's status; it gives up when its 120 s timer runs out.
         var failed = await _phone.WaitFor<CommunityToolkit.Maui.Views.Popup>(p => p.BindingContext is MessageDialogViewModel m && m.DialogConfig.Title == LanguageResources.CantConnectToHubBLETitle, 135000);
-        var config = ((MessageDialogViewModel)failed.BindingContext).DialogConfig;
-        await _phone.Tap(failed, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.TryAgainUppercase));
+        await _phone.Choose(failed, LanguageResources.TryAgainUppercase);
         await _phone.WaitFor<AddEditHubBLE>();
         await _phone.Home();
         await _phone.WaitFor<MainPage>();
@@ -98,7 +97,7 @@ public class AddHubTests
         var error = await _phone.WaitFor<MessageDialogVerticalButtons>();
         var config = ((MessageDialogViewModel)error.BindingContext).DialogConfig;
         Assert.Equal(LanguageResources.InvalidID, config.Title);
-        await _phone.Tap(error, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.TryAgain));
+        await _phone.Choose(error, LanguageResources.TryAgain);
         await Ready<AddHubVerifyPage>();
         await _phone.Set(verify, nameof(AddHubVerifyPageViewModel.Pin), "456789");
         await _phone.Tap(verify, nameof(AddHubVerifyPageViewModel.NextCommand));
@@ -132,7 +131,7 @@ public class AddHubTests
         var error = await _phone.WaitFor<MessageDialogVerticalButtons>(timeoutMs: 20000);
         var config = ((MessageDialogViewModel)error.BindingContext).DialogConfig;
         Assert.Equal(LanguageResources.NetworkError, config.Title);
-        await _phone.Tap(error, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.SkipToLanAdvancedOption));
+        await _phone.Choose(error, LanguageResources.SkipToLanAdvancedOption);
         var ble = await _phone.WaitFor<AddEditHubBLE>();
         Assert.Equal(LanguageResources.BTConnection, ((AddEditHubBLEViewModel)ble.BindingContext).Title);
         await _phone.Home();
@@ -148,9 +147,7 @@ public class AddHubTests
 
         var home = ((WifiListViewModel)wifiList.BindingContext).WiFiNetworks.First(n => n.WifiSsid == "HomeNet");
         await _phone.Tap(wifiList, nameof(WifiListViewModel.OpenContextCommand), home);
-        var context = await _phone.WaitFor<ContextDialog>();
-        await _phone.Tap(context, nameof(MessageDialogViewModel.ActionSelectedCommand),
-            ((MessageDialogViewModel)context.BindingContext).DialogConfig.Buttons.Single(b => b.Text == LanguageResources.AdvancedSettings));
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.AdvancedSettings);
         var advanced = await _phone.WaitFor<AddHubAdvanced>();
         var settings = ((AddHubAdvancedViewModel)advanced.BindingContext).HubNetworkSettings;
         Assert.Equal("HomeNet", settings.SSID);

@@ -47,7 +47,7 @@ public class ApplianceTests
         var invalid = await _phone.WaitFor<MessageDialogVerticalButtons>();
         var config = ((MessageDialogViewModel)invalid.BindingContext).DialogConfig;
         Assert.Equal(LanguageResources.InvalidID, config.Title);
-        await Answer(invalid, LanguageResources.TryAgain);
+        await _phone.Choose(invalid, LanguageResources.TryAgain);
         await _phone.Set(await _phone.WaitFor<AddApplianceVerifyPage>(), nameof(AddApplianceVerifyPageViewModel.Pin), "222222");
         await _phone.Tap(verify, nameof(AddApplianceVerifyPageViewModel.NextCommand));
 
@@ -98,7 +98,7 @@ public class ApplianceTests
         })
         {
             await SelectMode(page, EApplianceModes.TimerMode);
-            await Answer(await _phone.WaitFor<ContextDialog>(), button);
+            await _phone.Choose(await _phone.WaitFor<ContextDialog>(), button);
             await Reaches(o => o.ApplianceModes == EApplianceModes.TimerMode && o.StatusTwo == mode);
             await _phone.WaitFor<ApplianceOverviewPage>(_ => vm.ExtraModeDetailsToDisplay == shown.ToUpper() && vm.AdvanceButtonText != null);
         }
@@ -196,7 +196,7 @@ public class ApplianceTests
         (overview, _) = await OpenAppliance("Landing", "1F2E3D4C5B08", "888888");
         await _phone.Tap(overview, nameof(ApplianceOverviewPageViewModel.OpenApplianceSettingsCommand));
         await _phone.Tap(await _phone.WaitFor<ApplianceSettingsPage>(), nameof(ApplianceSettingsPageViewModel.DeleteApplianceCommand));
-        await Answer(await _phone.WaitFor<MessageDialog>(), LanguageResources.YesDelete);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.YesDelete);
         var deleted = await _phone.WaitFor<DeleteSuccess>();
         Assert.DoesNotContain((await Api.GetZonesForHub(HubId)).SelectMany(z => z.Appliances), a => a.ApplianceId == "1F2E3D4C5B08");
         await _phone.Tap(deleted, nameof(DeleteSuccessViewModel.CloseCommand));
@@ -230,7 +230,7 @@ public class ApplianceTests
         // Deleted from another phone: deleting it here goes back to the hubs, with no error shown.
         await Api.DeleteAppliance(new ApplianceParameter { HubId = HubId, ApplianceId = "1F2E3D4C5B08" });
         await _phone.Tap(settings, nameof(ApplianceSettingsPageViewModel.DeleteApplianceCommand));
-        await Answer(await _phone.WaitFor<MessageDialog>(), LanguageResources.YesDelete);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.YesDelete);
         await _phone.WaitFor<MainPage>();
         await Task.Delay(500);
         Assert.IsType<MainPage>(await MainThread.InvokeOnMainThreadAsync(() => _phone.Top));
@@ -273,7 +273,7 @@ public class ApplianceTests
             {
                 // With appliances in other zones the page asks whether to apply to all of them.
                 if (await MainThread.InvokeOnMainThreadAsync(() => _phone.Top) is MessageDialogVerticalButtons ask)
-                    await Answer(ask, LanguageResources.NoJustThisOne);
+                    await _phone.Choose(ask, LanguageResources.NoJustThisOne);
             });
         await _phone.WaitFor<ZoneOverviewPage>(p => ((ZoneOverviewPageViewModel)p.BindingContext).AllAppliancesInManualMode);
         await Home();
@@ -351,12 +351,6 @@ public class ApplianceTests
     {
         await _phone.Tap(page, nameof(ApplianceOverviewPageViewModel.SelectModeButtonCommand));
         await _phone.Tap(await _phone.WaitFor<DialogSelectApplianceMode>(), nameof(DialogSelectApplianceModeViewModel.SetApplianceModeCommand), ((int)mode).ToString());
-    }
-
-    private Task Answer(Element dialog, string button)
-    {
-        var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
-        return _phone.Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == button));
     }
 
     /// <summary>Waits until the server's telemetry for the appliance fits.</summary>

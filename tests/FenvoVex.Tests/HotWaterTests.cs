@@ -98,8 +98,7 @@ internal static class Cylinders
     public static async Task Answer(Phone phone, string button)
     {
         var dialog = await phone.WaitFor<CommunityToolkit.Maui.Views.Popup>(p => p.BindingContext is MessageDialogViewModel);
-        var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
-        await phone.Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == button));
+        await phone.Choose(dialog, button);
     }
 }
 

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using CommunityToolkit.Maui.Views;
 using FenvoVex.Common.Constants;
 using FenvoVex.Model;
@@ -112,7 +111,7 @@ public class HubTests
 
         settings = await OpenSettings(await _phone.WaitFor<MainPage>(), "0A1B2C3D4E08");
         await _phone.Tap(settings, nameof(HubSettingsPageViewModel.DeleteHubCommand));
-        await Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.YesDelete);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.YesDelete);
         await _phone.WaitFor<MainPage>(_ => vm.Hubs.All(h => h.HubId != "0A1B2C3D4E08"));
         Assert.DoesNotContain(await Api.GetHubs(), h => h.HubId == "0A1B2C3D4E08");
     }
@@ -123,7 +122,7 @@ public class HubTests
         await OwnerWithCleanHubs();
         await Register("0A1B2C3D4E07", "Cottage");
         await AddAppliance("0A1B2C3D4E07", "1F2E3D4C5B20", "Hall");
-        await Online("0A1B2C3D4E08");
+        await _phone.HubOnline("0A1B2C3D4E08");
         var main = await RefreshedMainPage(hubs => hubs.Any(h => h.HubId == "0A1B2C3D4E07"));
 
         await _phone.Tap(await OpenSettings(main, "0A1B2C3D4E07"), nameof(HubSettingsPageViewModel.NavigateToReplaceHubCommand));
@@ -142,15 +141,15 @@ public class HubTests
     public async Task AServiceEngineerWhoReplacesAHubInServiceModeIsOfferedToConnectToTheNewOne()
     {
         var pin = await OwnerHubInServiceMode("0A1B2C3D4E06");
-        await Online("0A1B2C3D4E07");
+        await _phone.HubOnline("0A1B2C3D4E07");
         var main = await TakeControl("0A1B2C3D4E06", pin);
 
         await _phone.Tap(main, nameof(MainPageViewModel.OpenHubSettingsCommand));
-        await Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.HubSettings);
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.HubSettings);
         await _phone.Tap(await _phone.WaitFor<HubSettingsPage>(), nameof(HubSettingsPageViewModel.NavigateToReplaceHubCommand));
         await SetUpNewHubOverLan(await _phone.WaitFor<ReplaceHubPage>(), "0A1B2C3D4E07");
         await _phone.Tap(await _phone.WaitFor<ReplaceHubSuccess>(), nameof(ReplaceHubSuccessViewModel.CloseCommand));
-        await Choose(await _phone.WaitFor<MessageDialog>(d => ((MessageDialogViewModel)d.BindingContext).DialogConfig.Detail == LanguageResources.ContinueInServiceMode), LanguageResources.Yes);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(d => ((MessageDialogViewModel)d.BindingContext).DialogConfig.Detail == LanguageResources.ContinueInServiceMode), LanguageResources.Yes);
 
         await _phone.WaitFor<DialogServiceConnectToHub>();
         var vm = (MainPageViewModel)main.BindingContext;
@@ -172,7 +171,7 @@ public class HubTests
         await _phone.Tap(verify, nameof(ServiceControlHubVerifyPageViewModel.NextCommand));
         var refused = await _phone.WaitFor<MessageDialog>();
         Assert.Equal(_phone.Get<DialogMessages>().AddHub_ErrorOccurredTryingToControlHub.Detail, ((MessageDialogViewModel)refused.BindingContext).DialogConfig.Detail);
-        await Choose(refused, ((MessageDialogViewModel)refused.BindingContext).DialogConfig.Buttons.Single().Text);
+        await _phone.Choose(refused, ((MessageDialogViewModel)refused.BindingContext).DialogConfig.Buttons.Single().Text);
 
         await _phone.Set(await _phone.WaitFor<ServiceControlHubVerifyPage>(), nameof(ServiceControlHubVerifyPageViewModel.Pin), pin);
         await _phone.Tap(verify, nameof(ServiceControlHubVerifyPageViewModel.NextCommand));
@@ -252,7 +251,7 @@ public class HubTests
             TimeZoneId = 45, TimeZoneName = "GMT Standard Time", Latitude = 51.5, Longitude = -0.1,
         };
         Assert.Equal(1, (await Api.RegisterNewHub(new AddHubRequest { HubDetails = hub })).ResultCode);
-        await Online(hubId);
+        await _phone.HubOnline(hubId);
     }
 
     private async Task AddAppliance(string hubId, string applianceId, string name)
@@ -265,12 +264,6 @@ public class HubTests
     }
 
     /// <summary>What a hub on the network does: tells the cloud it is online.</summary>
-    private static async Task Online(string hubId)
-    {
-        using var http = new HttpClient();
-        (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{hubId}/online", null)).EnsureSuccessStatusCode();
-    }
-
     private async Task<MainPage> RefreshedMainPage(Func<IList<Hub>, bool> listed)
     {
         var main = await _phone.WaitFor<MainPage>();
@@ -346,10 +339,6 @@ public class HubTests
     private async Task OpenEngineerMenu(MainPageService main, string hubId, string item)
     {
         await _phone.Tap(main, nameof(MainPageViewModel.OpenHubSettingsCommand), ((MainPageViewModel)main.BindingContext).Hubs.Single(h => h.HubId == hubId));
-        await Choose(await _phone.WaitFor<ContextDialog>(), item);
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), item);
     }
-
-    private Task Choose(Popup dialog, string button) =>
-        _phone.Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand),
-            ((MessageDialogViewModel)dialog.BindingContext).DialogConfig.Buttons.Single(b => b.Text == button));
 }

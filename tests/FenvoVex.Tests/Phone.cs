@@ -148,9 +148,7 @@ public sealed class Phone : IDisposable
     {
         await Home();
         await Tap(await WaitFor<ContentPage>(p => p is MainPage or MainPageService), nameof(MainPageViewModel.SignOutCommand));
-        var dialog = await WaitFor<MessageDialog>();
-        var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
-        await Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.SignOut));
+        await Choose(await WaitFor<MessageDialog>(), LanguageResources.SignOut);
         await WaitFor<LoginSignup>();
         SignedIn = null;
     }
@@ -190,7 +188,11 @@ public sealed class Phone : IDisposable
     /// <summary>
     /// The addresses the phone opens (browser, store) while <paramref name="action"/> runs.
     /// </summary>
-    public async Task<List<string>> Opened(Func<Task> action)
+    public async Task<List<string>> Opened(Func<Task> action) =>
+        (await Printed(action)).Split('\n').Where(l => l.StartsWith("[android] open ")).Select(l => l.Substring(15).Trim()).ToList();
+
+    /// <summary>What the phone prints (browser, share sheet) while the action runs.</summary>
+    public async Task<string> Printed(Func<Task> action)
     {
         var screen = Console.Out;
         var seen = new StringWriter();
@@ -204,8 +206,13 @@ public sealed class Phone : IDisposable
         {
             Console.SetOut(screen);
         }
-        return seen.ToString().Split('\n').Where(l => l.StartsWith("[android] open ")).Select(l => l.Substring(15).Trim()).ToList();
+        return seen.ToString();
     }
+
+    /// <summary>Taps the button of that text on an open message dialog or context menu.</summary>
+    public Task Choose(Element dialog, string button) =>
+        Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand),
+            ((MessageDialogViewModel)dialog.BindingContext).DialogConfig.Buttons.Single(b => b.Text == button));
 }
 
 /// <summary>

@@ -69,7 +69,7 @@ public class ScheduleTests
         await _phone.Tap(await _phone.WaitFor<AddEditSchedulePeriod>(), nameof(AddEditSchedulePeriodViewModel.DeleteCommand));
         await _phone.WaitFor<ScheduleDetailsPage>(_ => dvm.Periods.Count == thursday.Count - 1);
         await _phone.Tap(details, nameof(ScheduleDetailsPageViewModel.ResetCommand));
-        await Answer(await _phone.WaitFor<MessageDialog>(), LanguageResources.ResetDailyPlan);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.ResetDailyPlan);
         await _phone.WaitFor<ScheduleDetailsPage>();
         Assert.Equal(thursday, Times(dvm.Periods));
 
@@ -102,14 +102,14 @@ public class ScheduleTests
         await _phone.Tap(period, nameof(AddEditSchedulePeriodViewModel.SaveCommand));
         var refused = await _phone.WaitFor<MessageDialog>();
         Assert.Equal(LanguageResources.TimePeriodAlreadyExists, ((MessageDialogViewModel)refused.BindingContext).DialogConfig.Detail);
-        await Answer(refused, LanguageResources.OKUppercase);
+        await _phone.Choose(refused, LanguageResources.OKUppercase);
 
         await _phone.Set(period, nameof(AddEditSchedulePeriodViewModel.SelectedStartTime), new TimeSpan(23, 0, 0));
         await _phone.Set(period, nameof(AddEditSchedulePeriodViewModel.SelectedEndTime), new TimeSpan(22, 30, 0));
         await _phone.Tap(period, nameof(AddEditSchedulePeriodViewModel.SaveCommand));
         refused = await _phone.WaitFor<MessageDialog>();
         Assert.Equal(LanguageResources.EndTimeMustBeLaterThanTheStartTime, ((MessageDialogViewModel)refused.BindingContext).DialogConfig.Detail);
-        await Answer(refused, LanguageResources.OKUppercase);
+        await _phone.Choose(refused, LanguageResources.OKUppercase);
 
         await _phone.Tap(await _phone.WaitFor<AddEditSchedulePeriod>(), nameof(AddEditSchedulePeriodViewModel.CancelCommand));
         await _phone.WaitFor<ScheduleDetailsPage>();
@@ -121,7 +121,7 @@ public class ScheduleTests
     {
         var settings = await OpenScheduleSettings();
         await _phone.Tap(settings, nameof(ScheduleSettingsPageViewModel.OpenDialogScheduleContextCommand), "0");
-        await Answer(await _phone.WaitFor<ContextDialog>(), LanguageResources.CopyScheduleTo);
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.CopyScheduleTo);
         var select = await _phone.WaitFor<SelectAppliance>(p => ((SelectApplianceViewModel)p.BindingContext).Appliances?.Count == 2);
         var svm = (SelectApplianceViewModel)select.BindingContext;
         Assert.DoesNotContain(svm.Appliances, a => a.ApplianceId == Lounge);
@@ -167,7 +167,8 @@ public class ScheduleTests
         name = await _phone.WaitFor<EntryDialog>();
         await _phone.Set(name, nameof(EntryDialogViewModel.Text), "Winter week");
         await _phone.Tap(name, nameof(EntryDialogViewModel.OkCommand));
-        await _phone.WaitFor<ProfilesPage>(_ => vm.Profiles?.Any(p => p.ProfileName == "Winter week") == true);
+        // The rename keeps only the name in the cached list, which shows first; the server's list follows.
+        await _phone.WaitFor<ProfilesPage>(_ => vm.Profiles?.Any(p => p.ProfileName == "Winter week" && p.UserHeatingProfilePeriods.Count == 2) == true);
         Assert.Equal("Winter week", (await Api.GetProfiles()).Single(p => p.Id == winter.Id).ProfileName);
 
         await Context(profiles, vm.Profiles.Single(p => p.Id == winter.Id), LanguageResources.EditProfile);
@@ -182,7 +183,7 @@ public class ScheduleTests
         Assert.Equal(new[] { "1 06:00-08:00@20", "2 06:00-09:00@20" }, Times((await Api.GetProfiles()).Single(p => p.Id == winter.Id)));
 
         await Context(profiles, vm.Profiles.Single(p => p.Id == winter.Id), LanguageResources.DeleteProfile);
-        await Answer(await _phone.WaitFor<MessageDialog>(), LanguageResources.Yes);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.Yes);
         await _phone.WaitFor<ProfilesPage>(_ => vm.Profiles?.All(p => p.Id != winter.Id) == true);
         Assert.DoesNotContain(await Api.GetProfiles(), p => p.Id == winter.Id);
     }
@@ -288,7 +289,7 @@ public class ScheduleTests
     private async Task SwitchTo(ScheduleSettingsPage settings, EStatusTwo mode)
     {
         await _phone.Tap(settings, nameof(ScheduleSettingsPageViewModel.SetTimerModeCommand), ((int)mode).ToString());
-        await Answer(await _phone.WaitFor<MessageDialog>(), LanguageResources.Switch);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.Switch);
         await _phone.WaitFor<ScheduleSettingsPage>();
         for (var watch = System.Diagnostics.Stopwatch.StartNew(); ; await Task.Delay(100))
         {
@@ -302,7 +303,7 @@ public class ScheduleTests
     private async Task<(ScheduleDetailsPage, ScheduleDetailsPageViewModel)> EditSchedule(ScheduleSettingsPage settings, EStatusTwo mode)
     {
         await _phone.Tap(settings, nameof(ScheduleSettingsPageViewModel.OpenDialogScheduleContextCommand), ((int)mode).ToString());
-        await Answer(await _phone.WaitFor<ContextDialog>(), LanguageResources.EditSchedule);
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.EditSchedule);
         var details = await _phone.WaitFor<ScheduleDetailsPage>(p => ((ScheduleDetailsPageViewModel)p.BindingContext).Periods != null);
         return (details, (ScheduleDetailsPageViewModel)details.BindingContext);
     }
@@ -331,13 +332,7 @@ public class ScheduleTests
     private async Task Context(ProfilesPage profiles, UserHeatingProfile profile, string button)
     {
         await _phone.Tap(profiles, nameof(ProfilesPageViewModel.OpenDialogProfileContextCommand), profile);
-        await Answer(await _phone.WaitFor<ContextDialog>(), button);
-    }
-
-    private Task Answer(Element dialog, string button)
-    {
-        var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
-        return _phone.Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == button));
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), button);
     }
 
     private Task<ApplianceTimerModeDetails> Timer(string applianceId, EStatusTwo mode) =>

@@ -174,9 +174,7 @@ public class StartTests
     private async Task PickCountry(string name)
     {
         await _phone.Tap(await _phone.WaitFor<LoginSignup>(), nameof(LoginSignupViewModel.NeedHelpCommand));
-        var context = await _phone.WaitFor<ContextDialog>();
-        var config = ((MessageDialogViewModel)context.BindingContext).DialogConfig;
-        await _phone.Tap(context, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == LanguageResources.ChangeCountry));
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.ChangeCountry);
         var picker = await _phone.WaitFor<DialogCountryPicker>();
         var vm = (DialogCountryPickerViewModel)picker.BindingContext;
         await _phone.Set(picker, nameof(DialogCountryPickerViewModel.SelectedListItem), vm.ListItems.Single(c => c.Name == name));

@@ -127,7 +127,7 @@ public class UsersTests
         Assert.Equal(pin, (await Api.GetServiceModeStatus(new HubParameter { HubId = Cabin })).SecurityCode);
         Assert.Equal((LanguageResources.ServiceModeIsEnabled, LanguageResources.ThisCodeWillBeValidFor24HoursFromFirstEnabled), (vm.SwitchTitle, vm.SwitchSubtitle));
         Assert.Contains(string.Format(LanguageResources.HubAccessCodeShared, Cabin, pin),
-            await Printed(() => _phone.Tap(page, nameof(ServiceModeViewModel.ShareCommand))));
+            await _phone.Printed(() => _phone.Tap(page, nameof(ServiceModeViewModel.ShareCommand))));
 
         await _phone.Tap(page, nameof(ServiceModeViewModel.RefreshCommand));
         await _phone.WaitFor<ServiceMode>(_ => vm.HubServiceMode.SecurityCode != pin && vm.CanNavigate);
@@ -184,9 +184,7 @@ public class UsersTests
 
         var one = vm.Notifications[1];
         await _phone.Tap(main, nameof(MainPageViewModel.NotificationOptionsCommand), one);
-        var options = await _phone.WaitFor<ContextDialog>();
-        await _phone.Tap(options, nameof(MessageDialogViewModel.ActionSelectedCommand),
-            ((MessageDialogViewModel)options.BindingContext).DialogConfig.Buttons.Single(b => b.Text == LanguageResources.DeleteNotification));
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.DeleteNotification);
         await _phone.WaitFor<MainPage>(_ => vm.Notifications.Count == 2);
         Assert.DoesNotContain(await Api.GetNotifications(), n => n.Id == one.Id);
 
@@ -324,24 +322,6 @@ public class UsersTests
             Assert.True(i < 100, "the condition did not come true");
             await Task.Delay(100);
         }
-    }
-
-    /// <summary>What the phone prints (the share sheet) while the action runs.</summary>
-    private static async Task<string> Printed(Func<Task> action)
-    {
-        var screen = Console.Out;
-        var seen = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(seen));
-        try
-        {
-            await action();
-            await Task.Delay(200);
-        }
-        finally
-        {
-            Console.SetOut(screen);
-        }
-        return seen.ToString();
     }
 
     /// <summary>The push registrations in the replacement server's state file (beside the phone's folder).</summary>

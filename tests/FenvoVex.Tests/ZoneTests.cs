@@ -87,7 +87,7 @@ public class ZoneTests
         Assert.NotEqual(EApplianceModes.Manual, (await Api.GetApplianceOverview(HubId, ["1F2E3D4C5B29"])).Single().ApplianceModes);
 
         await _phone.Tap(page, nameof(ZoneOverviewPageViewModel.SetApplianceModeCommand), "1");
-        await Answer(await _phone.WaitFor<ContextDialog>(), LanguageResources.HomeAllDay);
+        await _phone.Choose(await _phone.WaitFor<ContextDialog>(), LanguageResources.HomeAllDay);
         await JustThisZone();
         await _phone.WaitFor<ZoneOverviewPage>(_ => vm.AllAppliancesInScheduleMode && vm.Appliances.All(a => a.ModeToDisplay == Mode.HomeAllDay));
         await Reaches(o => o.ApplianceModes == EApplianceModes.TimerMode && o.StatusTwo == EStatusTwo.HomeAllDay, "1F2E3D4C5B28", "1F2E3D4C5B32");
@@ -155,7 +155,7 @@ public class ZoneTests
         await _phone.Tap(settings, nameof(ZoneSettingsPageViewModel.OpenEnergyUsageCommand));
         // The first time, the report is only fetched once the user agrees to wait for it.
         if (await _phone.WaitFor<Element>(e => e is MessageDialogVerticalButtons or TsiEnergyUsageReportPage) is MessageDialogVerticalButtons download)
-            await Answer(download, LanguageResources.Wait);
+            await _phone.Choose(download, LanguageResources.Wait);
         var report = await _phone.WaitFor<TsiEnergyUsageReportPage>(p => ((TsiEnergyUsageReportPageViewModel)p.BindingContext).FinishedLoading);
         var reportVm = (TsiEnergyUsageReportPageViewModel)report.BindingContext;
         Assert.Equal(("Library", zoneId), (reportVm.ReportTitle, reportVm.SelectedReportItem.Id));
@@ -183,7 +183,7 @@ public class ZoneTests
 
         (zonePage, _) = await OpenZone("Attic", "1F2E3D4C5B33");
         await DeleteFromSettings(zonePage);
-        await Answer(await _phone.WaitFor<MessageDialog>(d => ((MessageDialogViewModel)d.BindingContext).DialogConfig.Title == LanguageResources.MoveAppliance + "?"),
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(d => ((MessageDialogViewModel)d.BindingContext).DialogConfig.Title == LanguageResources.MoveAppliance + "?"),
             LanguageResources.MoveToAnotherZone);
         var select = await _phone.WaitFor<SelectZone>(p => ((SelectZoneViewModel)p.BindingContext).Zones != null);
         var selectVm = (SelectZoneViewModel)select.BindingContext;
@@ -203,7 +203,7 @@ public class ZoneTests
         await _phone.Tap(zonePage, nameof(ZoneOverviewPageViewModel.ZoneSettingsCommand));
         var settings = await _phone.WaitFor<ZoneSettingsPage>();
         await _phone.Tap(settings, nameof(ZoneSettingsPageViewModel.DeleteZoneCommand));
-        await Answer(await _phone.WaitFor<MessageDialog>(), LanguageResources.DeleteZone);
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.DeleteZone);
     }
 
     /// <summary>
@@ -282,13 +282,7 @@ public class ZoneTests
     }
 
     /// <summary>With appliances in other zones, the page asks whether the mode is for all zones.</summary>
-    private async Task JustThisZone() => await Answer(await _phone.WaitFor<MessageDialogVerticalButtons>(), LanguageResources.NoJustThisOne);
-
-    private Task Answer(Element dialog, string button)
-    {
-        var config = ((MessageDialogViewModel)dialog.BindingContext).DialogConfig;
-        return _phone.Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand), config.Buttons.Single(b => b.Text == button));
-    }
+    private async Task JustThisZone() => await _phone.Choose(await _phone.WaitFor<MessageDialogVerticalButtons>(), LanguageResources.NoJustThisOne);
 
     /// <summary>Waits until the server's telemetry for each appliance fits.</summary>
     private async Task Reaches(Func<ApplianceOverview, bool> condition, params string[] applianceIds)
