@@ -323,14 +323,13 @@ internal static class Program
     /// <summary>
     /// A typed argument: "#N Path" is item N of the collection at Path (a property path of the view model, a number picks an item: Groups.0; without
     /// Path, its first collection whose items fit the type), "@Path" the value at Path, "null" null, "true"/"false" a bool,
-    /// any other text is converted to the type (string, number, bool, enum name, date, time span, Guid).
+    /// any other text (a colour such as #0D3BA8 too) is converted to the type (string, number, bool, enum name, date, time span, Guid).
     /// </summary>
     private static object Argument(object viewModel, string text, Type type)
     {
-        if (text.StartsWith('#') && text.Length > 1)
+        string[] parts = text.StartsWith('#') ? text.Substring(1).Split(' ', 2, StringSplitOptions.RemoveEmptyEntries) : null;
+        if (parts?.Length > 0 && int.TryParse(parts[0], NumberStyles.None, CultureInfo.InvariantCulture, out int index))
         {
-            string[] parts = text.Substring(1).Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-            int index = int.Parse(parts[0], CultureInfo.InvariantCulture);
             IEnumerable items = parts.Length > 1
                 ? GetPath(viewModel, parts[1]) as IEnumerable ?? throw new ArgumentException($"{parts[1]} is not a collection")
                 : Readable(viewModel.GetType()).Where(p => p.PropertyType != typeof(string)).Select(p => p.GetValue(viewModel)).OfType<IEnumerable>()
