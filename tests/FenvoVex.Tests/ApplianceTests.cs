@@ -167,13 +167,20 @@ public class ApplianceTests
         await _phone.WaitFor<ApplianceSettingsPage>(_ => vm.SelectedAppliance.FriendlyName == "Bed heater");
         Assert.Contains((await Api.GetZonesForHub(HubId)).SelectMany(z => z.Appliances), a => a.FriendlyName == "Bed heater");
 
-        await _phone.Set(settings, nameof(ApplianceSettingsPageViewModel.EcoStartToggleValue), true);
+        // A switch is taken only once the page's previous request has come back (CanNavigate).
+        async Task Toggle(string toggle, bool value)
+        {
+            await _phone.WaitFor<ApplianceSettingsPage>(_ => vm.CanNavigate);
+            await _phone.Set(settings, toggle, value);
+        }
+        await Toggle(nameof(ApplianceSettingsPageViewModel.EcoStartToggleValue), true);
         await Reaches(o => o.EcoStartEnabled == true, "1F2E3D4C5B08");
-        await _phone.Set(settings, nameof(ApplianceSettingsPageViewModel.OpenWindowToggleValue), false);
+        await Toggle(nameof(ApplianceSettingsPageViewModel.OpenWindowToggleValue), false);
         await Reaches(o => o.OpenWindowEnabled == false, "1F2E3D4C5B08");
-        await _phone.Set(settings, nameof(ApplianceSettingsPageViewModel.SetbackToggleValue), true);
+        await Toggle(nameof(ApplianceSettingsPageViewModel.SetbackToggleValue), true);
         await Reaches(o => o.SetbackEnabled == true, "1F2E3D4C5B08");
 
+        await _phone.WaitFor<ApplianceSettingsPage>(_ => vm.CanNavigate);
         await _phone.Tap(settings, nameof(ApplianceSettingsPageViewModel.ChangeSetbackTemperatureCommand));
         var setback = await _phone.WaitFor<ChangeSetbackTemperature>();
         await _phone.Set(setback, nameof(ChangeSetbackTemperatureViewModel.Value), 12);

@@ -163,12 +163,21 @@ public class ScheduleTests
         var winter = (await Api.GetProfiles()).Single(p => p.ProfileName == "Winter");
         Assert.Equal(new[] { "1 06:00-08:00@20", "2 06:00-08:00@20" }, Times(winter));
 
+        var shown = new List<int>();
+        System.ComponentModel.PropertyChangedEventHandler listed = (_, e) =>
+        {
+            if (e.PropertyName == nameof(ProfilesPageViewModel.Profiles))
+                lock (shown) shown.Add(vm.Profiles.FirstOrDefault(p => p.Id == winter.Id)?.UserHeatingProfilePeriods.Count ?? -1);
+        };
+        vm.PropertyChanged += listed;
         await Context(profiles, vm.Profiles.Single(p => p.Id == winter.Id), LanguageResources.RenameProfile);
         name = await _phone.WaitFor<EntryDialog>();
         await _phone.Set(name, nameof(EntryDialogViewModel.Text), "Winter week");
         await _phone.Tap(name, nameof(EntryDialogViewModel.OkCommand));
-        // The rename keeps only the name in the cached list, which shows first; the server's list follows.
-        await _phone.WaitFor<ProfilesPage>(_ => vm.Profiles?.Any(p => p.ProfileName == "Winter week" && p.UserHeatingProfilePeriods.Count == 2) == true);
+        // The list is shown from the cache, then from the server: the renamed profile keeps its periods in both.
+        await _phone.WaitFor<ProfilesPage>(_ => shown.Count >= 2 && vm.Profiles.Any(p => p.ProfileName == "Winter week"));
+        vm.PropertyChanged -= listed;
+        Assert.All(shown, count => Assert.Equal(2, count));
         Assert.Equal("Winter week", (await Api.GetProfiles()).Single(p => p.Id == winter.Id).ProfileName);
 
         await Context(profiles, vm.Profiles.Single(p => p.Id == winter.Id), LanguageResources.EditProfile);

@@ -175,13 +175,12 @@ public class ProfilesPageViewModel : BaseViewModel
                 if (profiles == null)
                 { profiles = new List<UserHeatingProfile>(); }
 
-                // The renamed profile goes back into the cache as a new object that holds only its
-                // Id and name. The old entry is filtered out by Id so there is never a duplicate,
-                // but any other fields the cached profile had are lost until the next server fetch
-                // replaces the list.
+                // The renamed profile goes back into the cache with its periods (a new object when
+                // the cache did not hold it). The old entry is filtered out by Id so there is never
+                // a duplicate.
+                var profile = profiles.FirstOrDefault(x => x.Id == renameProfileRequest.ProfileId) ?? new UserHeatingProfile();
                 profiles = profiles.Where(x => x.Id != renameProfileRequest.ProfileId).ToList();
 
-                var profile = new UserHeatingProfile();
 				profile.Id = renameProfileRequest.ProfileId;
 				profile.ProfileName = renameProfileRequest.ProfileName;
 
@@ -191,8 +190,8 @@ public class ProfilesPageViewModel : BaseViewModel
 
                 Logger.LogEvent($"Local storage updated successfully.", this);
 
-                // A forced reload is needed so the list shows the new name. It also tries the
-                // server, which replaces the partial cached entry written above.
+                // A forced reload is needed so the list shows the new name. It also fetches the
+                // server's list.
                 ExecuteRefreshProfilesCommand(null);
             }
 			else
