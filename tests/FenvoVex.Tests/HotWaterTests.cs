@@ -1,4 +1,3 @@
-using System.Net.Http;
 using FenvoVex.Common.Constants;
 using FenvoVex.Model;
 using FenvoVex.Resx;
@@ -22,10 +21,7 @@ internal static class Cylinders
     {
         var api = phone.Get<IAPIService>();
         var verify = await api.VerifyHubIdAndCode(hubId, code);
-        using (var http = new HttpClient())
-        {
-            (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{hubId}/online", null)).EnsureSuccessStatusCode();
-        }
+        await phone.HubOnline(hubId);
         if (verify.ResultCode == 1)
         {
             verify.HubDetails.FriendlyName = "Home " + hubId[^2..];

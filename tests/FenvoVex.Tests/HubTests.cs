@@ -263,7 +263,6 @@ public class HubTests
         Assert.Equal(1, (await Api.AddAppliance(request)).ResultCode);
     }
 
-    /// <summary>What a hub on the network does: tells the cloud it is online.</summary>
     private async Task<MainPage> RefreshedMainPage(Func<IList<Hub>, bool> listed)
     {
         var main = await _phone.WaitFor<MainPage>();

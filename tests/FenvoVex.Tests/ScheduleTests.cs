@@ -1,4 +1,3 @@
-using System.Net.Http;
 using FenvoVex.Common.Constants;
 using FenvoVex.Model;
 using FenvoVex.Resx;
@@ -261,8 +260,7 @@ public class ScheduleTests
             var hub = await Api.VerifyHubIdAndCode(HubId, "234567");
             hub.HubDetails.FriendlyName = "Schedule hub";
             await Api.RegisterNewHub(new AddHubRequest { HubDetails = hub.HubDetails });
-            using (var http = new HttpClient())
-                (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{HubId}/online", null)).EnsureSuccessStatusCode();
+            await _phone.HubOnline(HubId);
             var lounge = await Api.AddAppliance(new AddApplianceRequest { ApplianceId = Lounge, SecurityCode = "111111", HubId = HubId, ApplianceFriendlyName = "Lounge heater", AutoZoneName = "Lounge" });
             var bed = await Api.AddAppliance(new AddApplianceRequest { ApplianceId = Bed1, SecurityCode = "444444", HubId = HubId, ApplianceFriendlyName = "Front bedroom", AutoZoneName = "Bedrooms" });
             var bed2 = await Api.AddAppliance(new AddApplianceRequest { ApplianceId = Bed2, SecurityCode = "555555", HubId = HubId, ApplianceFriendlyName = "Back bedroom", ZoneId = bed.ApplianceDetails.ZoneId });

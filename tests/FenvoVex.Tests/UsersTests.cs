@@ -203,7 +203,7 @@ public class UsersTests
     [Fact]
     public async Task SignInRegistersThePushTokenWithTheServerAndSignOutUnregistersIt()
     {
-        await GoHome();
+        await _phone.Home();
         await _phone.SignIn("push@users.example", "Pia Push");
         string handle = null;
         await Until(() => Task.FromResult(!string.IsNullOrEmpty(handle = Preferences.Get("PnsHandle", string.Empty))));
@@ -221,7 +221,7 @@ public class UsersTests
     /// </summary>
     private async Task<MainPage> OwnerWith(params string[] hubIds)
     {
-        await GoHome();
+        await _phone.Home();
         var main = await _phone.SignIn(Owner, "Olivia Owner");
         foreach (var id in hubIds)
         {
@@ -299,21 +299,6 @@ public class UsersTests
 
     private Task Answer(Element dialog, int button) => _phone.Tap(dialog, nameof(MessageDialogViewModel.ActionSelectedCommand),
         ((MessageDialogViewModel)dialog.BindingContext).DialogConfig.Buttons[button]);
-
-    /// <summary>Back to the main page (popups closed) from wherever an earlier test ended.</summary>
-    private async Task GoHome()
-    {
-        await MainThread.InvokeOnMainThreadAsync(async () =>
-        {
-            while (CommunityToolkit.Maui.Views.Popup.OpenPopups.Count > 0)
-                await CommunityToolkit.Maui.Views.Popup.OpenPopups[^1].CloseAsync();
-        });
-        if (_phone.SignedIn != null && await MainThread.InvokeOnMainThreadAsync(() => _phone.Top) is not MainPage)
-        {
-            await MainThread.InvokeOnMainThreadAsync(() => _phone.Get<INavigationService>().GoBackToRootAsync());
-            await _phone.WaitFor<MainPage>();
-        }
-    }
 
     private static async Task Until(Func<Task<bool>> condition)
     {

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using FenvoVex.Common.Constants;
 using FenvoVex.Model;
 using FenvoVex.Model.Common;
@@ -222,11 +221,8 @@ public class ZoneTests
                 Timezone = "(UTC+00:00) Dublin, Edinburgh, Lisbon, London", TimeZoneName = "GMT Standard Time", TimeZoneId = 48,
             },
         });
-        using (var http = new HttpClient())
-        {
-            // What the hub itself does once it is on the network.
-            (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{HubId}/online", null)).EnsureSuccessStatusCode();
-        }
+        // What the hub itself does once it is on the network.
+        await _phone.HubOnline(HubId);
         var vm = (MainPageViewModel)main.BindingContext;
         await _phone.Tap(main, nameof(MainPageViewModel.RefreshHubsCommand));
         await _phone.WaitFor<MainPage>(_ => !vm.IsHubsRefreshing && vm.Hubs?.Any(h => h.HubId == HubId) == true);
