@@ -206,7 +206,7 @@ namespace FenvoVex
         {
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
-                UserDialogs.Instance.Toast(new ToastConfig(LanguageResources.ConnectionErrorDetail));
+                UserDialogs.Instance.Toast(new ToastConfig(LanguageResources.NoInternetConnectionDetail));
             }
             else if (e != null && IsLoggedIn)
             {

@@ -152,7 +152,7 @@ public class StartTests
         Android.Net.ConnectivityManager.SetConnected(false);
         try
         {
-            await _phone.WaitFor<MainPage>(p => UserDialogs.Toasts.Skip(toasts).Any(t => t.Message == LanguageResources.ConnectionErrorDetail));
+            await _phone.WaitFor<MainPage>(p => UserDialogs.Toasts.Skip(toasts).Any(t => t.Message == LanguageResources.NoInternetConnectionDetail));
             await _phone.Tap(await _phone.WaitFor<MainPage>(), nameof(MainPageViewModel.RelatedProductsAndServicesCommand));
             var partners = await _phone.WaitFor<PartnersPage>(p => ((PartnersPageViewModel)p.BindingContext).HasNoPartners);
             await _phone.Tap(partners, nameof(PartnersPageViewModel.BackCommand));

@@ -2498,6 +2498,11 @@ namespace FenvoVex.Resx
             get { return ResourceManager.GetString("NoJustThisOne", resourceCulture); }
         }
 
+        public static string NoInternetConnectionDetail
+        {
+            get { return ResourceManager.GetString("NoInternetConnectionDetail", resourceCulture); }
+        }
+
         public static string NoNotificationsDetail
         {
             get { return ResourceManager.GetString("NoNotificationsDetail", resourceCulture); }
