@@ -35,7 +35,7 @@ namespace FenvoVex.Common.Util
                 return null;
             }
             var hubs = await BlobCache.LocalMachine.GetObject<List<Hub>>("Hubs").Catch(Observable.Return(new List<Hub>())) ?? new List<Hub>();
-            var currentHub = hubs.First(x => x.HubId == hubId);
+            var currentHub = hubs.FirstOrDefault(x => x.HubId == hubId);
             var usageReport = new TsiEnergyUsageReport();
             usageReport.HubId = hubId;
             usageReport.Hub = currentHub;
