@@ -75,10 +75,10 @@ public static class TsiChartDataHelper
             // The end becomes the last day of its month at midnight, and the scan below stops
             // before it, so that last day does not get a bucket of its own.
             currentEndTime = new DateTime(currentEndTime.Year, currentEndTime.Month, DateTime.DaysInMonth(currentEndTime.Year, currentEndTime.Month));
-            // This takes the month from the current start, not from the previous start, so the
-            // previous period begins in the same month number as the current one.
-            previousStartTime = new DateTime(previousStartTime.Year, currentStartTime.Month, 1);
-            previousEndTime = new DateTime(previousEndTime.Year, previousEndTime.Month, DateTime.DaysInMonth(previousEndTime.Year, previousEndTime.Month));
+            // The previous period begins on the first day of its own start month and ends on the
+            // first day of the current start month.
+            previousStartTime = new DateTime(previousStartTime.Year, previousStartTime.Month, 1);
+            previousEndTime = new DateTime(previousEndTime.Year, previousEndTime.Month, 1);
             intervalInMonths = true;
         }
 
@@ -345,8 +345,8 @@ public static class TsiChartDataHelper
         {
             currentStartTime = new DateTime(currentStartTime.Year, currentStartTime.Month, 1);
             currentEndTime = new DateTime(currentEndTime.Year, currentEndTime.Month, DateTime.DaysInMonth(currentEndTime.Year, currentEndTime.Month));
-            previousStartTime = new DateTime(previousStartTime.Year, currentStartTime.Month, 1);
-            previousEndTime = new DateTime(previousEndTime.Year, previousEndTime.Month, DateTime.DaysInMonth(previousEndTime.Year, previousEndTime.Month));
+            previousStartTime = new DateTime(previousStartTime.Year, previousStartTime.Month, 1);
+            previousEndTime = new DateTime(previousEndTime.Year, previousEndTime.Month, 1);
             intervalInMonths = true;
         }
         
