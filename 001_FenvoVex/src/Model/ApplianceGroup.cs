@@ -9,7 +9,7 @@ namespace FenvoVex.Model
     public class ApplianceGroup : List<Appliance>
     {
         public ApplianceGroup(string zoneId, string zoneName, string zoneIcon, string zoneColour, string zoneType, List<Appliance> appliances) :
-            base(appliances)
+            base(appliances ?? new List<Appliance>())
         {
             ZoneId = zoneId;
             ZoneName = zoneName;
