@@ -86,7 +86,7 @@ namespace FenvoVex.Model
                     // A match needs the same appliance, the same zone and a date exactly 7 days
                     // earlier. Entries without a match keep their previous-period fields as they
                     // were.
-                    var previous = Last28Days.FirstOrDefault(x => x.Datapoint.Date == item.Datapoint.AddDays(-7) && x.ApplianceId == item.ApplianceId && x.ZoneId == item.ZoneId);
+                    var previous = Last28Days.FirstOrDefault(x => x.Datapoint.Date == item.Datapoint.Date.AddDays(-7) && x.ApplianceId == item.ApplianceId && x.ZoneId == item.ZoneId);
                     if (previous == null)
                         continue;
                     // The CS, CT1 and CT2 figures of the week-earlier entry are copied into PS,
