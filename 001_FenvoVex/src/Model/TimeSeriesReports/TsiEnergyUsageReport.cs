@@ -144,15 +144,15 @@ namespace FenvoVex.Model.TimeSeriesReports
                                 // A palette entry whose 10%-alpha hex equals this zone's
                                 // SelectedColor is skipped, so an appliance is not tinted toward
                                 // its own zone colour. The counter then moves past it. If the
-                                // skipped entry is the last one in the palette, that step indexes
-                                // one past its end.
+                                // skipped entry is the last one in the palette, the counter wraps
+                                // to the start.
                                 if (tsiApplianceUsageReportItem.SelectedColor != Color.FromArgb(Constants.ZoneIconColorList[iCounter]).MultiplyAlpha(0.1f).ToArgbHex(true))
                                 {
                                     tsiApplianceUsageReportItem.IconColor = Color.FromArgb(Constants.ZoneIconColorList[iCounter]).Blend(Color.FromArgb(tsiApplianceUsageReportItem.SelectedColor), iconOpacityFactor);
                                 }
                                 else
                                 {
-                                    iCounter++;
+                                    iCounter = (iCounter + 1) % Constants.ZoneIconColorList.Count;
                                     tsiApplianceUsageReportItem.IconColor = Color.FromArgb(Constants.ZoneIconColorList[iCounter]).Blend(Color.FromArgb(tsiApplianceUsageReportItem.SelectedColor), iconOpacityFactor);
                                 }
                                 iCounter++;
@@ -250,11 +250,17 @@ namespace FenvoVex.Model.TimeSeriesReports
                         {
                             var tsiEnergyUsageReportDataList = ApplianceTelemetryData[tsiApplianceUsageReportItem.ApplianceId];
 
+                            if (isMonthly)
+                            {
+                                startTime = new DateTime(startTime.Year, startTime.Month, 1);
+                                endTime = new DateTime(endTime.Year, endTime.Month, DateTime.DaysInMonth(endTime.Year, endTime.Month));
+                            }
+
                             if (!includeHours)
                             {
-                                // On this path CurrentPeriod is filtered before the isMonthly
-                                // widening, so it uses the unwidened bounds. Only the previous
-                                // window uses the widened ones.
+                                // On this path CurrentPeriod is filtered after the isMonthly
+                                // widening, so it and the previous window both use the
+                                // widened bounds.
                                 tsiApplianceUsageReportItem.CurrentPeriod = (tsiEnergyUsageReportDataList.Where(y => y.TimeStampInHubZone.Date >= startTime.Date && y.TimeStampInHubZone.Date <= endTime.Date)).ToList();
                             }
                             else
@@ -262,20 +268,13 @@ namespace FenvoVex.Model.TimeSeriesReports
                                 tsiApplianceUsageReportItem.CurrentPeriod = (tsiEnergyUsageReportDataList.Where(y => y.TimeStampInHubZone >= startTime && y.TimeStampInHubZone <= endTime)).ToList();
                             }
 
-                            if (isMonthly)
-                            {
-                                startTime = new DateTime(startTime.Year, startTime.Month, 1);
-                                endTime = new DateTime(endTime.Year, endTime.Month, DateTime.DaysInMonth(endTime.Year, endTime.Month));
-                            }
-
                             DateTime previousDateStart;
 
-                            // The difference here is not truncated to whole days. A time-of-day
-                            // gap between the bounds carries into previousDateStart before .Date
-                            // removes it.
+                            // In date mode the difference is taken between whole days, so a
+                            // time-of-day gap between the bounds does not move previousDateStart.
                             if (!includeHours)
                             {
-                                var days = endTime - startTime;
+                                var days = endTime.Date - startTime.Date;
                                 previousDateStart = (startTime.Subtract(days)).Date - TimeSpan.FromDays(1);
                             }
                             else
@@ -326,9 +325,9 @@ namespace FenvoVex.Model.TimeSeriesReports
             }
             else if(!String.IsNullOrEmpty(applianceId))
             {
-                // The indexer throws KeyNotFoundException for an appliance that has no telemetry
-                // entry.
-                var applianceTelemetryDataForAppliance = ApplianceTelemetryData[applianceId];
+                // An appliance that has no telemetry entry has no range.
+                if (!ApplianceTelemetryData.TryGetValue(applianceId, out var applianceTelemetryDataForAppliance))
+                    return false;
                 // Here one reading must satisfy both tests together, unlike the zone and
                 // all-appliance branches.
                 return applianceTelemetryDataForAppliance.Any(x => x.TimeStampInHubZone.Date == startDate.Date && x.TimeStampInHubZone <= endDate);
@@ -340,8 +339,7 @@ namespace FenvoVex.Model.TimeSeriesReports
 
         /// <summary>
         /// Returns the earliest hub-zone timestamp. In the zone and all-appliance branches it looks
-        /// only at the first non-empty list in dictionary order, not at every list. First throws
-        /// when every list is empty.
+        /// at every non-empty list. Min throws when every list is empty.
         /// </summary>
         public DateTime GetMinimumDate(string zoneId = "", string applianceId = "")
         {
@@ -349,7 +347,7 @@ namespace FenvoVex.Model.TimeSeriesReports
             {
                 var zoneAppliances = ZonesAndAppliances.Where(x => x.ZoneId == zoneId).FirstOrDefault()?.Appliances;
                 var applianceTelemetryDataForZone = ApplianceTelemetryData.Where(x => zoneAppliances.Any(y => y.ApplianceId == x.Key)).ToDictionary(x => x.Key, y => y.Value);
-                return applianceTelemetryDataForZone.Where(x => x.Value.Count > 0).First().Value.Min(y => y.TimeStampInHubZone);
+                return applianceTelemetryDataForZone.Where(x => x.Value.Count > 0).SelectMany(x => x.Value).Min(y => y.TimeStampInHubZone);
             }
             else if (!String.IsNullOrEmpty(applianceId))
             {
@@ -357,7 +355,7 @@ namespace FenvoVex.Model.TimeSeriesReports
                // Min throws InvalidOperationException when this appliance's list is empty.
                return applianceTelemetryData.Min(y => y.TimeStampInHubZone);
             }
-            return ApplianceTelemetryData.Where(x => x.Value.Count > 0).First().Value.Min(y => y.TimeStampInHubZone);
+            return ApplianceTelemetryData.Where(x => x.Value.Count > 0).SelectMany(x => x.Value).Min(y => y.TimeStampInHubZone);
         }
     }
 
