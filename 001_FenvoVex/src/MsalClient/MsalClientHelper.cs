@@ -83,7 +83,7 @@ namespace FenvoVex.MsalClient
 		/// <summary>
 		/// Tries silent acquisition when a cached account matches the current policy, otherwise
 		/// signs in interactively. If MsalUiRequiredException escapes either branch, the fallback
-		/// uses the builder's default authority with no account, locale or parent window.
+		/// signs in interactively with the current policy, locale and parent window.
 		/// </summary>
 		public async Task<UserContext> SignInUserAndAcquireAccessToken(string[] scopes)
 		{
@@ -105,8 +105,7 @@ namespace FenvoVex.MsalClient
 			}
 			catch (MsalUiRequiredException)
 			{
-				AuthResult = await PublicClientApplication.AcquireTokenInteractive(scopes)
-				                                           .ExecuteAsync().ConfigureAwait(false);
+				AuthResult = await SignInUserInteractivelyAsync(scopes, existingUser).ConfigureAwait(false);
 			}
 
 			var newContext = UpdateUserInfo(AuthResult);
