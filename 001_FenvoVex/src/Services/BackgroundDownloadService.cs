@@ -48,7 +48,6 @@ namespace FenvoVex.Services
                     await postDownloadAction(result);
                 }
 
-                methodsRunning.Remove(apiMethodName);
                 return true;
 
             }
