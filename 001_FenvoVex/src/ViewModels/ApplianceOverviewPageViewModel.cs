@@ -1116,6 +1116,7 @@ namespace FenvoVex.ViewModels
                     InEditTempMode = false;
 
                     ApplianceOverview = applianceOverview;
+                    OnPropertyChanged(nameof(ApplianceOverview));
                     ApplianceHasNoTelemetry = applianceHasNoTelemetry;
                     ApplianceIsLocked = applianceIsLocked;
                     ApplianceInBoostMode = applianceInBoostMode;
