@@ -690,7 +690,7 @@ namespace FenvoVex.ViewModels
                     var param = new Dictionary<string, object>
                     {
                         { "hubId", _hubId },
-                        { "applianceOverview",  _applianceOverview.Clone() },
+                        { "applianceOverview",  _applianceOverview?.Clone() },
                         { "selectedAppliance", SelectedAppliance.Clone() }
                     };
                     await NavigationService.NavigateAsync("ScheduleSettingsPage", param);
