@@ -475,9 +475,9 @@ public class BaseViewModel : ObservableObject, IQueryAttributable, IDestructible
           {
             if (Shell.Current?.Navigation?.ModalStack is { } stack)
             {
-              // The loop bound is re-read on each pass while pops shrink the stack, so with
-              // several modals only about half are popped here.
-              for (int i = 0; i < stack.Count; i++)
+              // The loop bound is read once before popping, so every modal on the stack is
+              // popped even as the stack shrinks.
+              for (int i = stack.Count; i > 0; i--)
               {
                 await Shell.Current?.Navigation?.PopModalAsync(false);
               }
