@@ -156,6 +156,7 @@ public abstract class BaseViewModelApplianceCommunication : BaseViewModel
                     // goes on to read back the real state, so the optimistic cache entries get
                     // replaced.
                     commandSent = !setApplianceModeRequest.ApplianceIds.Any() || await _apiService.SetModeForAppliances(setApplianceModeRequest);
+                    if (!commandSent) throw new InvalidOperationException("API did not accept the mode command");
                 }
                 catch (Exception exception)
                 {
@@ -456,6 +457,7 @@ public abstract class BaseViewModelApplianceCommunication : BaseViewModel
                 // Even when all appliances are locked and no request is sent, the status is still
                 // read back.
                 @continue = !setApplianceSetpointTemperatureRequest.ApplianceIds.Any() || await _apiService.ApiSetApplianceSetpointTemperature(setApplianceSetpointTemperatureRequest);
+                if (!@continue) throw new InvalidOperationException("API did not accept the setpoint command");
             }
             catch (Exception exception)
             {
@@ -498,13 +500,17 @@ public abstract class BaseViewModelApplianceCommunication : BaseViewModel
                             }
                             else
                             {
-                                // Without an expected value there is nothing to compare against,
-                                // so the appliance is treated as unconfirmed. This is always the
-                                // case when the cache was not pre-updated, because the telemetry
-                                // list is then empty.
-                                Logger.LogEvent($"Appliance does not have telem: {id}", this);
-                                appliancesWithIncorrectTelem.Add(id);
-                                updatedTelemetry.Remove(telemReturnedForAppliance);
+                                // Without an expected value the returned setpoint is compared
+                                // with the requested temperature. This is always the case when
+                                // the cache was not pre-updated, because the telemetry list is
+                                // then empty.
+                                if (telemReturnedForAppliance.ActiveSetPointTemperature != newTemperature &&
+                                    !telemReturnedForAppliance.HasLock)
+                                {
+                                    Logger.LogEvent($"Temp did not update to expected value.  Appliance ID: {id}", this);
+                                    appliancesWithIncorrectTelem.Add(id);
+                                    updatedTelemetry.Remove(telemReturnedForAppliance);
+                                }
                             }
                         }
                         catch (Exception exception)
@@ -571,6 +577,7 @@ public abstract class BaseViewModelApplianceCommunication : BaseViewModel
 
                     Logger.LogEvent("Calling API to set mode for HWC", this);
                     commandSent = await _apiService.SetModeForHWAppliances(setApplianceModeRequest);
+                    if (!commandSent) throw new InvalidOperationException("API did not accept the mode command");
                 }
                 catch (Exception exception)
                 {
@@ -687,6 +694,7 @@ public abstract class BaseViewModelApplianceCommunication : BaseViewModel
 
                     Logger.LogEvent("Calling API to set mode for HWC", this);
                     commandSent = await _apiService.SetModeForHeatPumpHWAppliances(setApplianceModeRequest);
+                    if (!commandSent) throw new InvalidOperationException("API did not accept the mode command");
                 }
                 catch (Exception exception)
                 {
@@ -1074,8 +1082,7 @@ public abstract class BaseViewModelApplianceCommunication : BaseViewModel
                 telemetry = new List<ApplianceOverview>();
             }
 
-            filteredIds = telemetry.Where(x => !x.HasLock && applianceIds.Contains(x.ApplianceId))
-                .Select(x => x.ApplianceId)
+            filteredIds = applianceIds.Where(id => !telemetry.Any(x => x.HasLock && x.ApplianceId == id))
                 .ToList();
         }
         catch (Exception exception)
