@@ -183,7 +183,7 @@ namespace FenvoVex.ViewModels
                     // frequency and the value shown for the current mode differs from the
                     // appliance's stored value. The frequency counts as a change only in Hygiene
                     // mode. In every other case the page closes at once.
-                    if (_applianceOverview.HygieneFrequency != null &&
+                    if (_applianceOverview?.HygieneFrequency != null &&
                         ((_pageMode == SelectHWTemperatureSettingsMode.Boost &&
                           Value != _applianceOverview.BoostTemperature)
                          || _pageMode == SelectHWTemperatureSettingsMode.Normal &&
@@ -289,7 +289,10 @@ namespace FenvoVex.ViewModels
 
             // When this comparison is false, the cache, the API and the local model are all left
             // untouched, but the page still navigates back below.
-            if (_applianceOverview.SetbackTemperature != Value)
+            if ((_pageMode == SelectHWTemperatureSettingsMode.Boost && Value != _applianceOverview.BoostTemperature)
+                || (_pageMode == SelectHWTemperatureSettingsMode.Normal && Value != _applianceOverview.NormalTemperature)
+                || (_pageMode == SelectHWTemperatureSettingsMode.Hygiene &&
+                    (Value != _applianceOverview.HygieneTemperature || HygieneFrequency != _applianceOverview.HygieneFrequency)))
             {
                 using (_dialogs.Loading(LanguageResources.Saving))
                 {
