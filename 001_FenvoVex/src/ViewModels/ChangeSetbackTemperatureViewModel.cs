@@ -172,10 +172,17 @@ public class ChangeSetbackTemperatureViewModel : BaseViewModel
                             ButtonStyle = EButtonStyleType.Primary,
                             ButtonAction = async () =>
                             {
-                                    // Exceptions from this path are not caught by the save
-                                    // command's handler, so no error dialog appears for a failed
-                                    // save started from this prompt.
-                                    await SaveChanges();
+                                    // Failures on this path are logged and shown in an error
+                                    // dialog, as with the save command.
+                                    try
+                                    {
+                                        await SaveChanges();
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        Logger.LogException(ex, this);
+                                        await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingSetbackTemperature);
+                                    }
                             }
                         }
                     };
