@@ -43,7 +43,7 @@ namespace FenvoVex.ViewModels
                     await Prism.Navigation.PopupExtensions.ClearPopupStackAsync(NavigationService);
                     // The leading slash resets the whole navigation stack and opens MainPage with
                     // the hubs tab selected.
-                    await NavigationService.NavigateAsync("/NavigationPage/MainPage?selectedTab?HubsPage");
+                    await NavigationService.NavigateAsync("/NavigationPage/MainPage?selectedTab=HubsPage");
                 }
                 catch (Exception e)
                 {
