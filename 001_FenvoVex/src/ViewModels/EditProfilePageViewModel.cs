@@ -239,7 +239,7 @@ public class EditProfilePageViewModel : BaseViewModel
                 // Check if the user has already changed anything - if not just navigate back
                 if (_origionalUserDetails.FirstName != UserDetails.FirstName ||
                     _origionalUserDetails.LastName != UserDetails.LastName ||
-                    _originalUserCountry.DisplayName != Country.DisplayName)
+                    _originalUserCountry?.DisplayName != Country?.DisplayName)
                 {
                     // Something changed - give the user the change to save or go back
                     var changesDialog = new DialogConfig(LanguageResources.UnsavedChanges,
@@ -263,6 +263,7 @@ public class EditProfilePageViewModel : BaseViewModel
                             ButtonAction = async () =>
                             {
                                 // Stay on this page and allow the user to save the changes
+                                CanNavigate = true;
                                 await SaveProfileSettings(null);
                             }
                         }
