@@ -483,10 +483,10 @@ namespace FenvoVex.ViewModels
 
         private void GetReportData(bool force = false)
         {
-            // Loading runs off the calling thread. Every later step, including property updates
-            // for the bindings, happens inside this task, and errors are handled here rather than
-            // passed to the caller.
-            Task.Factory.StartNew(async () =>
+            // Loading is queued on the main thread, so property updates for the bindings happen
+            // there. Every later step happens inside this callback, and errors are handled here
+            // rather than passed to the caller.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {
