@@ -538,7 +538,7 @@ namespace FenvoVex.ViewModels
         /// </summary>
         private void GetZonesAndAppliances(bool force = false)
         {
-            Task.Factory.StartNew(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 try
                 {
