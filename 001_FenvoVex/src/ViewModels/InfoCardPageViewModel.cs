@@ -194,20 +194,17 @@ public class InfoCardPageViewModel : BaseViewModel
                 if (Position < _infoCards.Count - 1)
                 {
                     Position += 1;
+                    CanNavigate = true;
                 }
                 else
                 {	
+                    // CloseCardPopup releases the guard once the back navigation finishes.
                     CloseCardPopup();
                 }
             }
             catch (Exception ex)
             {
                 Logger.LogException(ex);
-            }
-            finally
-            {
-                // CloseCardPopup is async void and is not awaited, so the guard is released before
-                // the back navigation finishes.
                 CanNavigate = true;
             }
         }
@@ -227,9 +224,6 @@ public class InfoCardPageViewModel : BaseViewModel
 			catch (Exception ex)
 			{
 				Logger.LogException(ex);
-			}
-			finally
-			{
 				CanNavigate = true;
 			}
 		}
@@ -266,8 +260,19 @@ public class InfoCardPageViewModel : BaseViewModel
 	
 	private async void CloseCardPopup()
 	{
-		Logger.LogEvent("Navigating back from InfoCardPageViewModel");
-        await NavigationService.GoBackAsync();
+		try
+		{
+			Logger.LogEvent("Navigating back from InfoCardPageViewModel");
+			await NavigationService.GoBackAsync();
+		}
+		catch (Exception ex)
+		{
+			Logger.LogException(ex);
+		}
+		finally
+		{
+			CanNavigate = true;
+		}
 	}
 	
 	/// <summary>
