@@ -106,9 +106,10 @@ namespace FenvoVex.ViewModels
                                         ? Mode.Timer
                                         : compareValue.ModeToDisplay;
 
-                            // Integer-style average in which a missing room temperature counts as
-                            // Checker (7). For example, readings 20 and null give (20 + 7) / 2.
-                            zone.Temperature = applianceListForZone.Sum(x => x.RoomTemperature ?? Checker) / applianceListForZone.Count;
+                            // Integer-style average over the readings that have a room temperature.
+                            // For example, readings 20 and null give 20 / 1. With none, it is Checker (7).
+                            var roomTemperatureReadings = applianceListForZone.Where(x => x.RoomTemperature.HasValue).ToList();
+                            zone.Temperature = roomTemperatureReadings.Count > 0 ? roomTemperatureReadings.Sum(x => x.RoomTemperature.Value) / roomTemperatureReadings.Count : Checker;
                             zone.TemperatureString = $"{zone.Temperature}˚";
 
                             // Appliances with no matching serial keep their previous mode and
