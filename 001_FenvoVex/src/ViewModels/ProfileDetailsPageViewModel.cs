@@ -279,11 +279,16 @@ public class ProfileDetailsPageViewModel : BaseViewModel
 
         try
         {
+            if (parameters.ContainsKey("currentDay"))
+            {
+                SelectedDay = parameters.GetValue<short>("currentDay");
+            }
+
             if (parameters.ContainsKey("profile"))
             {
                 var profile = parameters.GetValue<UserHeatingProfile>("profile");
-                // The profile load is queued to the main thread, so the currentDay value set below
-                // is already in place when the periods are filtered.
+                // The currentDay value is set above, so it is already in place when the periods
+                // are filtered, even if the profile load runs at once on the main thread.
                 UpdateTimerDisplay(profile);
                 if (!string.IsNullOrEmpty(profile.ProfileName))
                 {
@@ -295,11 +300,6 @@ public class ProfileDetailsPageViewModel : BaseViewModel
                     Title = LanguageResources.NewProfile;
                     mode = ProfileDetailsPageMode.AddProfile;
                 }
-            }
-
-            if (parameters.ContainsKey("currentDay"))
-            {
-                SelectedDay = parameters.GetValue<short>("currentDay");
             }
 
             if (parameters.ContainsKey("copyProfileToDaysPopupResult"))
@@ -387,6 +387,7 @@ public class ProfileDetailsPageViewModel : BaseViewModel
                         {
                             // Save navigates to the success page on success; on failure or cancel
                             // the user stays here.
+                            CanNavigate = true;
                             await SaveProfile();
 
                         }
@@ -452,8 +453,8 @@ public class ProfileDetailsPageViewModel : BaseViewModel
     {
         Logger.LogEvent($"Executing {nameof(UpdateTimerDisplay)}", this);
 
-        // Runs on the main thread because it sets bound properties; it is queued, so the code
-        // after this call in ApplyQueryAttributes runs before the periods load.
+        // Runs on the main thread because it sets bound properties; on the main thread it runs at
+        // once, so ApplyQueryAttributes sets the day before calling it.
         MainThread.BeginInvokeOnMainThread(() =>
         {
             try
@@ -908,9 +909,8 @@ public class ProfileDetailsPageViewModel : BaseViewModel
     {
         Logger.LogEvent($"Executing {nameof(SaveProfile)}.Profile Id: {ProfileDetails?.Id}",this);
 
-        // Shares the CanNavigate gate with the other commands; the back dialog's save button runs
-        // this while the gate is still set by the back handler, so only that handler's finally
-        // releases it.
+        // Shares the CanNavigate gate with the other commands; the back dialog's save button
+        // releases the gate set by the back handler before running this.
         if (CanNavigate)
         {
             CanNavigate = false;
