@@ -188,10 +188,9 @@ public class RenameApplianceViewModel : BaseViewModel {
 
                             Logger.LogEvent($"Successfully returned from API. New Appliance Name: {request.ApplianceDetails?.FriendlyName} Appliance Name: {SelectedAppliance?.FriendlyName} Appliance Id: {SelectedAppliance?.ApplianceId} Hub Id: {_HubId}");
 
-                            // First throws when the appliance is not among the cached zones, so
-                            // the cache write and navigation are skipped and the error handler
-                            // runs after the service has already saved the name.
-                            var appliance = appliances.First(x => x.ApplianceId == SelectedAppliance.ApplianceId);
+                            // When the appliance is not among the cached zones, the appliance
+                            // passed into this screen is used instead, so the save still completes.
+                            var appliance = appliances.FirstOrDefault(x => x.ApplianceId == SelectedAppliance.ApplianceId) ?? SelectedAppliance;
 
                             if (appliance != null) {
                                 appliance.FriendlyName = SelectedAppliance.FriendlyName;
@@ -204,7 +203,7 @@ public class RenameApplianceViewModel : BaseViewModel {
                             Logger.LogEvent($"Local storage updated successfully. New Appliance Name: {request.ApplianceDetails?.FriendlyName} Appliance Name: {SelectedAppliance?.FriendlyName} Appliance Id: {SelectedAppliance?.ApplianceId} Hub Id: {_HubId}");
 
                             // The appliance handed back is the cached instance with the new name
-                            // applied, not the one passed into this screen.
+                            // applied, or the one passed into this screen when it is not cached.
                             var args = new Dictionary<string, Object>() {
                                 { "selectedAppliance", appliance }
                             };
