@@ -250,15 +250,22 @@ public class RenameHubPageViewModel : BaseViewModel
                         {
                             // Update local cache
                             var hub = hubs.FirstOrDefault(h => h.HubId == SelectedHub.HubId);
-                            hub.FriendlyName = SelectedHub.FriendlyName;
-                            hub.TimeZoneId = SelectedHub.TimeZoneId;
-                            hub.TimeZoneName = SelectedHub.TimeZoneName;
-                            await Akavache.BlobCache.LocalMachine.InsertObject("Hubs", hubs).GetAwaiter();
+                            if (hub == null)
+                            {
+                                hub = SelectedHub;
+                            }
+                            else
+                            {
+                                hub.FriendlyName = SelectedHub.FriendlyName;
+                                hub.TimeZoneId = SelectedHub.TimeZoneId;
+                                hub.TimeZoneName = SelectedHub.TimeZoneName;
+                                await Akavache.BlobCache.LocalMachine.InsertObject("Hubs", hubs).GetAwaiter();
+                            }
 
                             Logger.LogEvent($"Local storage updated successfully. Hub Id: {SelectedHub?.HubId}. New Hub Name: {request.NewHubName}", this);
 
-                            // The cached hub object, not SelectedHub, is handed back to the
-                            // previous page under "SelectedHub".
+                            // The cached hub object, or SelectedHub when the cache has no entry
+                            // for it, is handed back to the previous page under "SelectedHub".
                             var navigationParameters = new Dictionary<string, object>
                             {
                                 { "SelectedHub", hub }
