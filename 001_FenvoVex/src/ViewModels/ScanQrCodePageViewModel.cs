@@ -14,6 +14,7 @@ namespace FenvoVex.ViewModels;
 public class ScanQrCodePageViewModel : BaseViewModel
 {
     private ICommand _scanCommand;
+    private bool _isReturningScan;
 
     public ScanQrCodePageViewModel(INavigationService navigationService, IPopupService popupService) : base(navigationService, popupService)
     {
@@ -92,14 +93,23 @@ public class ScanQrCodePageViewModel : BaseViewModel
     {
         // Only the first decoded result is returned; an empty result list leaves the page open and
         // scanning.
-        if (obj != null && obj.Result.Any())
+        if (obj != null && obj.Result.Any() && !_isReturningScan)
         {
-            // Scans arriving before navigation completes can each trigger a navigation, because
-            // the command has no guard of its own.
-            await NavigationService.GoBackAsync(new Dictionary<string, object>
+            // Scans arriving before navigation completes are ignored once the first one starts
+            // returning.
+            _isReturningScan = true;
+            try
             {
-                { "qr_code", obj.Result[0].Text }
-            });
+                await NavigationService.GoBackAsync(new Dictionary<string, object>
+                {
+                    { "qr_code", obj.Result[0].Text }
+                });
+            }
+            catch
+            {
+                _isReturningScan = false;
+                throw;
+            }
         }
     }
 
@@ -110,6 +120,7 @@ public class ScanQrCodePageViewModel : BaseViewModel
         // Navigation is disabled on arrival, so back, refocus and torch do nothing until
         // CanNavigate is set true elsewhere.
         CanNavigate = false;
+        _isReturningScan = false;
     }
 
     public override async void ExecuteBackCommandAsync(object obj)
