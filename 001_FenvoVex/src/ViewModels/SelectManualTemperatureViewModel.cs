@@ -294,8 +294,8 @@ namespace FenvoVex.ViewModels
 
                 // The carousel gets one label per whole degree from MinValue to MaxValue
                 // inclusive, so item positions line up with _temperatureRangeList. Items are
-                // appended, never cleared, so applying query attributes twice duplicates the
-                // labels.
+                // cleared first, so applying query attributes again rebuilds the same labels.
+                CollectionOfItems.Clear();
                 for (var i = MinValue; i <= MaxValue; i++)
                 {
                     CollectionOfItems.Add(new SfCarouselItem
