@@ -305,6 +305,8 @@ public partial class TsiEnergyUsageReportPageViewModel : BaseViewModel
 
 	bool _gettingReportsFromSelectedReportItem = false;
 
+	int _selectedReportItemLoadVersion = 0;
+
 	private ObservableCollection<TsiChartConfig> _charts = new ObservableCollection<TsiChartConfig>();
 	public ObservableCollection<TsiChartConfig> Charts
 	{
@@ -448,6 +450,7 @@ public partial class TsiEnergyUsageReportPageViewModel : BaseViewModel
 				// the charts for the new selection. It is cleared in finally, so a failure does
 				// not leave it set.
 				_gettingReportsFromSelectedReportItem = true;
+				var loadVersion = ++_selectedReportItemLoadVersion;
 				// This runs without being awaited, so the setter returns at once and Charts is
 				// replaced later from a worker thread.
 				Task.Run(async () =>
@@ -488,6 +491,8 @@ public partial class TsiEnergyUsageReportPageViewModel : BaseViewModel
 						// Constants.TimeRanges[range] holds two offsets back from now: index 0 is
 						// the start and index 1 is the end of the window.
 						var charts = await TsiChartDataHelper.GetCharts(SelectedReportItem, DateTime.Now - Constants.TimeRanges[SelectedRange][0], DateTime.Now - Constants.TimeRanges[SelectedRange][1], interval);
+						if (loadVersion != _selectedReportItemLoadVersion)
+							return;
 						Charts = charts;
 
 						// "No data" is shown when there are no charts, or when the first chart is
@@ -507,7 +512,8 @@ public partial class TsiEnergyUsageReportPageViewModel : BaseViewModel
 					}
 					finally
 					{
-						_gettingReportsFromSelectedReportItem = false;
+						if (loadVersion == _selectedReportItemLoadVersion)
+							_gettingReportsFromSelectedReportItem = false;
 					}
 				});
 			}
