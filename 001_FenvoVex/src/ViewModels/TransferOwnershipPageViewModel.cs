@@ -503,7 +503,7 @@ public class TransferOwnershipPageViewModel : BaseViewModel
                                   .Catch(Observable.Return(new List<Hub>()));
                     // If the cache read fails, the list falls back to empty, and the hub may not
                     // be found in it.
-                    var selectedHub = hubs.FirstOrDefault(h => h.HubId == SelectedHub.HubId);
+                    var selectedHub = hubs.FirstOrDefault(h => h.HubId == SelectedHub.HubId) ?? SelectedHub;
                     // The current user now holds the hub as a secondary user, and the hub's
                     // primary email becomes the new owner's email.
                     selectedHub.RoleName = "Secondary";
