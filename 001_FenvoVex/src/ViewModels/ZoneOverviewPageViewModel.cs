@@ -1087,16 +1087,17 @@ namespace FenvoVex.ViewModels
                             zonesFromCache = new List<Zone>();
                         }
 
-                        // First throws when the hub's cached zone list lacks this zone, including
-                        // the empty list used on a cache miss; the outer catch then clears
-                        // telemetry for the current zone and redraws from cache, so a fresh zone
-                        // from the server is never shown unless the cache already held it.
-                        var zone = zonesFromCache.First(x => x.ZoneId == zoneReturned.ZoneId);
-                        zonesFromCache[zonesFromCache.IndexOf(zone)] = zoneReturned;
+                        // The cached zone list is only rewritten when it already holds this zone;
+                        // otherwise the fresh zone is still shown without touching the cache.
+                        var zone = zonesFromCache.FirstOrDefault(x => x.ZoneId == zoneReturned.ZoneId);
+                        if (zone != null)
+                        {
+                            zonesFromCache[zonesFromCache.IndexOf(zone)] = zoneReturned;
 
-                        await BlobCache.LocalMachine.InsertObject($"Zones{zoneReturned.HubId}", zonesFromCache);
+                            await BlobCache.LocalMachine.InsertObject($"Zones{zoneReturned.HubId}", zonesFromCache);
 
-                        Logger.LogEvent($"Local storage updated successfully.", this);
+                            Logger.LogEvent($"Local storage updated successfully.", this);
+                        }
 
                         if (zoneReturned.Appliances.Count > 0)
                         {
