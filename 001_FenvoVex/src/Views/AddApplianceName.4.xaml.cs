@@ -147,6 +147,7 @@ public partial class AddApplianceName : BaseContentPage
         PageCompleted = true;
         var ms = new MemoryStream();
         stream.CopyTo(ms);
+        stream.Position = 0;
         // This uses the current culture's default format, unlike the fixed yyMMddhhmmss format in
         // OpenCameraTapped.
         timeStamp = DateTimeOffset.Now.ToString();
@@ -191,6 +192,7 @@ public partial class AddApplianceName : BaseContentPage
             HasCameraChanged = true;
             var ms = new MemoryStream();
             stream.CopyTo(ms);
+            stream.Position = 0;
             timeStamp = DateTimeOffset.Now.ToString();
         }
     }
