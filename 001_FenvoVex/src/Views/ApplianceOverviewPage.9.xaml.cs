@@ -147,14 +147,16 @@ public partial class ApplianceOverviewPage : BaseContentPage
                     // shown and polling stops.
                     if (checkIfApplianceHasEverConnectedViaWlanAsync + 5 < apaLastUpdateChecked)
                     {
-                        UserDialogs.Instance.HideLoading();
-                        if (await Shell.Current.DisplayAlert(Strings.Error,
+                        await Dispatcher.GetMainThread()
+                            .DispatchAsync(() => UserDialogs.Instance.HideLoading());
+                        if (await Dispatcher.GetMainThread().DispatchAsync(() => Shell.Current.DisplayAlert(Strings.Error,
                                 Strings.ApplianceConnectionToApiTimedOutTryAgainAlert,
-                                Strings.Retry, Strings.PairingProcess))
+                                Strings.Retry, Strings.PairingProcess)))
                         {
                             // Retry shows the loading indicator again and reloads appliance
                             // information; the other button only closes the alert.
-                            UserDialogs.Instance.ShowLoading();
+                            await Dispatcher.GetMainThread()
+                                .DispatchAsync(() => UserDialogs.Instance.ShowLoading());
                             await Dispatcher.GetMainThread().DispatchAsync(() =>
                             {
                                 var apoViewModel = (ApplianceOverviewPageViewModel)BindingContext;
