@@ -7,6 +7,7 @@ namespace FenvoVex.Views.Dialogs;
 
 public partial class DialogCalendarPicker : Popup
 {
+    private bool rangeChanged;
 
     public DialogCalendarPicker(DateTime min, DateTime max, CalendarSelectionMode selectionMode)
     {
@@ -43,7 +44,7 @@ public partial class DialogCalendarPicker : Popup
                         // On the first range change EndDate is still empty, so it takes the start
                         // date and a one-day range can be confirmed. Later changes copy the
                         // range's end, which can be null until a second day is tapped.
-                        if (!vm.EndDate.HasValue)
+                        if (!rangeChanged && !vm.EndDate.HasValue)
                         {
                             vm.EndDate = dateRange.StartDate;
                         }
@@ -51,6 +52,7 @@ public partial class DialogCalendarPicker : Popup
                         {
                             vm.EndDate = dateRange.EndDate;
                         }
+                        rangeChanged = true;
                     }
                     else if (e.NewValue is DateTime)
                     {
