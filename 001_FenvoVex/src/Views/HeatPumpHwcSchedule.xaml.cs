@@ -24,9 +24,22 @@ public partial class HeatPumpHwcSchedule : BaseContentPage
 
         _viewModel = heatPumpViewModel;
         BindingContext = heatPumpViewModel;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
 
         // Subscribe to programming period changes
+        HeatPumpService.Instance.HwcProgrammingPeriodsChanged -= OnProgrammingPeriodsChanged;
         HeatPumpService.Instance.HwcProgrammingPeriodsChanged += OnProgrammingPeriodsChanged;
+    }
+
+    protected override void OnDisappearing()
+    {
+        HeatPumpService.Instance.HwcProgrammingPeriodsChanged -= OnProgrammingPeriodsChanged;
+
+        base.OnDisappearing();
     }
 
     private void OnProgrammingPeriodsChanged(object sender, HwcProgrammingPeriodsChangedEventArgs e)
