@@ -35,14 +35,14 @@ namespace FenvoVex.Droid.Renderers
             if (Control != null)
             {
                 button = e.NewElement as RoundedButton;
-                // Padding values go to SetPadding as raw numbers, without the dp-to-pixel step the
-                // entry renderers use.
+                // Padding values are converted from dp to pixels before going to SetPadding, as the
+                // entry renderers do.
                 if (button.Padding.HorizontalThickness > 0.0 ||
                     button.Padding.VerticalThickness > 0.0)
                 {
-                    Control.SetPadding((int)button.Padding.Left,
-                        (int)button.Padding.Top, (int)button.Padding.Right,
-                        (int)button.Padding.Bottom);
+                    Control.SetPadding((int)Context.ToPixels(button.Padding.Left),
+                        (int)Context.ToPixels(button.Padding.Top), (int)Context.ToPixels(button.Padding.Right),
+                        (int)Context.ToPixels(button.Padding.Bottom));
                 }
             }
 
