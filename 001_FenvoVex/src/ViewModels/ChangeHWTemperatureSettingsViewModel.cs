@@ -212,12 +212,26 @@ namespace FenvoVex.ViewModels
                         {
                             Text = LanguageResources.SaveChanges,
                             ButtonStyle = Common.Constants.EButtonStyleType.Primary,
-                            ButtonAction = async () => { await SaveChanges(); }
+                            ButtonAction = async () =>
+                            {
+                                try
+                                {
+                                    await SaveChanges();
+                                }
+                                catch (Exception ex)
+                                {
+                                    Logger.LogException(ex, this);
+                                    await ShowSimpleDialogMessage(_pageMode == SelectHWTemperatureSettingsMode.Boost ? _dialogMessages.ErrorOccurredUpdatingBoostTemperature
+                                        : _pageMode == SelectHWTemperatureSettingsMode.Normal ? _dialogMessages.ErrorOccurredUpdatingNormalTemperature
+                                        : _dialogMessages.ErrorOccurredUpdatingHygieneSettings);
+                                }
+                            }
                         });
 
                         changesDialog.Buttons = changesButtons;
                         // Both popup buttons navigate away, so nothing runs after the popup
-                        // closes. If SaveChanges fails from this popup, no error dialog is shown.
+                        // closes. If SaveChanges fails from this popup, the error dialog is shown
+                        // as with the save command.
                         await _popupService.ShowPopupAsync(new MessageDialog(changesDialog));
                     }
                     else

@@ -178,10 +178,17 @@ public class HeatPumpHwcHygieneSettingsViewModel : BaseViewModel
                         ButtonStyle = EButtonStyleType.Primary,
                         ButtonAction = async () =>
                         {
-                            // Exceptions from SaveChanges here are not caught by
-                            // ExecuteSaveCommand's handler, so no error dialog is shown on this
-                            // path.
-                            await SaveChanges();
+                            // Failures on this path are logged and shown in an error dialog, as
+                            // with the save command.
+                            try
+                            {
+                                await SaveChanges();
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.LogException(ex);
+                                await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingHygieneSettings);
+                            }
                         }
                     });
 
