@@ -741,12 +741,11 @@ namespace FenvoVex.ViewModels
                                 zone.ModeToDisplay = compareValue.ModeToDisplay == Constants.Mode.HomeAllDay || compareValue.ModeToDisplay == Constants.Mode.OutAllDay || compareValue.ModeToDisplay == Constants.Mode.UserTimer ? Constants.Mode.Timer : compareValue.ModeToDisplay;
                             }                
                             // Zone temperature is the integer mean of the room temperatures of
-                            // appliances that reported telemetry, with a missing reading counted
-                            // as 7 and each value truncated before summing. For example, readings
-                            // 20.6, 21.4 and none give (20 + 21 + 7) / 3 = 16. The divisor is
-                            // never zero because this branch only runs when at least one appliance
-                            // has telemetry.
-                            zone.Temperature = zoneAppliances.Sum(x => (int)(x.RoomTemperature ?? 7)) / zoneAppliances.Count;
+                            // appliances that reported one, each value truncated before summing,
+                            // or 7 when none did. For example, readings 20.6, 21.4 and none give
+                            // (20 + 21) / 2 = 20.
+                            var roomTemperatureReadings = zoneAppliances.Where(x => x.RoomTemperature.HasValue).ToList();
+                            zone.Temperature = roomTemperatureReadings.Count > 0 ? roomTemperatureReadings.Sum(x => (int)x.RoomTemperature.Value) / roomTemperatureReadings.Count : 7;
                             zone.TemperatureString = $"{zone.Temperature}˚";
 
                             foreach (Appliance appliance in zone.Appliances)

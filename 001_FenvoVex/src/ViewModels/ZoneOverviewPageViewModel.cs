@@ -553,10 +553,11 @@ namespace FenvoVex.ViewModels
 
                 if (applianceTelemetry.Count > 0)
                 {
-                    // Appliances with no room temperature count as 7 in the average. Integer
-                    // division truncates: readings 20, 21 and 22 give 63 / 3 = 21, and 20 and 21
-                    // give 41 / 2 = 20.
-                    zoneRoomTemperature = applianceTelemetry.Sum(x => x.RoomTemperature.GetValueOrDefault(7)) / applianceTelemetry.Count;
+                    // Only appliances with a room temperature count in the average, and it is 7
+                    // when none has one. Integer division truncates: readings 20, 21 and 22 give
+                    // 63 / 3 = 21, and 20 and 21 give 41 / 2 = 20.
+                    var roomTemperatureReadings = applianceTelemetry.Where(x => x.RoomTemperature.HasValue).ToList();
+                    zoneRoomTemperature = roomTemperatureReadings.Count > 0 ? roomTemperatureReadings.Sum(x => x.RoomTemperature.Value) / roomTemperatureReadings.Count : 7;
                     var lockedAppliances = applianceTelemetry.Count(x => x.HasLock);
 
                     // Compared with the zone's full appliance count, so an appliance without
