@@ -2,6 +2,7 @@ using System.Reactive.Linq;
 using Akavache;
 using FenvoVex.Common.Util;
 using FenvoVex.Model;
+using FenvoVex.Resx;
 using FenvoVex.Services.Interfaces;
 using FenvoVex.ViewModels;
 using FenvoVex.ViewModels.Dialogs;
@@ -43,7 +44,9 @@ public class AccountTests
         await _phone.Set(picker, nameof(DialogCountryPickerViewModel.SelectedListItem), countries.ListItems.Single(c => c.Name == "Ireland"));
         await _phone.Tap(picker, nameof(DialogCountryPickerViewModel.OKCommand));
         await _phone.WaitFor<EditProfilePage>(p => vm.CountryToDisplay == "Ireland");
-        await _phone.Tap(edit, nameof(EditProfilePageViewModel.SaveProfileSettingsCommand));
+        // Back with the changes unsaved, and Save in the prompt, saves them.
+        await _phone.Tap(edit, nameof(EditProfilePageViewModel.NavigateBackToSettingsCommand));
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.SaveChanges);
 
         await _phone.WaitFor<MainPage>(p => Main(p).UsersName == "Patricia Profile");
         Assert.Equal("Patricia", (await _phone.Get<IAPIService>().GetUserDetails()).FirstName);

@@ -185,7 +185,9 @@ public class ScheduleTests
         await _phone.Tap(details, nameof(ProfileDetailsPageViewModel.DaySelectedCommand), "2");
         await _phone.Tap(details, nameof(ProfileDetailsPageViewModel.ChangeTimeCommand), dvm.Periods.Single());
         await SaveProfilePeriod(new TimeSpan(6, 0, 0), new TimeSpan(9, 0, 0), 20);
-        await _phone.Tap(details, nameof(ProfileDetailsPageViewModel.SaveCommand));
+        // Back with the change unsaved, and Save in the prompt, saves it.
+        await _phone.Tap(details, nameof(ProfileDetailsPageViewModel.BackCommand));
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.SaveChanges);
         await _phone.Tap(await _phone.WaitFor<EditProfileSuccess>(), nameof(EditProfileSuccessViewModel.CloseCommand));
         await _phone.WaitFor<ProfilesPage>();
         Assert.Equal(new[] { "1 06:00-08:00@20", "2 06:00-09:00@20" }, Times((await Api.GetProfiles()).Single(p => p.Id == winter.Id)));
