@@ -1,9 +1,0 @@
-using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.Xaml;
-
-namespace FenvoVex.Views;
-
-[XamlCompilation(XamlCompilationOptions.Compile)]
-public partial class ApplianceOverviewPage : BaseContentPage
-{
-}
