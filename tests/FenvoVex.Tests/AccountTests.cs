@@ -14,7 +14,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// J3 account, J4 delete account, J29 settings pages, J30 privacy and partners: from the settings
+/// Account, delete account, settings pages, privacy and partners: from the settings
 /// tab of the main page.
 /// </summary>
 [Collection("phone")]

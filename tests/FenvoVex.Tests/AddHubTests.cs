@@ -11,7 +11,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// Adding a hub (J6-J9) and changing its network (J10). The simulated BLE hub is the seed's first hub;
+/// Adding a hub and changing its network. The simulated BLE hub is the seed's first hub;
 /// it is in range of every test, so a test that sets it up takes it over from whoever added it before.
 /// </summary>
 [Collection("phone")]

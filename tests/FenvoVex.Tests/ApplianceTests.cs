@@ -13,7 +13,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// J19 add an appliance, J20 its overview, J21 its settings, J22 boost / away / manual pages, on
+/// Add an appliance, its overview, its settings, boost / away / manual pages, on
 /// hub 0A1B2C3D4E03 (seed appliances 1F2E3D4C5B02, 03 and 08).
 /// </summary>
 [Collection("phone")]

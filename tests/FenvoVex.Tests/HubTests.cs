@@ -12,7 +12,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// J5 hubs list and overview, J11 hub settings, J12 replace a hub, J31–J33 the service engineer.
+/// Hubs list and overview, hub settings, replace a hub, the service engineer.
 /// Seed hubs 4E06–4E08 and appliances 5B16–5B21 are this area's; each test first gives back to the
 /// seed every one of them the owner holds, then sets up what it needs as the app's service sends it.
 /// </summary>
@@ -304,7 +304,7 @@ public class HubTests
         await _phone.Tap(name, nameof(AddHubNameViewModel.NextCommand), "Step2");
     }
 
-    /// <summary>The owner puts a clean hub of this area into service mode (J15); returns the PIN.</summary>
+    /// <summary>The owner puts a clean hub of this area into service mode; returns the PIN.</summary>
     private async Task<string> OwnerHubInServiceMode(string hubId)
     {
         await OwnerWithCleanHubs();

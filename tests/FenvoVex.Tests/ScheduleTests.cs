@@ -11,7 +11,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// J23 timer mode and schedules, copy schedule; J24 heating profiles. On hub 0A1B2C3D4E02 with
+/// Timer mode and schedules, copy schedule; heating profiles. On hub 0A1B2C3D4E02 with
 /// seed heaters 1F2E3D4C5B01 (zone Lounge), 04 and 05 (zone Bedrooms).
 /// </summary>
 [Collection("phone")]

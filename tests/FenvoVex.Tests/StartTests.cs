@@ -13,7 +13,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// J1 start, J2 sign in and sign up, J34 no internet. The kept user and the version gate are decided
+/// Start, sign in and sign up, no internet. The kept user and the version gate are decided
 /// once, by the loading page at the app's start (LoadingPageViewModel.DoNavigation runs on the start
 /// message only), so they are seen in launcher runs, not here.
 /// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// J13 hub users, J14 transfer ownership, J15 service mode, J28 notifications and invitations,
+/// Hub users, transfer ownership, service mode, notifications and invitations,
 /// push registration. An owner and, per test, an invitee of their own; hubs 0A1B2C3D4E11, 12 and 20.
 /// </summary>
 [Collection("phone")]

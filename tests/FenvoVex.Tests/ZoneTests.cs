@@ -14,7 +14,7 @@ using Xunit;
 namespace FenvoVex.Tests;
 
 /// <summary>
-/// J16 create a zone, J17 zone overview and zone-wide modes, J18 zone settings, on hub
+/// Create a zone, zone overview and zone-wide modes, zone settings, on hub
 /// 0A1B2C3D4E13 (seed appliances 1F2E3D4C5B28, 29, 32 and 33).
 /// </summary>
 [Collection("phone")]
