@@ -81,7 +81,7 @@ namespace FenvoVex.ViewModels
 
                         if (applianceListForZone.Count > 0)
                         {
-                            const int Checker = 7;
+                            const int DefaultTemperature = 7;
                             var compareValue = applianceListForZone.First();
                             // Timer variants (HomeAllDay, OutAllDay, UserTimer) are treated as
                             // matching any mode. The zone is Mixed only when some other mode
@@ -107,9 +107,9 @@ namespace FenvoVex.ViewModels
                                         : compareValue.ModeToDisplay;
 
                             // Integer-style average over the readings that have a room temperature.
-                            // For example, readings 20 and null give 20 / 1. With none, it is Checker (7).
+                            // For example, readings 20 and null give 20 / 1. With none, it is DefaultTemperature (7).
                             var roomTemperatureReadings = applianceListForZone.Where(x => x.RoomTemperature.HasValue).ToList();
-                            zone.Temperature = roomTemperatureReadings.Count > 0 ? roomTemperatureReadings.Sum(x => x.RoomTemperature.Value) / roomTemperatureReadings.Count : Checker;
+                            zone.Temperature = roomTemperatureReadings.Count > 0 ? roomTemperatureReadings.Sum(x => x.RoomTemperature.Value) / roomTemperatureReadings.Count : DefaultTemperature;
                             zone.TemperatureString = $"{zone.Temperature}˚";
 
                             // Appliances with no matching serial keep their previous mode and
@@ -125,7 +125,7 @@ namespace FenvoVex.ViewModels
                                     appliance.ModeToDisplay = applianceToCompare.ModeToDisplay;
                                     appliance.HasLock = applianceToCompare.HasLock;
                                     appliance.ExtraModeDetailsToDisplay = applianceToCompare.ModeExtraInfo;
-                                    appliance.CurrentSetpointTemperature = applianceToCompare.ActiveSetPointTemperature ?? Checker;
+                                    appliance.CurrentSetpointTemperature = applianceToCompare.ActiveSetPointTemperature ?? DefaultTemperature;
                                     appliance.SetpointToDisplay = applianceToCompare.SetpointToDisplay;
                                 }
                                 else
