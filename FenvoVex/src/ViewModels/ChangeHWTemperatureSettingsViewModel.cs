@@ -221,9 +221,7 @@ namespace FenvoVex.ViewModels
                                 catch (Exception ex)
                                 {
                                     Logger.LogException(ex, this);
-                                    await ShowSimpleDialogMessage(_pageMode == SelectHWTemperatureSettingsMode.Boost ? _dialogMessages.ErrorOccurredUpdatingBoostTemperature
-                                        : _pageMode == SelectHWTemperatureSettingsMode.Normal ? _dialogMessages.ErrorOccurredUpdatingNormalTemperature
-                                        : _dialogMessages.ErrorOccurredUpdatingHygieneSettings);
+                                    await ShowSaveErrorMessage();
                                 }
                             }
                         });
@@ -270,25 +268,32 @@ namespace FenvoVex.ViewModels
                 catch (Exception ex)
                 {
                     Logger.LogException(ex, this);
-                    // Each mode shows its own error message. Any failure in the cache, API or
-                    // navigation step lands here.
-                    switch (_pageMode)
-                    {
-                        case SelectHWTemperatureSettingsMode.Boost:
-                            await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingBoostTemperature);
-                            break;
-                        case SelectHWTemperatureSettingsMode.Normal:
-                            await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingNormalTemperature);
-                            break;
-                        case SelectHWTemperatureSettingsMode.Hygiene:
-                            await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingHygieneSettings);
-                            break;
-                    }
+                    // Any failure in the cache, API or navigation step lands here.
+                    await ShowSaveErrorMessage();
                 }
                 finally
                 {
                     CanNavigate = true;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Each mode shows its own error message for a failed save.
+        /// </summary>
+        private async Task ShowSaveErrorMessage()
+        {
+            switch (_pageMode)
+            {
+                case SelectHWTemperatureSettingsMode.Boost:
+                    await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingBoostTemperature);
+                    break;
+                case SelectHWTemperatureSettingsMode.Normal:
+                    await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingNormalTemperature);
+                    break;
+                case SelectHWTemperatureSettingsMode.Hygiene:
+                    await ShowSimpleDialogMessage(_dialogMessages.ErrorOccurredUpdatingHygieneSettings);
+                    break;
             }
         }
 
