@@ -1,3 +1,5 @@
+using System.Reactive.Linq;
+using Akavache;
 using FenvoVex.Common.Constants;
 using FenvoVex.Model;
 using FenvoVex.Resx;
@@ -275,7 +277,18 @@ public class HotWaterTests : IAsyncLifetime
         var settings = await HeatPumpSettings();
         var vm = (HeatPumpHwcSettingsPageViewModel)settings.BindingContext;
         await _phone.Tap(settings, nameof(HeatPumpHwcSettingsPageViewModel.ChangeHygieneSettingsCommand));
-        await PickFrequency(await _phone.WaitFor<HeatPumpHwcHygieneSettings>(), "3");
+        var hygiene = await _phone.WaitFor<HeatPumpHwcHygieneSettings>();
+
+        // A save that the hub does not answer leaves the cached telemetry as it was.
+        using (var http = new HttpClient())
+            (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{HubId}/offline", null)).EnsureSuccessStatusCode();
+        await PickFrequency(hygiene, "5");
+        await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.OKUppercase);
+        var cached = await BlobCache.LocalMachine.GetObject<List<ApplianceOverview>>($"ApplianceTelemetry{HubId}");
+        Assert.NotEqual((byte?)5, cached.Single(a => a.ApplianceId == HeatPump).HygieneFrequency);
+        await _phone.HubOnline(HubId);
+
+        await PickFrequency(hygiene, "3");
         await _phone.WaitFor<HeatPumpHwcSettingsPage>(_ => vm.HygieneFrequency == string.Format(LanguageResources.xDays, 3));
         Assert.Equal((byte?)3, (await Cylinders.Overview(_phone, HubId, HeatPump, o => o.HygieneFrequency == 3)).HygieneFrequency);
 

@@ -256,21 +256,6 @@ public class HeatPumpHwcHygieneSettingsViewModel : BaseViewModel
 
         using (_dialogs.Loading(LanguageResources.Saving))
         {
-            //get the latest appliance overview data for this hub
-            var appliances = await BlobCache.LocalMachine.GetObject<List<ApplianceOverview>>($"ApplianceTelemetry{_hubId}")
-                .Catch(Observable.Return(new List<ApplianceOverview>()));
-            var applianceOverviews = appliances;
-
-            //get the appliance we're currently updating
-            var currentAppliance = applianceOverviews.FirstOrDefault(x => x.ApplianceId == _applianceOverview.ApplianceId);
-            if (currentAppliance != null)
-                currentAppliance.HygieneFrequency = (byte)HygieneFrequency;
-
-            //update the appliance overview cache with the new hygiene frequency value         
-            await BlobCache.LocalMachine.InsertObject($"ApplianceTelemetry{_hubId}", applianceOverviews);
-
-            Logger.LogEvent($"Saving changes to local storage. New Hygiene frequency: {HygieneFrequency} day(s) Hub Id: {_hubId} Zone Id: {_applianceOverview?.ZoneId} Appliance Id: {_applianceOverview?.ApplianceId}");
-
             //Update appliance
             ApplianceModeSettings settings = new()
             {
@@ -289,8 +274,24 @@ public class HeatPumpHwcHygieneSettingsViewModel : BaseViewModel
 
             Logger.LogEvent($"API returned ok - assume appliance updated. New Hygiene frequency: {HygieneFrequency} day(s) Hub Id: {_hubId} Zone Id: {_applianceOverview?.ZoneId} Appliance Id: {_applianceOverview?.ApplianceId}");
 
-            // This runs only after the API call completes without throwing. It keeps the returned
-            // overview and later unsaved-change checks in step with the sent value.
+            //get the latest appliance overview data for this hub
+            var appliances = await BlobCache.LocalMachine.GetObject<List<ApplianceOverview>>($"ApplianceTelemetry{_hubId}")
+                .Catch(Observable.Return(new List<ApplianceOverview>()));
+            var applianceOverviews = appliances;
+
+            //get the appliance we're currently updating
+            var currentAppliance = applianceOverviews.FirstOrDefault(x => x.ApplianceId == _applianceOverview.ApplianceId);
+            if (currentAppliance != null)
+                currentAppliance.HygieneFrequency = (byte)HygieneFrequency;
+
+            //update the appliance overview cache with the new hygiene frequency value         
+            await BlobCache.LocalMachine.InsertObject($"ApplianceTelemetry{_hubId}", applianceOverviews);
+
+            Logger.LogEvent($"Saving changes to local storage. New Hygiene frequency: {HygieneFrequency} day(s) Hub Id: {_hubId} Zone Id: {_applianceOverview?.ZoneId} Appliance Id: {_applianceOverview?.ApplianceId}");
+
+            // This and the cache update above run only after the API call completes without
+            // throwing. They keep the cache, the returned overview and later unsaved-change checks
+            // in step with the sent value.
             _applianceOverview.HygieneFrequency = (byte)HygieneFrequency;
         }
 
