@@ -71,10 +71,10 @@ public abstract class BluetoothParameter : ValidatableBase
             if (object.Equals(_value, value))
                 return;
             _value = value;
-            OnPropertyChanged(nameof(Value));
-            // The notice goes out before the subclass parses the bytes. A handler that reads Value
-            // during the notice rebuilds it from state that has not been updated yet.
+            // The subclass parses the bytes before the notice goes out, so a handler that reads
+            // Value during the notice rebuilds it from the new state.
             SetObjectFromBytes(_value);
+            OnPropertyChanged(nameof(Value));
         } 
     }
 
