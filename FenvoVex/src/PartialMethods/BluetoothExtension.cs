@@ -68,9 +68,8 @@ namespace FenvoVex.PartialMethods
 
         }
         /// <summary>
-        /// Starts pairing and polls the bond state every 500 ms until it settles. There is no
-        /// timeout, so the task only ends when the state reaches Bonded or drops back to None after
-        /// Bonding.
+        /// Starts pairing and polls the bond state every 500 ms until it settles: Bonded, None after
+        /// Bonding, or still None after 10 polls without Bonding.
         /// </summary>
         public static async Task<bool> CreateBond(IDevice device)
         {
@@ -83,13 +82,14 @@ namespace FenvoVex.PartialMethods
 
                 bluetoothDevice.CreateBond();
 
+                var pollsBeforeBonding = 10;
                 while (true)
                 {
                     var newState = bluetoothDevice.BondState;
-                    // None only ends the loop after Bonding has been seen. A state of None just
-                    // after CreateBond, before Bonding starts, keeps polling instead of being read
-                    // as failure.
-                    if ((newState == Bond.None && bondState == Bond.Bonding) || (newState == Bond.Bonded))
+                    // None ends the loop after Bonding has been seen. A state of None just after
+                    // CreateBond, before Bonding starts, keeps polling for 10 polls; after them it
+                    // is failure: the pairing call failed, or failed faster than a poll.
+                    if ((newState == Bond.None && (bondState == Bond.Bonding || --pollsBeforeBonding == 0)) || (newState == Bond.Bonded))
                     {
                         break;
                     }
