@@ -75,15 +75,15 @@ namespace FenvoVex.ViewModels
 
         private Func<TsiEnergyUsageReport, Task> StoreDataAndNotify()
         {
-            // The HubId is read from SelectedHub when the download completes, not when it starts.
-            // If the user has switched hubs in the meantime, the report is stored and announced
-            // under the hub selected at that later moment.
+            // The HubId is read from SelectedHub when the download starts, so a report that
+            // completes after the user has switched hubs is still stored under its own hub.
+            var hubId = SelectedHub.HubId;
             return async result =>
             {
-                await FenvoVex.Common.Util.TsiCacheHelper.StoreUsageReport(result, SelectedHub.HubId);
+                await FenvoVex.Common.Util.TsiCacheHelper.StoreUsageReport(result, hubId);
                 // Tells listeners that a hub's report is now cached, so they can react without
                 // polling.
-                WeakReferenceMessenger.Default.Send<ReportsReadyMessage>(new ReportsReadyMessage(SelectedHub.HubId));
+                WeakReferenceMessenger.Default.Send<ReportsReadyMessage>(new ReportsReadyMessage(hubId));
             }; 
         }
 
