@@ -90,9 +90,13 @@ namespace FenvoVex.ViewModels
             try
             {
 
-                // The schedule is loaded before currentDay is applied. The load is posted to the
-                // main thread, though, so it runs after this method has finished and uses the
-                // final SelectedDay.
+                if (parameters.ContainsKey("currentDay"))
+                {
+                    SelectedDay = parameters.GetValue<short>("currentDay");
+                }
+
+                // The currentDay value is set above, so it is already in place when the periods
+                // are filtered, even if the schedule load runs at once on the main thread.
                 if (parameters.ContainsKey("scheduleDetails"))
                 {
                     UpdateTimerDisplay(parameters.GetValue<ApplianceTimerModeDetails>("scheduleDetails"));
@@ -106,11 +110,6 @@ namespace FenvoVex.ViewModels
                 if (parameters.ContainsKey("applianceId"))
                 {
                     _applianceId = parameters.GetValue<string>("applianceId");
-                }
-
-                if (parameters.ContainsKey("currentDay"))
-                {
-                    SelectedDay = parameters.GetValue<short>("currentDay");
                 }
 
                 if (parameters.ContainsKey("selectedScheduleType"))
