@@ -1,3 +1,5 @@
+using FenvoVex.ViewModels;
+
 namespace FenvoVex.Views;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
@@ -8,7 +10,7 @@ public partial class HeatPumpHwcOverviewPage : BaseContentPage
 		// Build the XAML tree before assigning the binding context.
 		InitializeComponent();
 
-		var heatPumpHwcOverviewResolver = Resolver.Resolve<HeatPumpHwcOverviewPageResolver>();
+		var heatPumpHwcOverviewResolver = Resolver.Resolve<HeatPumpHwcOverviewPageViewModel>();
 		// On a null result the page keeps whatever binding context it already had.
 		if (heatPumpHwcOverviewResolver != null)
 		{
