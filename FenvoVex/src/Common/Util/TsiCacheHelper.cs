@@ -322,8 +322,9 @@ namespace FenvoVex.Common.Util
             }
             else
             {
+                // With no cached readings either, the latest time is the zero stamp (1970).
                 var energyUsageCacheEntity = await TsiCacheHelper.GetTsiUsageReport(hubId);
-                var latest = energyUsageCacheEntity.ApplianceTelemetryData.Where(x => x.Value.Count > 0).Select(x => x.Value.Max(y => y.TS)).Max();
+                var latest = energyUsageCacheEntity?.ApplianceTelemetryData.Where(x => x.Value.Count > 0).Select(x => x.Value.Max(y => y.TS)).DefaultIfEmpty().Max() ?? 0;
                 return latest.UnixTimeStampToDateTime();
             }
 
