@@ -12,7 +12,6 @@ using Syncfusion.Maui.Buttons;
 
 namespace FenvoVex.Views;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class HeatPumpHwcSchedule : BaseContentPage
 {
     private HeatPumpViewModel _viewModel;
