@@ -124,7 +124,7 @@ public class ApplianceTests
     {
         try
         {
-            var (page, vm) = await OpenAppliance("Living", "1F2E3D4C5B03", "333333", () => Sim("appliances/1F2E3D4C5B03/lock"));
+            var (page, vm) = await OpenAppliance("Living", "1F2E3D4C5B03", "333333", () => _phone.Sim("appliances/1F2E3D4C5B03/lock"));
             await _phone.WaitFor<ApplianceOverviewPage>(_ => vm.ApplianceIsLocked);
             await _phone.Tap(page, nameof(ApplianceOverviewPageViewModel.SelectModeButtonCommand));
             await _phone.Tap(page, nameof(ApplianceOverviewPageViewModel.EnterEditTempModeCommand));
@@ -133,15 +133,15 @@ public class ApplianceTests
             Assert.False(vm.InEditTempMode);
             await Home();
 
-            (_, vm) = await OpenAppliance("Living", "1F2E3D4C5B03", "333333", () => Sim($"hubs/{HubId}/offline"));
+            (_, vm) = await OpenAppliance("Living", "1F2E3D4C5B03", "333333", () => _phone.Sim($"hubs/{HubId}/offline"));
             await _phone.WaitFor<ApplianceOverviewPage>(_ => vm.ApplianceHasNoTelemetry && vm.ApplianceOverview == null);
             Assert.Equal("--˚", vm.ZoneTemperature);
             await Home();
         }
         finally
         {
-            await Sim("appliances/1F2E3D4C5B03/lock?locked=false", false);
-            await Sim($"hubs/{HubId}/online", false);
+            await _phone.Sim("appliances/1F2E3D4C5B03/lock?locked=false", false);
+            await _phone.Sim($"hubs/{HubId}/online", false);
         }
     }
 
@@ -223,7 +223,7 @@ public class ApplianceTests
         try
         {
             // The hub does not pass the change on: a note, the page stays and the switch goes back.
-            await Sim($"hubs/{HubId}/offline");
+            await _phone.Sim($"hubs/{HubId}/offline");
             var before = vm.OpenWindowToggleValue;
             await _phone.Set(settings, nameof(ApplianceSettingsPageViewModel.OpenWindowToggleValue), !before);
             await _phone.WaitFor<ApplianceSettingsPage>(_ => shown.Contains(LanguageResources.HubDidNotRespond) && vm.OpenWindowToggleValue == before);
@@ -231,7 +231,7 @@ public class ApplianceTests
         finally
         {
             CommunityToolkit.Maui.Alerts.Snackbar.Shown -= seen;
-            await Sim($"hubs/{HubId}/online");
+            await _phone.Sim($"hubs/{HubId}/online");
         }
 
         // Deleted from another phone: deleting it here goes back to the hubs, with no error shown.
@@ -302,7 +302,7 @@ public class ApplianceTests
                 Timezone = "(UTC+00:00) Dublin, Edinburgh, Lisbon, London", TimeZoneName = "GMT Standard Time", TimeZoneId = 48,
             },
         });
-        await Sim($"hubs/{HubId}/online");
+        await _phone.Sim($"hubs/{HubId}/online");
         var vm = (MainPageViewModel)main.BindingContext;
         await _phone.Tap(main, nameof(MainPageViewModel.RefreshHubsCommand));
         await _phone.WaitFor<MainPage>(_ => !vm.IsHubsRefreshing && vm.Hubs?.Any(h => h.HubId == HubId) == true);
@@ -383,14 +383,5 @@ public class ApplianceTests
             await MainThread.InvokeOnMainThreadAsync(() => _phone.Get<INavigationService>().GoBackToRootAsync(new Dictionary<string, object> { { "selectedTab", 0 } }));
             await _phone.WaitFor<MainPage>();
         }
-    }
-
-    /// <summary>What the simulated hub or appliance does (the replacement server's /sim routes).</summary>
-    private static async Task Sim(string path, bool ensure = true)
-    {
-        using var http = new HttpClient();
-        var response = await http.PostAsync($"http://127.0.0.1:5080/sim/{path}", null);
-        if (ensure)
-            response.EnsureSuccessStatusCode();
     }
 }

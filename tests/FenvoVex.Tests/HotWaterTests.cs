@@ -280,8 +280,7 @@ public class HotWaterTests : IAsyncLifetime
         var hygiene = await _phone.WaitFor<HeatPumpHwcHygieneSettings>();
 
         // A save that the hub does not answer leaves the cached telemetry as it was.
-        using (var http = new HttpClient())
-            (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{HubId}/offline", null)).EnsureSuccessStatusCode();
+        await _phone.Sim($"hubs/{HubId}/offline");
         await PickFrequency(hygiene, "5");
         await _phone.Choose(await _phone.WaitFor<MessageDialog>(), LanguageResources.OKUppercase);
         var cached = await BlobCache.LocalMachine.GetObject<List<ApplianceOverview>>($"ApplianceTelemetry{HubId}");

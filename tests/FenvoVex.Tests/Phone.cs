@@ -162,10 +162,15 @@ public sealed class Phone : IDisposable
     /// <summary>
     /// What a hub does once it has its network: tells the server it is online.
     /// </summary>
-    public async Task HubOnline(string hubId)
+    public Task HubOnline(string hubId) => Sim($"hubs/{hubId}/online");
+
+    /// <summary>What the simulated hub or appliance does (the replacement server's /sim routes).</summary>
+    public async Task Sim(string path, bool ensure = true)
     {
         using var http = new HttpClient();
-        (await http.PostAsync($"http://127.0.0.1:5080/sim/hubs/{hubId}/online", null)).EnsureSuccessStatusCode();
+        var response = await http.PostAsync($"http://127.0.0.1:5080/sim/{path}", null);
+        if (ensure)
+            response.EnsureSuccessStatusCode();
     }
 
     /// <summary>
